@@ -1,0 +1,299 @@
+using System;
+using System.Windows.Forms;
+using System.Collections;
+
+using AocCommon;
+using AocCS;
+using Microsoft.Win32;
+using System.Runtime.InteropServices;
+
+namespace vellaTra
+{
+	/// <summary>
+	/// Summary description for CSAdmin.
+	/// </summary>
+    [ClassInterface(ClassInterfaceType.None)]
+    public class CSAdmin: vellaTra.ICSAdmin, IDisposable
+	{
+        /// <summary>
+        /// Filled as an out argument by ReadNodeList; GetPhonebookSyncState calls getNodes on it
+        /// only after that call returned 0.
+        /// </summary>
+        private CSNetwork Network;
+        private FormSyncProgress m_frmSyncProgress;
+        private ArrayList m_pbkGlobalPhoneBook = new ArrayList();
+        private ArrayList m_pbkNodesSpecifics = new ArrayList();
+
+		public CSAdmin()
+		{
+		}
+
+        #region IDisposable Members
+
+        public void Dispose()
+        {
+        }
+
+        #endregion
+		/// <summary>
+		/// This only asks for the administrator login. The clock is written in
+		/// PasswordFormSetOXOTime_AdminLogged once the login succeeds, so a cancelled login changes
+		/// nothing.
+		/// </summary>
+		public void SetOXOTime () 
+		{
+			OperatorPassword form = new OperatorPassword();
+			form.AdminLogged		+= new EventHandler(PasswordFormSetOXOTime_AdminLogged);
+			form.LoginAdmin();
+		}
+		
+		/// <summary>
+		/// The local time is sent as a string. On any exception the error is logged and an empty
+		/// string is returned.
+		/// </summary>
+		public string GetOXOTime () 
+		{
+			string szDate=string.Empty;
+			try
+			{
+				int retValue;
+				
+				BlfForm.m_CentralServices.GetOXOTime ( DateTime.Now.ToString(), out szDate, out retValue);
+			}
+			catch (Exception exc)
+			{
+				BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Technical, this.ToString() + " Error while trying to set OXO time to " + DateTime.Now.ToString() + " " + exc.Message);			
+			}
+			return szDate;
+		}
+
+		/// <summary>
+		/// Check all sites' synchro status and report the status
+		/// </summary>
+		/// <param name="szSate"></param>
+		/// <returns> 0 if all sites are synchronized, - 1 if sites have different synchro status or were not updated,
+		///											  - 2 if a site's synchro state could not be read
+		/// </returns>
+		public int GetPhonebookSyncState(string szSate)
+		{
+			// This holds the status of the latest call only. The value returned to the caller is
+			// iRetValue, which starts at 0, so an empty site list reports "synchronised".
+			int bPhonebookStatus=0;
+			CSNode []nodeList;
+			DateTime wantedSyncDate =new DateTime(0);
+			string wantedSyncInfo=string.Empty;
+			DateTime lastSyncDate= new DateTime(0);
+			string lastSyncInfo =string.Empty;
+			bool bFirstSiteSynced=true;
+			int nRetValue;
+			int iRetValue=0;
+			
+			try
+			{
+				bPhonebookStatus=ReadNodeList();
+				if (0==bPhonebookStatus)
+				{
+					bPhonebookStatus=Network.getNodes(out nodeList);
+					if (0==bPhonebookStatus)
+					{
+						//Browse site list to determine phonebook synchronisation status
+						foreach (CSNode aSite in nodeList)
+						{
+							bPhonebookStatus=aSite.ReadPropertyDateTime("LastSyncDate",out lastSyncDate,out nRetValue);
+							if (0==bPhonebookStatus)
+							{
+								bPhonebookStatus=aSite.ReadPropertyString("SyncInfo",out lastSyncInfo,out nRetValue);
+								if (0==bPhonebookStatus)
+								{
+									// The first site whose two properties were both read sets the
+									// reference date, and every later site is compared with it.
+									if (bFirstSiteSynced)
+									{
+										wantedSyncDate=lastSyncDate;
+										bFirstSiteSynced=false;
+									}
+									else
+									{
+										if (lastSyncDate!=wantedSyncDate)
+											iRetValue=-1;
+									}
+									// The comparison is ordinal and case-sensitive. Any other
+									// SyncInfo text marks the sites as not updated.
+									if (lastSyncInfo!="PIMphony has updated")
+										iRetValue=-1;
+								}
+								else
+								{
+									// A failed SyncInfo read is only logged and leaves the result
+									// unchanged.
+									BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Diagnostic, this.ToString() + " Error while getting site synchro state (SYNC_INFO). " + DateTime.Now.ToString());
+								}
+							}
+							else
+							{
+								BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Diagnostic, this.ToString() + " Error while getting site synchro state (LAST_SYNC_DATE). " + DateTime.Now.ToString());
+								// A later site can still set -1 over this value, so -2 is returned
+								// only if no later mismatch follows.
+								iRetValue=-2;
+							}
+
+						}
+					}
+					else
+					{
+						BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Diagnostic, this.ToString() + " Unable to read network site list" + DateTime.Now.ToString());
+					}
+				}
+				else
+				{
+					BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Diagnostic, this.ToString() + " Unable to read network topology" + DateTime.Now.ToString());
+				}
+			}
+			catch (Exception ex)
+			{
+				// Exceptions are logged, and the result built up to that point is returned.
+				BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Technical, this.ToString() + " Error while getting Phonebook synchro state. " + DateTime.Now.ToString() + " " + ex.Message);
+			}
+			return iRetValue;
+		}
+
+		public void PhonebookSync () 
+		{
+			try
+			{
+				int retValue =0;
+				// The progress form is created before the login but shown only once the
+				// administrator has logged in, so a cancelled login leaves it unshown.
+				m_frmSyncProgress=new FormSyncProgress(BlfForm.m_CentralServices);
+				if (0==retValue)
+				{
+					OperatorPassword form = new OperatorPassword();
+					form.AdminLogged		+= new EventHandler(PasswordFormSync_AdminLogged);
+					form.AdminLogCancel		+= new EventHandler(PasswordFormSync_AdminLogCancel);
+					form.LoginAdmin();
+				}
+				else
+				{
+					Message ErrorMsg = new Message(cErrorMessage.GetErrorMessageFromCode(retValue),cLocalizeBlf.Localizer.GetString("2371=Phonebook synchronization problem."));
+					ErrorMsg.Show();
+				}
+			}
+			catch (Exception exc)
+			{
+				BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Technical, this.ToString() + " Error while synchronizing Phonebook. " + DateTime.Now.ToString() + " "+ exc.Message);				
+			}	
+		}
+		
+		/// <summary>
+		/// On cancel there is nothing to undo, because the progress form was never shown.
+		/// </summary>
+		private void PasswordFormSync_AdminLogCancel(object sender, EventArgs e)
+		{
+		}
+
+		private void PasswordFormSync_AdminLogged(object sender, EventArgs e) 
+		{
+			try
+			{
+				int retValue=0;
+
+				m_frmSyncProgress.Show();
+				if (0!=retValue)
+				{
+					Message ErrorMsg = new Message(cErrorMessage.GetErrorMessageFromCode(retValue),"");
+					ErrorMsg.Show();
+				}
+			}
+			catch (Exception exc)
+			{
+				BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Technical, this.ToString() + " Error while synchronizing Phonebook on OXO " + DateTime.Now.ToString() + " "+ exc.Message);				
+			}	
+		}
+
+		
+		public int CollectiveSpeedDialImport (string szFilename,string szFormat)
+		{
+			return (-38);
+		}
+
+		public int CollectiveSpeedDialExport (string szFilename,string szFormat)
+		{
+			return (-38);
+		}
+
+
+		/// <summary>
+		/// This sets the switch clock to this PC's local time and then logs the administrator out.
+		/// If setting the time throws, the logout call is skipped.
+		/// </summary>
+		private void PasswordFormSetOXOTime_AdminLogged(object sender, EventArgs e) 
+		{
+			try
+			{
+				BlfForm.m_CentralServices.SetOXOTime(DateTime.Now);
+				BlfForm.m_CentralServices.LogoutAdmin();
+			}
+			catch (Exception exc)
+			{
+				BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Technical, this.ToString() + " Error while trying to set OXO time to " + DateTime.Now.ToString() + " "+ exc.Message);			
+			}
+		}
+
+		/// <summary>
+		/// This returns the central-services status, where 0 means Network was filled. An exception
+		/// is logged and 0 is returned.
+		/// </summary>
+		private int ReadNodeList()
+		{
+			int retValue=0; 
+
+			try
+			{
+				retValue=BlfForm.m_CentralServices.GetNetworkGlobalProperties(out Network);
+			}
+			catch (Exception exc)
+			{
+				BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Technical, this.ToString() + " Error while reading node list " + DateTime.Now.ToString() + " "+ exc.Message);	
+			}			
+			return retValue;
+		}
+
+		private void XmlWriteCollectiveSpeedDialFile (string szFilename, CSExternalSubscriber[] extSubscribers)
+		{
+			string ExtDirfile = szFilename;
+			cBlfXmlDocument xmlExtDir = new cBlfXmlDocument();
+			xmlExtDir.Load(ExtDirfile);
+		}
+
+
+		private CSExternalSubscriber[] XmlReadCollectiveSpeedDialFile(string szFilename)
+		{
+			try
+			{
+				CSExternalSubscriber[] newwCSExternalSubscribers = new CSExternalSubscriber [2];
+				CSExternalSubscriber newExternalSubscriber = new CSExternalSubscriber();
+
+				newExternalSubscriber.speedDialingNumber ="8000";
+				newExternalSubscriber.name ="Doe";
+				newExternalSubscriber.firstName="John";
+				newExternalSubscriber.externalCallNumber="00390600000001";
+				
+				newwCSExternalSubscribers[0] = newExternalSubscriber;
+				
+				newExternalSubscriber = new CSExternalSubscriber();
+				newExternalSubscriber.speedDialingNumber ="8001";
+				newExternalSubscriber.name ="Roe";
+				newExternalSubscriber.firstName="Jane";
+				newExternalSubscriber.externalCallNumber="00390600000002";
+
+				newwCSExternalSubscribers[1] = newExternalSubscriber;
+				return newwCSExternalSubscribers;
+			}
+			catch (Exception exc)
+			{ 
+				BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Technical, this.ToString() + " " + exc.Message);
+			}
+			return null;
+		}
+	}
+}
