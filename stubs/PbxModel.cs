@@ -71,6 +71,33 @@ namespace Stubs
         /// <summary>Guards the model: the stand-ins' events and watcher may run on other threads.</summary>
         public readonly object Lock = new object();
 
+        // Changes of the model, whoever makes them (the data file, a call, central services),
+        // so that the AocDial stand-in raises its supervision events from one place.
+        public event Action<PbxDevice> DeviceChanged;
+        public event Action<PbxDevice> DeviceAdded;
+        public event Action<PbxDevice> DeviceRemoved;
+        public event Action<PbxDevice> DeviceRenamed;
+        public event Action<PbxSite> SiteAdded;
+        public event Action<PbxSite> SiteRemoved;
+        public event Action<PbxSite> SiteChanged;
+
+        public void OnDeviceChanged(PbxDevice d) { Raise(DeviceChanged, d); }
+        public void OnDeviceAdded(PbxDevice d) { Raise(DeviceAdded, d); }
+        public void OnDeviceRemoved(PbxDevice d) { Raise(DeviceRemoved, d); }
+        public void OnDeviceRenamed(PbxDevice d) { Raise(DeviceRenamed, d); }
+        public void OnSiteAdded(PbxSite s) { Raise(SiteAdded, s); }
+        public void OnSiteRemoved(PbxSite s) { Raise(SiteRemoved, s); }
+        /// <summary>A site's status or name changed.</summary>
+        public void OnSiteChanged(PbxSite s) { Raise(SiteChanged, s); }
+
+        static void Raise<T>(Action<T> handler, T arg)
+        {
+            if (handler != null)
+            {
+                handler(arg);
+            }
+        }
+
         public static PbxModel Load(string path)
         {
             PbxModel model = Parse(path);
