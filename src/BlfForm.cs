@@ -11,6 +11,7 @@ using System.Runtime.InteropServices;
 using AocDial;
 using AocCommon;
 using AocCS;
+using Supervision = AocDial.Supervision;
 
 namespace vellaTra
 {
@@ -213,6 +214,8 @@ namespace vellaTra
         public delegate void DelegateRefresh();
         [ComVisible(false)]
         public delegate void DelegateControlLocation(Control ctrl,Point pt);
+        [ComVisible(false)]
+        public delegate void DelegateControlSize(Control ctrl,Size size);
         [ComVisible(false)]
         public delegate void DelegateControlVisible(Control ctrl,bool bVisible);
 
@@ -1055,7 +1058,7 @@ namespace vellaTra
             }
 		}
 
-		protected override void WndProc(ref Message m)
+		protected override void WndProc(ref System.Windows.Forms.Message m)
 		{
 			// A left click on the top border (HTTOP) is swallowed while attached, so the top edge
 			// cannot be dragged. The Attached min/max sizes still allow height changes from the
@@ -1917,6 +1920,39 @@ namespace vellaTra
             }
         }
 
+        /// <summary>
+        /// Before the window has loaded the position is only kept, and BlfForm_Load applies it.
+        /// Afterwards it is applied at once, on the thread that owns the window.
+        /// </summary>
+        public void SetPosition( int PosX, int PosY )
+        {
+            if ( bIsLoaded )
+            {
+                SetLocation( this, new Point( PosX, PosY ) );
+            }
+            else
+            {
+                ptPosition = new Point( PosX, PosY );
+                bSetPositionRequiered = true;
+            }
+        }
+
+        /// <summary>
+        /// Same rule as SetPosition. While attached, the size limits keep the width as it is.
+        /// </summary>
+        public void SetSize( int iWidth, int iHeight )
+        {
+            if ( bIsLoaded )
+            {
+                SetControlSize( this, new Size( iWidth, iHeight ) );
+            }
+            else
+            {
+                ptSize = new Size( iWidth, iHeight );
+                bSetSizeRequiered = true;
+            }
+        }
+
         public UserControl getEmployee( string szName, string szNumber )
         {
             UserControl chosenUser = FindUserFromNameEdn( szName, szNumber );
@@ -2169,6 +2205,39 @@ namespace vellaTra
         private void _SetLocation(Control ctrl, Point pt)
         {
             ctrl.Location = pt;
+        }
+
+        private void SetControlSize(Control ctrl, Size size)
+        {
+            if (ctrl.InvokeRequired)
+            {
+                DelegateControlSize dlg = new DelegateControlSize(this._SetControlSize);
+                ctrl.Invoke(dlg, new Object[] { ctrl, size });
+            }
+            else
+            {
+                _SetControlSize( ctrl, size );
+            }
+        }
+        private void _SetControlSize(Control ctrl, Size size)
+        {
+            ctrl.Size = size;
+        }
+
+        /// <summary>
+        /// Repaints the control at once, on the thread that owns its handle.
+        /// </summary>
+        private void Refresh(Control ctrl)
+        {
+            if (ctrl.InvokeRequired)
+            {
+                DelegateRefresh dlg = new DelegateRefresh(ctrl.Refresh);
+                ctrl.Invoke(dlg);
+            }
+            else
+            {
+                ctrl.Refresh();
+            }
         }
 
         private void BlfForm_Load(object sender, System.EventArgs e)

@@ -1,5 +1,5 @@
 using System.Runtime.InteropServices;
-using lanralinCommon;
+using AocCommon;
 
 namespace vellaTra
 {

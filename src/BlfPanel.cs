@@ -2,8 +2,8 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.Windows.Forms;
-using LanralinCommon;
-using LanralinDial.Supervision;
+using AocCommon;
+using AocDial.Supervision;
 using System.Runtime.InteropServices;
 
 namespace vellaTra

@@ -6,7 +6,7 @@ using System.Drawing;
 namespace vellaTra
 {
 	[ComVisibleAttribute(false)]	
-	public class DialogSeparator : UserControl
+	public class DialogSeparator : System.Windows.Forms.UserControl
 	{
 		private Label lblTitle;
 		private Label labelLineDark;

@@ -4,7 +4,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Xml;
-using cLocalizeBlf;
+using static vellaTra.cLocalizeBlf;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 using AocCommon;
@@ -119,12 +119,12 @@ namespace vellaTra {
 			this.Name = "GroupFilterControl";
 			this.Size = new System.Drawing.Size(40, 468);
 			this.DragEnter+=new DragEventHandler(this.GroupFilterControl_DragEnter);
-			this.MouseUp += new System.Windows.Forms.MouseEventHandler(this.GroupFilterControl_MouseUp);
+			this.ListFilterMouseUp += new ListFilterMouseEventHandler(this.GroupFilterControl_MouseUp);
 			this.ListItemChanged+=new ListItemChangedEventHandler(this.GroupFilterControl_ListItemChanged);
 			this.DragDrop+=new DragEventHandler(this.GroupFilterControl_DragDrop);
 			this.DragOver+=new DragEventHandler(this.GroupFilterControl_DragOver);
-			this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.GroupFilterControl_MouseMove);
-			this.MouseDown+=new MouseEventHandler(this.GroupFilterControl_MouseDown);
+			this.ListFilterMouseMove += new ListFilterMouseEventHandler(this.GroupFilterControl_MouseMove);
+			this.ListFilterMouseDown+=new ListFilterMouseEventHandler(this.GroupFilterControl_MouseDown);
 		}
 		#endregion
 
@@ -602,6 +602,24 @@ namespace vellaTra {
 				}
 			}
 		}
+		/// <summary>
+		/// Arms a team drag: the drag box is the system drag size centred on the press point, in
+		/// list coordinates, as MouseMove expects. Only a team can be dragged, not "All".
+		/// </summary>
+		private void GroupFilterControl_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
+		{
+			if((e.Button & MouseButtons.Left)==MouseButtons.Left && this.EditableTeams &&
+				GetItemFromPoint(ListFilterPointToScreen(new Point(e.X, e.Y)))!=string.Empty)
+			{
+				Size dragSize=SystemInformation.DragSize;
+				m_dragBoxFromMouseDown=new Rectangle(new Point(e.X-(dragSize.Width/2), e.Y-(dragSize.Height/2)), dragSize);
+			}
+			else
+			{
+				m_dragBoxFromMouseDown=Rectangle.Empty;
+			}
+		}
+
 		private void GroupFilterControl_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
 			// A team drag starts only while the left button is held and the pointer has left the

@@ -1,7 +1,7 @@
 namespace vellaTra
 {
 	using System;
-    using cLocalizeBlf;
+    using static vellaTra.cLocalizeBlf;
 	using System.Drawing;
 	using System.ComponentModel;
 	using System.Windows.Forms;
@@ -61,6 +61,15 @@ namespace vellaTra
 			InitializeComponent();
             this.LocalizeForm();
             this.Text = General.CustomizeString(this.Text);
+		}
+
+		/// <summary>
+		/// The caption and the OK button are given as "number=text"; a missing resource falls back
+		/// to the text after "=". Text, topic and title set afterwards are shown as they are.
+		/// </summary>
+		private void LocalizeForm()
+		{
+			Localizer.LocalizeForm(this);
 		}
 
 		#region Windows Form Designer generated code

@@ -1,7 +1,7 @@
 namespace vellaTra
 {
 	using System;
-    using cLocalizeBlf;
+    using static vellaTra.cLocalizeBlf;
 	using System.Drawing;
 	using System.ComponentModel;
 	using System.Windows.Forms;
@@ -44,6 +44,15 @@ namespace vellaTra
 			this.LocalizeForm();
 
 			helpProvider1.HelpNamespace = BlfForm.GetHelpFile();
+		}
+
+		/// <summary>
+		/// The caption, the buttons and the separator title are given as "number=text"; a missing
+		/// resource falls back to the text after "=".
+		/// </summary>
+		private void LocalizeForm()
+		{
+			Localizer.LocalizeForm(this);
 		}
 
 		/// <summary>

@@ -7,9 +7,9 @@ namespace vellaTra {
 	using System.ComponentModel;
 	using System.Windows.Forms;
 	using System.Runtime.InteropServices;
-	using LanralinCommon;
-	using LanralinDial.Supervision;
-	using cLocalizeBlf;
+	using AocCommon;
+	using AocDial.Supervision;
+	using static vellaTra.cLocalizeBlf;
 	
 	/// <summary>
 	/// Site context menu for the site list. Which items are enabled depends on the selection, the
@@ -253,7 +253,7 @@ namespace vellaTra {
 		private void UpdateNetworkThreadProc() {
 			Message Msg;
 			int nReturn;
-			LanralinCS.CSNetwork	construct;
+			AocCS.CSNetwork	construct;
 
 			BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.TRCE, Category.CSCAPIFORM, this.ToString() + " Reading Network Properties");
 			nReturn = BlfForm.m_CentralServices.GetNetworkGlobalProperties(out construct);

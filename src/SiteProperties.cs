@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Threading;
 
-using cLocalizeBlf;
+using static vellaTra.cLocalizeBlf;
 using AocCommon;
 using AocCS;
 

@@ -8,8 +8,6 @@ namespace vellaTra {
 	using System.ComponentModel;
 	using System.Runtime.InteropServices;
 
-	public delegate void SiteInfoTextEventHandler(object sender, SiteInfoTextEventArgs e);
-
 	[ComVisible(false)]
 	public class SiteStatusComponent : System.Windows.Forms.UserControl {
 		private SiteInfoTextEventHandler h;

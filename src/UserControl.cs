@@ -9,7 +9,7 @@ using Microsoft.Win32;
 
 using AocDial;
 using AocDial.Supervision;
-using cLocalizeBlf;
+using static vellaTra.cLocalizeBlf;
 
 namespace vellaTra
 {
@@ -2321,6 +2321,12 @@ namespace vellaTra
                     DeflectTransfer();
         }
 
+        private void m_Name_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
+        {
+            // Same drag start as the lamp: the card is dragged onto a team or the trash.
+            m_Status_MouseDown(sender, e);
+        }
+
         private void m_Name_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
         {
             // Drag n drop
@@ -2671,6 +2677,23 @@ namespace vellaTra
             {
                 e.UseDefaultCursors = false;
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.No;
+            }
+        }
+
+        /// <summary>
+        /// Arms a drag with a box of the system drag size centred on the press point. MouseMove
+        /// starts DoDragDrop with the card once the pointer leaves the box; MouseUp disarms it.
+        /// </summary>
+        private void m_Status_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
+        {
+            if (e.Button == MouseButtons.Left)
+            {
+                System.Drawing.Size dragSize = SystemInformation.DragSize;
+                m_dragBoxFromMouseDown = new Rectangle(new Point(e.X - (dragSize.Width / 2), e.Y - (dragSize.Height / 2)), dragSize);
+            }
+            else
+            {
+                m_dragBoxFromMouseDown = Rectangle.Empty;
             }
         }
 

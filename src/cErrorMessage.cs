@@ -4,6 +4,12 @@ using System.Runtime.InteropServices;
 namespace vellaTra
 {
     /// <summary>
+    /// Central services return codes that get their own localized text.
+    /// </summary>
+    [ComVisibleAttribute(false)]
+    public enum ReturnsCode { BadPassword = 2, LoginIsBlocked = 3, ServerNotConnected = 4 };
+
+    /// <summary>
     /// Summary description for cErrorMessage.
     /// </summary>
     [ComVisibleAttribute(false)]

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using lanralinCommon;
+using AocCommon;
 
 namespace vellaTra
 {

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using AocDial;
-using cLocalizeBlf;
+using static vellaTra.cLocalizeBlf;
 #pragma warning disable 1591
 
 namespace vellaTra

@@ -34,6 +34,8 @@ namespace Stubs
         public string Name = "";
         public string IPAddress = "";
         public bool Local;
+        /// <summary>The location as the data file spells it (LOCAL, REMOTE, RemoteOffice...).</summary>
+        public string Location = "";
         public bool Reference;
         public string Status = "CONNECTED_READY";
         public string[] Languages = new string[0];
@@ -98,10 +100,15 @@ namespace Stubs
             }
         }
 
+        /// <summary>The model last loaded (or handed to a session): the stand-ins built without
+        /// one (detecsrvlib.FindSrvClass) use it.</summary>
+        public static PbxModel Current;
+
         public static PbxModel Load(string path)
         {
             PbxModel model = Parse(path);
             model.Path = path;
+            Current = model;
             return model;
         }
 
@@ -123,7 +130,8 @@ namespace Stubs
                 site.Guid = Attr(xs, "guid");
                 site.Name = Attr(xs, "name");
                 site.IPAddress = Attr(xs, "ip");
-                site.Local = Attr(xs, "location").ToUpperInvariant() == "LOCAL";
+                site.Location = Attr(xs, "location");
+                site.Local = site.Location.ToUpperInvariant() == "LOCAL";
                 site.Reference = Attr(xs, "reference") == "true";
                 if (Attr(xs, "status") != "")
                 {
