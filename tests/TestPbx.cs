@@ -46,6 +46,103 @@ namespace vellaTra.Tests
             return form;
         }
 
+        /// <summary>
+        /// As the example host does: on a host thread with its message loop, connects a new window
+        /// and, on Connected(true), shows it; returns once the window is visible.
+        /// </summary>
+        public static BlfForm Show(Stubs.PbxModel model, int profile)
+        {
+            BlfForm form = null;
+            bool bConnected = false;
+            ManualResetEvent created = new ManualResetEvent(false);
+            Thread thread = new Thread(delegate()
+            {
+                System.Windows.Forms.Control host = new System.Windows.Forms.Control();
+                host.CreateControl();
+                IntPtr handle = host.Handle;
+                form = NewForm(model, profile);
+                form.Connected += delegate(bool bSuccess)
+                {
+                    bConnected = bSuccess;
+                    host.BeginInvoke(new Action(delegate { form.DisplayBlf(true); }));
+                };
+                form.Disposed += delegate { host.BeginInvoke(new Action(System.Windows.Forms.Application.ExitThread)); };
+                form.Connect();
+                created.Set();
+                System.Windows.Forms.Application.Run();
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.IsBackground = true;
+            thread.Start();
+            created.WaitOne();
+            Assert.True(WaitFor(() => bConnected), "Connected(true) was not raised");
+            Assert.True(WaitFor(() => form.IsHandleCreated && OnUi(form, () => form.Visible)), "the window was not shown");
+            return form;
+        }
+
+        /// <summary>Runs f on the control's UI thread, as the window's own events do.</summary>
+        /// <remarks>The window recreates its handle while it loads, so this waits for one first.</remarks>
+        public static T OnUi<T>(System.Windows.Forms.Control control, Func<T> f)
+        {
+            for (int i = 0; ; i++)
+            {
+                WaitFor(() => control.IsHandleCreated || control.IsDisposed);
+                try
+                {
+                    return (T)control.Invoke(f);
+                }
+                catch (InvalidOperationException) when (i < 20 && !control.IsDisposed)
+                {
+                    Thread.Sleep(50);
+                }
+            }
+        }
+
+        public static void OnUi(System.Windows.Forms.Control control, Action f)
+        {
+            OnUi(control, () => { f(); return 0; });
+        }
+
+        /// <summary>Closes the window for good (the host allows it) and waits for its UI thread to end.</summary>
+        public static void Close(BlfForm form)
+        {
+            form.BlfClosing += delegate(ref bool bAllowed) { bAllowed = true; };
+            if (!form.IsDisposed)
+            {
+                OnUi(form, () => form.Close());
+            }
+            WaitFor(() => form.IsDisposed);
+        }
+
+        /// <summary>The cards that the window shows (on its UI thread).</summary>
+        public static System.Collections.Generic.List<UserControl> Cards(BlfForm form)
+        {
+            return OnUi(form, delegate
+            {
+                System.Collections.Generic.List<UserControl> cards = new System.Collections.Generic.List<UserControl>();
+                AddCards(form, cards);
+                return cards;
+            });
+        }
+
+        static void AddCards(System.Windows.Forms.Control parent, System.Collections.Generic.List<UserControl> cards)
+        {
+            foreach (System.Windows.Forms.Control c in parent.Controls)
+            {
+                if (c is UserControl)
+                {
+                    if (c.Visible)
+                    {
+                        cards.Add((UserControl)c);
+                    }
+                }
+                else
+                {
+                    AddCards(c, cards);
+                }
+            }
+        }
+
         /// <summary>Waits until the condition holds, up to a few seconds.</summary>
         public static bool WaitFor(Func<bool> condition)
         {
