@@ -1862,7 +1862,7 @@ namespace vellaTra
                     else
                     {
                         m_GLog.Add(Assembly.VELLATRA, Severity.INFO, Category.MAIN, this.ToString() + "   DisplayBlf() m_myForm.Visible=" + bVisible);
-                        m_myForm.Visible = true;
+                        this.SetVisible( m_myForm, true );
                     }
                 }
                 else
@@ -1874,7 +1874,7 @@ namespace vellaTra
                     else
                     {
                         m_GLog.Add(Assembly.VELLATRA, Severity.INFO, Category.MAIN, this.ToString() + "   DisplayBlf() m_myForm.Visible=" + bVisible);
-                        m_myForm.Visible = false;
+                        this.SetVisible( m_myForm, false );
                     }
                 }
             }
@@ -2281,6 +2281,12 @@ namespace vellaTra
 		/// </summary>
 		private void m_CurrentFilter_FilterChanged( object sender, System.EventArgs e )
 		{
+            // Filling the sorted lists before the window loads may raise this too (Mono reselects
+            // on every add); the start filter read from the registry must survive it.
+            if ( !bIsLoaded )
+            {
+                return;
+            }
             if ( this.CurrentBlfFilter != null )
             {
                 m_CurrentFilterVal = this.CurrentBlfFilter.SelectedItem;

@@ -17,6 +17,8 @@ namespace vellaTra.Tests
         static TestPbx()
         {
             Directory.CreateDirectory(Home);
+            // Mono keeps the current user's registry under HOME, the machine's under MONO_REGISTRY_PATH.
+            Environment.SetEnvironmentVariable("HOME", Home);
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Home, "registry"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, "config"));
             Environment.SetEnvironmentVariable("VELLATRA_LOG", Path.Combine(Home, "vellaTra.log"));
@@ -50,7 +52,7 @@ namespace vellaTra.Tests
         /// As the example host does: on a host thread with its message loop, connects a new window
         /// and, on Connected(true), shows it; returns once the window is visible.
         /// </summary>
-        public static BlfForm Show(Stubs.PbxModel model, int profile)
+        public static BlfForm Show(Stubs.PbxModel model, int profile, Action<BlfForm> beforeConnect = null)
         {
             BlfForm form = null;
             bool bConnected = false;
@@ -67,6 +69,10 @@ namespace vellaTra.Tests
                     host.BeginInvoke(new Action(delegate { form.DisplayBlf(true); }));
                 };
                 form.Disposed += delegate { host.BeginInvoke(new Action(System.Windows.Forms.Application.ExitThread)); };
+                if (beforeConnect != null)
+                {
+                    beforeConnect(form);
+                }
                 form.Connect();
                 created.Set();
                 System.Windows.Forms.Application.Run();
@@ -77,6 +83,10 @@ namespace vellaTra.Tests
             created.WaitOne();
             Assert.True(WaitFor(() => bConnected), "Connected(true) was not raised");
             Assert.True(WaitFor(() => form.IsHandleCreated && OnUi(form, () => form.Visible)), "the window was not shown");
+            // Visible turns true while the window still loads; the window's own flag says when the
+            // show is done (DisplayBlf does nothing before).
+            System.Reflection.FieldInfo shown = typeof(BlfForm).GetField("m_bBlfVisible", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            Assert.True(WaitFor(() => (bool)shown.GetValue(form)), "the window did not finish showing");
             return form;
         }
 
@@ -141,6 +151,16 @@ namespace vellaTra.Tests
                     AddCards(c, cards);
                 }
             }
+        }
+
+        /// <summary>
+        /// Forgets what the windows kept (the registry settings and Blf.config), so that the next
+        /// start is a first one; for tests that leave a start tab, filter or teams behind.
+        /// </summary>
+        public static void ForgetSettings()
+        {
+            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\Lormevan\4902\AOCPhone\Settings", false);
+            File.Delete(General.GetConfigFileName());
         }
 
         /// <summary>Waits until the condition holds, up to a few seconds.</summary>
