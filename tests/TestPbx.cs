@@ -153,6 +153,12 @@ namespace vellaTra.Tests
             }
         }
 
+        /// <summary>Writes Blf.config where the window reads it, with the given nodes under its root.</summary>
+        public static void WriteConfig(string nodes)
+        {
+            File.WriteAllText(General.GetConfigFileName(), "<?xml version=\"1.0\" encoding=\"utf-8\"?><Configuration>" + nodes + "</Configuration>");
+        }
+
         /// <summary>
         /// Forgets what the windows kept (the registry settings and Blf.config), so that the next
         /// start is a first one; for tests that leave a start tab, filter or teams behind.
