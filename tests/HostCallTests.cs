@@ -173,7 +173,39 @@ namespace vellaTra.Tests
             }
         }
 
-        /// <summary>The activation comes as the window system's WM_ACTIVATE message (no window manager runs here).</summary>
+        [System.Runtime.InteropServices.DllImport("libX11.so.6")]
+        static extern IntPtr XOpenDisplay(IntPtr name);
+        [System.Runtime.InteropServices.DllImport("libX11.so.6")]
+        static extern int XQueryTree(IntPtr display, IntPtr window, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
+        [System.Runtime.InteropServices.DllImport("libX11.so.6")]
+        static extern int XCloseDisplay(IntPtr display);
+
+        /// <summary>The place of the window's top-level window among the screen's, bottom first, as the X server stacks them.</summary>
+        static int StackPlace(IntPtr handle)
+        {
+            IntPtr display = XOpenDisplay(IntPtr.Zero);
+            IntPtr root, parent, children, top = handle;
+            int count, place = -1;
+            for (XQueryTree(display, top, out root, out parent, out children, out count); parent != root; XQueryTree(display, top, out root, out parent, out children, out count))
+            {
+                top = parent;
+            }
+            XQueryTree(display, root, out root, out parent, out children, out count);
+            for (int i = 0; i < count; i++)
+            {
+                if (System.Runtime.InteropServices.Marshal.ReadIntPtr(children, i * IntPtr.Size) == top)
+                {
+                    place = i;
+                }
+            }
+            XCloseDisplay(display);
+            return place;
+        }
+
+        /// <summary>
+        /// BringToFront is seen in the X server's stacking order; the activation comes as the window
+        /// system's WM_ACTIVATE message (no window manager runs here).
+        /// </summary>
         [Fact]
         public void CloseKeepsTheWindowOnTheHostsVetoBringToFrontAndFormActivated()
         {
@@ -189,7 +221,11 @@ namespace vellaTra.Tests
                 Assert.False(form.IsDisposed);
 
                 blf.DisplayBlf(true);
+                Form other = TestPbx.OnUi(form, delegate { Form f = new Form(); f.Show(); return f; });
+                Assert.True(TestPbx.WaitFor(() => StackPlace(form.Handle) < StackPlace(other.Handle)));
                 blf.BringToFront();
+                Assert.True(TestPbx.WaitFor(() => StackPlace(form.Handle) > StackPlace(other.Handle)));
+                TestPbx.OnUi(other, () => other.Close());
                 TestPbx.OnUi(form, delegate
                 {
                     object[] args = { System.Windows.Forms.Message.Create(form.Handle, 0x0006 /*WM_ACTIVATE*/, (IntPtr)1 /*WA_ACTIVE*/, IntPtr.Zero) };
