@@ -87,6 +87,10 @@ namespace vellaTra.Tests
             // show is done (DisplayBlf does nothing before).
             System.Reflection.FieldInfo shown = typeof(BlfForm).GetField("m_bBlfVisible", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
             Assert.True(WaitFor(() => (bool)shown.GetValue(form)), "the window did not finish showing");
+            // Then it applies its filter once more, from a timer 500 ms later; tests start after that.
+            System.Windows.Forms.Timer startup = (System.Windows.Forms.Timer)typeof(BlfForm).GetField("StartUptimer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
+            WaitFor(() => startup.Enabled);
+            WaitFor(() => !startup.Enabled);
             return form;
         }
 
