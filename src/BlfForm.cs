@@ -882,6 +882,12 @@ namespace vellaTra
         /// </summary>
         private void PbxList_Deleted( object sender, Supervision.SiteEventArgs e )
 		{
+            // Like PbxList_Added: the cards are removed on the UI thread.
+            if ( this.InvokeRequired)
+            {
+                this.Invoke( new Supervision.SiteCollection.DeletedEventHandler(PbxList_Deleted), new Object[] { sender, e });
+                return;
+            }
             m_GLog.Add(Assembly.VELLATRA, Severity.INFO, Category.MAIN, this.ToString() + " Event Removed pbx " + e.GUID);
             Supervision.Site csite = m_Supervision.PbxList.GetSiteFromGuid( e.GUID );
 			ArrayList tmpArray = new ArrayList();

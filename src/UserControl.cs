@@ -2377,7 +2377,7 @@ namespace vellaTra
             if (m_userData.Device != null)
             {
                 SetPhoneState(m_userData.PhoneState, m_userData.ForwardState, m_userData.NomadicActivated);
-                SetDestinationState(m_userData.PhoneState, m_userData.ForwardState);
+                SetDestinationState(m_userData.DestinationState, m_userData.ForwardState);
                 SetCallDirection(m_userData.CallDirection);
                 SetCallOrigin(m_userData.CallOrigin);
                 menuSettings.Enabled = m_userData.SettingsCapability;

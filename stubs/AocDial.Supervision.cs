@@ -214,15 +214,22 @@ namespace AocDial.Supervision
         /// <summary>State, forward, forward destination or nomadic destination changed.</summary>
         public event ChangeEventEventHandler ChangeEvent;
 
+        // The names as this device object was given them: a rename in the data file reaches the
+        // model (and so the directory of the central services) at once, and this object when the
+        // caller, told by DeviceCollection.Modified, rereads the names there and sets them here.
+        string m_Firstname, m_Name;
+
         internal Device(PbxDevice model, Site site)
         {
             Model = model;
             m_Site = site;
+            m_Firstname = model.Firstname ?? "";
+            m_Name = model.Name ?? "";
         }
 
         public string Number { get { return Model.Number ?? ""; } set { Model.Number = value ?? ""; } }
-        public string Firstname { get { return Model.Firstname ?? ""; } set { Model.Firstname = value ?? ""; } }
-        public string Name { get { return Model.Name ?? ""; } set { Model.Name = value ?? ""; } }
+        public string Firstname { get { return m_Firstname; } set { m_Firstname = Model.Firstname = value ?? ""; } }
+        public string Name { get { return m_Name; } set { m_Name = Model.Name = value ?? ""; } }
         public Site Site { get { return m_Site; } }
         public DeviceStates State { get { return StateText.ParseState(Model.State); } }
         public DeviceForwardStates ForwardState { get { return StateText.ParseForward(Model.Forward); } }

@@ -80,6 +80,18 @@ namespace vellaTra.Tests
             return form;
         }
 
+        /// <summary>
+        /// Show, then waits until the window has finished loading (its cards then belong to its UI
+        /// thread), before a test changes the data file.
+        /// </summary>
+        public static BlfForm ShowLoaded(Stubs.PbxModel model, int profile)
+        {
+            BlfForm form = Show(model, profile);
+            Assert.True(WaitFor(() => Field<bool>(form, "bIsLoaded")), "the window did not load");
+            OnUi(form, () => form.IsHandleCreated);
+            return form;
+        }
+
         /// <summary>Runs f on the control's UI thread, as the window's own events do.</summary>
         /// <remarks>The window recreates its handle while it loads, so this waits for one first.</remarks>
         public static T OnUi<T>(System.Windows.Forms.Control control, Func<T> f)
@@ -139,6 +151,51 @@ namespace vellaTra.Tests
                 else
                 {
                     AddCards(c, cards);
+                }
+            }
+        }
+
+        /// <summary>Edits the data file of the model (the live supervision follows it).</summary>
+        public static void EditFile(Stubs.PbxModel model, Action<System.Xml.XmlDocument> edit)
+        {
+            System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+            doc.Load(model.Path);
+            edit(doc);
+            doc.Save(model.Path);
+        }
+
+        /// <summary>Sets (or, with null, removes) an attribute of a device in the data file.</summary>
+        public static void SetDevice(Stubs.PbxModel model, string number, string attribute, string value)
+        {
+            EditFile(model, doc =>
+            {
+                System.Xml.XmlElement device = (System.Xml.XmlElement)doc.SelectSingleNode("//device[@number='" + number + "']");
+                if (value == null)
+                {
+                    device.RemoveAttribute(attribute);
+                }
+                else
+                {
+                    device.SetAttribute(attribute, value);
+                }
+            });
+        }
+
+        /// <summary>The shown card of that number, or null.</summary>
+        public static UserControl Card(BlfForm form, string edn)
+        {
+            return Cards(form).Find(c => c.Edn == edn);
+        }
+
+        /// <summary>A private field of a control (its parts: menu items, pictures, tooltip).</summary>
+        public static T Field<T>(object o, string name)
+        {
+            for (Type t = o.GetType(); ; t = t.BaseType)
+            {
+                System.Reflection.FieldInfo field = t.GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly);
+                if (field != null)
+                {
+                    return (T)field.GetValue(o);
                 }
             }
         }
