@@ -985,6 +985,9 @@ namespace vellaTra
             // The splitter's visibility stands for the whole strip, so both are shown together.
             if (!splitter1.Visible)
             {
+                // The card is shown before the strip gets its window: under Mono a card still
+                // hidden then stays in its parking window and never appears in the strip.
+                e.Control.Visible = true;
                 splitter1.Visible = true;
                 preferredPanel.Visible = true;
             }

@@ -2550,6 +2550,8 @@ namespace vellaTra
                         {
                             BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " transfering call to VMB");
                             this.LocalExt.CallItems[szCurrentCall].BlindTransfer(ref strVMB, ref bAsk);
+                            if (mTransferEvent != null)
+                                mTransferEvent(this, this.LocalExt.Address, strVMB);
                         }
                     }
                     else
