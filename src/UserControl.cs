@@ -2377,7 +2377,7 @@ namespace vellaTra
             if (m_userData.Device != null)
             {
                 SetPhoneState(m_userData.PhoneState, m_userData.ForwardState, m_userData.NomadicActivated);
-                SetDestinationState(m_userData.PhoneState, m_userData.ForwardState);
+                SetDestinationState(m_userData.DestinationState, m_userData.ForwardState);
                 SetCallDirection(m_userData.CallDirection);
                 SetCallOrigin(m_userData.CallOrigin);
                 menuSettings.Enabled = m_userData.SettingsCapability;
@@ -2550,6 +2550,8 @@ namespace vellaTra
                         {
                             BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " transfering call to VMB");
                             this.LocalExt.CallItems[szCurrentCall].BlindTransfer(ref strVMB, ref bAsk);
+                            if (mTransferEvent != null)
+                                mTransferEvent(this, this.LocalExt.Address, strVMB);
                         }
                     }
                     else
