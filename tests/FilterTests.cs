@@ -195,14 +195,14 @@ namespace vellaTra.Tests
                 Select(form, sites, "Lyon");
                 ClickMenu(form, sites, 0);
                 Form props = WaitForForm("SiteProperties");
-                Assert.True(TestPbx.WaitFor(() => TestPbx.OnUi(props, () => Find(props, "panel1").Enabled)), "properties not read");
-                Assert.Equal("127.0.0.2", TestPbx.OnUi(props, () => Find(props, "m_textIPAddress").Text));
-                TestPbx.OnUi(props, delegate
+                Assert.True(TestPbx.WaitFor(() => TestPbx.OnUi(form, () => Find(props, "panel1").Enabled)), "properties not read");
+                Assert.Equal("127.0.0.2", TestPbx.OnUi(form, () => Find(props, "m_textIPAddress").Text));
+                TestPbx.OnUi(form, delegate
                 {
                     Find(props, "m_textSiteName").Text = "Lyon Sud";
                     ((Button)Find(props, "btnOk")).PerformClick();
                 });
-                AnswerPassword(() => props.IsDisposed);
+                AnswerPassword(form, () => props.IsDisposed);
                 Assert.True(TestPbx.WaitFor(() => props.IsDisposed), "properties not closed");
                 Assert.Equal("Lyon Sud", model.FindSite("{6F1C2A10-0000-4000-8000-000000000002}").Name);
                 Assert.True(TestPbx.WaitFor(() => TestPbx.OnUi(form, () => List(sites).Items.Contains("Lyon Sud") && !List(sites).Items.Contains("Lyon"))));
@@ -224,19 +224,19 @@ namespace vellaTra.Tests
                 FilterControl sites = Filter(form, "m_SitesFilter");
                 ClickMenu(form, sites, 2);
                 Form add = WaitForForm("AddSiteForm");
-                ListBox found = TestPbx.OnUi(add, delegate
+                ListBox found = TestPbx.OnUi(form, delegate
                 {
                     ((Button)Find(add, "btnVoIpDetect")).PerformClick();
                     return (ListBox)Find(add, "ListPBX");
                 });
-                Assert.Equal(new[] { "127.0.0.1", "127.0.0.3" }, TestPbx.OnUi(add, () => ToList(found.Items)));
-                TestPbx.OnUi(add, delegate
+                Assert.Equal(new[] { "127.0.0.1", "127.0.0.3" }, TestPbx.OnUi(form, () => ToList(found.Items)));
+                TestPbx.OnUi(form, delegate
                 {
                     found.SelectedIndex = 1;
                     Assert.Equal("127.0.0.3;", Find(add, "txtIPLANAdd").Text);
                     ((Button)Find(add, "btnOk")).PerformClick();
                 });
-                AnswerPassword(() => model.Sites.Count == 3);
+                AnswerPassword(form, () => model.Sites.Count == 3);
                 Assert.True(TestPbx.WaitFor(() => model.Sites.Count == 3), "the site was not added");
                 string guid = model.Sites[2].Guid;
                 Assert.Equal("127.0.0.3", model.Sites[2].IPAddress);
@@ -244,8 +244,9 @@ namespace vellaTra.Tests
                 // The selection's trailing ';' leaves an empty entry, which the server refuses:
                 // its error is shown and the form stays open.
                 Assert.Equal("Invalid parameter", CloseMessage());
+                Assert.True(TestPbx.WaitFor(() => TestPbx.OnUi(form, () => Find(add, "btnOk").Enabled)), "the add thread did not end");
                 Assert.False(add.IsDisposed);
-                TestPbx.OnUi(add, () => add.Close());
+                TestPbx.OnUi(form, () => add.Close());
             }
             finally
             {
@@ -263,10 +264,12 @@ namespace vellaTra.Tests
                 FilterControl sites = Filter(form, "m_SitesFilter");
                 Select(form, sites, "Paris");
                 ClickMenu(form, sites, 3);
-                AnswerPassword(() => model.Sites.Count == 1);
+                AnswerPassword(form, () => model.Sites.Count == 1);
                 Assert.True(TestPbx.WaitFor(() => TestPbx.Cards(form).Count == 3), "the site's cards are still shown");
                 Assert.Equal(new[] { "Lyon" }, TestPbx.OnUi(form, () => ToList(sites.GetList())));
                 Assert.Null(model.FindSite("{6F1C2A10-0000-4000-8000-000000000001}"));
+                // The removal thread lays the panel out last: let it end before the window closes.
+                System.Threading.Thread.Sleep(500);
             }
             finally
             {
@@ -283,7 +286,7 @@ namespace vellaTra.Tests
             {
                 FilterControl sites = Filter(form, "m_SitesFilter");
                 ClickMenu(form, sites, 4);
-                AnswerPassword(() => OpenForm("Message") != null);
+                AnswerPassword(form, () => OpenForm("Message") != null);
                 Assert.Equal(cLocalizeBlf.Localizer.GetString("2372=Operation completed successfully."), CloseMessage());
             }
             finally
@@ -298,9 +301,12 @@ namespace vellaTra.Tests
         static BlfForm Show(Stubs.PbxModel model)
         {
             BlfForm form = TestPbx.Show(model, 3);
-            // Its handle is made again on the show thread while it loads: wait for that first.
+            // Its handle is made again while it loads; until then Invoke may run a call on the
+            // calling thread. Wait until a call really runs on the window's thread.
             FieldInfo loaded = typeof(BlfForm).GetField("bIsLoaded", BindingFlags.Instance | BindingFlags.NonPublic);
-            Assert.True(TestPbx.WaitFor(() => (bool)loaded.GetValue(form)), "the window did not load");
+            int caller = System.Threading.Thread.CurrentThread.ManagedThreadId;
+            Assert.True(TestPbx.WaitFor(() => (bool)loaded.GetValue(form)
+                && TestPbx.OnUi(form, () => System.Threading.Thread.CurrentThread.ManagedThreadId) != caller), "the window did not load");
             Assert.True(TestPbx.WaitFor(() => TestPbx.Cards(form).Count == 9), "the cards were not shown");
             return form;
         }
@@ -457,9 +463,9 @@ namespace vellaTra.Tests
             return text;
         }
 
-        /// <summary>Types the sample's operator password if the password dialog asks for it (it
-        /// does not once a password was accepted in this process).</summary>
-        static void AnswerPassword(Func<bool> done)
+        /// <summary>Types the sample's operator password if the password dialog (made on the
+        /// window's thread) asks for it: it does not once a password was accepted in this process.</summary>
+        static void AnswerPassword(BlfForm form, Func<bool> done)
         {
             Form dialog = null;
             TestPbx.WaitFor(delegate
@@ -479,7 +485,7 @@ namespace vellaTra.Tests
             });
             if (dialog != null)
             {
-                TestPbx.OnUi(dialog, delegate
+                TestPbx.OnUi(form, delegate
                 {
                     Find(dialog, "textOperatorPassword").Text = "1234";
                     ((Button)Find(dialog, "btnOk")).PerformClick();
