@@ -569,6 +569,19 @@ namespace AocCS
                 site.Local = false;
                 site.Reference = false;
                 site.Status = "CONNECTED_READY";
+                // The PBX found at that address, as the data file describes it: its name,
+                // languages, node data and devices join the network with it.
+                PbxSite described = Model.ServerSites.Find(s => string.Equals(s.IPAddress, host, StringComparison.OrdinalIgnoreCase));
+                if (described != null)
+                {
+                    site.Name = described.Name;
+                    site.Languages = (string[])described.Languages.Clone();
+                    site.Node = new Dictionary<string, string>(described.Node);
+                    foreach (PbxDevice d in described.Devices)
+                    {
+                        site.Devices.Add(d.CopyTo(site));
+                    }
+                }
                 site.Node[CSNode.HttpsPort] = (https ? port : -1).ToString(CultureInfo.InvariantCulture);
                 site.Node[CSNode.HttpPort] = (https ? 0 : port).ToString(CultureInfo.InvariantCulture);
                 Model.Sites.Add(site);

@@ -25,6 +25,16 @@ namespace Stubs
         public Dictionary<string, string> Profile = new Dictionary<string, string>();
         public Dictionary<string, string> UserState = new Dictionary<string, string>();
         public PbxSite Site;
+
+        /// <summary>A copy of this device on another site.</summary>
+        public PbxDevice CopyTo(PbxSite site)
+        {
+            PbxDevice copy = (PbxDevice)MemberwiseClone();
+            copy.Profile = new Dictionary<string, string>(Profile);
+            copy.UserState = new Dictionary<string, string>(UserState);
+            copy.Site = site;
+            return copy;
+        }
     }
 
     /// <summary>One site (PBX, network node) of the network.</summary>
@@ -70,6 +80,9 @@ namespace Stubs
         public List<PbxPhoneBookEntry> PhoneBook = new List<PbxPhoneBookEntry>();
         public List<PbxSpeedDial> SpeedDial = new List<PbxSpeedDial>();
         public List<string> Servers = new List<string>();
+        /// <summary>The PBXs that detectable servers describe (a site element inside a server):
+        /// not in the network until AddNode adds the one at that address.</summary>
+        public List<PbxSite> ServerSites = new List<PbxSite>();
         /// <summary>Guards the model: the stand-ins' events and watcher may run on other threads.</summary>
         public readonly object Lock = new object();
 
@@ -124,7 +137,7 @@ namespace Stubs
             {
                 model.Clock = DateTime.Parse(Attr(root, "clock"), CultureInfo.InvariantCulture);
             }
-            foreach (XmlElement xs in root.SelectNodes("site"))
+            foreach (XmlElement xs in root.SelectNodes("site | servers/server/site"))
             {
                 PbxSite site = new PbxSite();
                 site.Guid = Attr(xs, "guid");
@@ -172,7 +185,15 @@ namespace Stubs
                     ReadBag(xd, "state", dev.UserState);
                     site.Devices.Add(dev);
                 }
-                model.Sites.Add(site);
+                if (xs.ParentNode.Name == "server")
+                {
+                    site.IPAddress = ((XmlElement)xs.ParentNode).GetAttribute("address");
+                    model.ServerSites.Add(site);
+                }
+                else
+                {
+                    model.Sites.Add(site);
+                }
             }
             foreach (XmlElement xe in root.SelectNodes("phonebook/entry"))
             {

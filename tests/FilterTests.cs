@@ -215,7 +215,7 @@ namespace vellaTra.Tests
         }
 
         [Fact]
-        public void AddSiteDetectsTheServersAndAddsTheChosenOne()
+        public void AddSiteDetectsTheServersAndAddsTheChosenOneWithItsUsers()
         {
             Stubs.PbxModel model = TestPbx.Load();
             BlfForm form = Show(model);
@@ -241,6 +241,9 @@ namespace vellaTra.Tests
                 string guid = model.Sites[2].Guid;
                 Assert.Equal("127.0.0.3", model.Sites[2].IPAddress);
                 Assert.True(TestPbx.WaitFor(() => form.Session.Supervision.PbxList.GetSiteFromGuid(guid) != null), "the site is not supervised");
+                // The PBX found there joins with its users: their cards and its name in the list.
+                Assert.True(TestPbx.WaitFor(() => TestPbx.Cards(form).Count == 11), "the new site's cards are not shown");
+                Assert.Contains("Marseille", TestPbx.OnUi(form, () => ToList(sites.GetList())));
                 // The selection's trailing ';' leaves an empty entry, which the server refuses:
                 // its error is shown and the form stays open.
                 Assert.Equal("Invalid parameter", CloseMessage());
