@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Collections;
+using System.Xml;
 
 using AocCommon;
 using AocCS;
@@ -211,14 +212,41 @@ namespace vellaTra
 		}
 
 		
+		/// <summary>
+		/// A file that can't be read as a speed-dial list returns -38 and leaves the PBX's list as
+		/// it is; otherwise central services' code for the new list is returned.
+		/// </summary>
 		public int CollectiveSpeedDialImport (string szFilename,string szFormat)
 		{
-			return (-38);
+			CSExternalSubscriber[] extSubscribers=XmlReadCollectiveSpeedDialFile(szFilename);
+			if (null==extSubscribers)
+				return (-38);
+			return BlfForm.m_CentralServices.SetCollectiveSpeedDial(extSubscribers);
 		}
 
+		/// <summary>
+		/// The list comes from the phone-book synchronizer, as in FormSyncProgress's export. A file
+		/// that can't be written returns -38.
+		/// </summary>
 		public int CollectiveSpeedDialExport (string szFilename,string szFormat)
 		{
-			return (-38);
+			int retValue;
+			try
+			{
+				CSPhoneBookSynchronizer pbkSynchronizer;
+				CSExternalSubscriber[] extSubscribers=null;
+				retValue=BlfForm.m_CentralServices.GetPhoneBookSynchronizer(out pbkSynchronizer);
+				if (0==retValue)
+					retValue=pbkSynchronizer.GetCollectiveSpeedDial(out extSubscribers);
+				if (0==retValue)
+					XmlWriteCollectiveSpeedDialFile(szFilename, extSubscribers);
+			}
+			catch (Exception exc)
+			{
+				retValue=-38;
+				BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Technical, this.ToString() + " Error while exporting collective speed dial to " + szFilename + " " + exc.Message);
+			}
+			return retValue;
 		}
 
 
@@ -258,11 +286,30 @@ namespace vellaTra
 			return retValue;
 		}
 
+		/// <summary>
+		/// Written as FormSyncProgress writes its ExternalSubscribers section: OxoPhoneBook,
+		/// FullPhoneBook, ExternalSubscribers, one Entry per subscriber. A file that can't be
+		/// written throws.
+		/// </summary>
 		private void XmlWriteCollectiveSpeedDialFile (string szFilename, CSExternalSubscriber[] extSubscribers)
 		{
 			string ExtDirfile = szFilename;
 			cBlfXmlDocument xmlExtDir = new cBlfXmlDocument();
-			xmlExtDir.Load(ExtDirfile);
+			XmlNode pNodeTotalPhoneBook = xmlExtDir.CreateElement(FormSyncProgress.XML_FULL_PHONE_BOOK);
+			XmlNode pExternalSubscribersNode = pNodeTotalPhoneBook.AppendChild(xmlExtDir.CreateElement(FormSyncProgress.XML_EXTERNAL_SUBSCRIBERS));
+			foreach (CSExternalSubscriber extSubscriber in extSubscribers)
+			{
+				XmlNode pEntryNode = pExternalSubscribersNode.AppendChild(xmlExtDir.CreateElement(FormSyncProgress.XML_ENTRY));
+				pEntryNode.AppendChild(xmlExtDir.CreateElement(FormSyncProgress.XML_NAME)).InnerText=extSubscriber.name;
+				pEntryNode.AppendChild(xmlExtDir.CreateElement(FormSyncProgress.XML_FIRST_NAME)).InnerText=extSubscriber.firstName;
+				pEntryNode.AppendChild(xmlExtDir.CreateElement(FormSyncProgress.XML_SPEED_DIAL_NUMBER)).InnerText=extSubscriber.speedDialingNumber;
+				pEntryNode.AppendChild(xmlExtDir.CreateElement(FormSyncProgress.XML_EXTERNAL_CALL_NUMBER)).InnerText=extSubscriber.externalCallNumber;
+				pEntryNode.AppendChild(xmlExtDir.CreateElement(FormSyncProgress.XML_SHORT_NUMBER)).InnerText=""+extSubscriber.shortNumber;
+			}
+			xmlExtDir.UpdateNode(pNodeTotalPhoneBook, FormSyncProgress.XML_OXO_PHONE_BOOK);
+			// Saved through a writer, so that a failed write reaches the caller.
+			using (System.IO.StreamWriter Writer = new System.IO.StreamWriter(ExtDirfile))
+				xmlExtDir.Save(Writer);
 		}
 
 
@@ -270,23 +317,22 @@ namespace vellaTra
 		{
 			try
 			{
-				CSExternalSubscriber[] newwCSExternalSubscribers = new CSExternalSubscriber [2];
-				CSExternalSubscriber newExternalSubscriber = new CSExternalSubscriber();
-
-				newExternalSubscriber.speedDialingNumber ="8000";
-				newExternalSubscriber.name ="Doe";
-				newExternalSubscriber.firstName="John";
-				newExternalSubscriber.externalCallNumber="00390600000001";
-				
-				newwCSExternalSubscribers[0] = newExternalSubscriber;
-				
-				newExternalSubscriber = new CSExternalSubscriber();
-				newExternalSubscriber.speedDialingNumber ="8001";
-				newExternalSubscriber.name ="Roe";
-				newExternalSubscriber.firstName="Jane";
-				newExternalSubscriber.externalCallNumber="00390600000002";
-
-				newwCSExternalSubscribers[1] = newExternalSubscriber;
+				// A missing file leaves the document empty; it, a file without ExternalSubscribers
+				// and an Entry that lacks a field or a numeric short number all throw here.
+				cBlfXmlDocument xmlExtDir = new cBlfXmlDocument();
+				xmlExtDir.Load(szFilename);
+				XmlNodeList entryNodes = xmlExtDir.SelectSingleNode("//" + FormSyncProgress.XML_EXTERNAL_SUBSCRIBERS).SelectNodes(FormSyncProgress.XML_ENTRY);
+				CSExternalSubscriber[] newwCSExternalSubscribers = new CSExternalSubscriber [entryNodes.Count];
+				for (int i=0; i<entryNodes.Count; i++)
+				{
+					CSExternalSubscriber newExternalSubscriber = new CSExternalSubscriber();
+					newExternalSubscriber.speedDialingNumber =entryNodes[i][FormSyncProgress.XML_SPEED_DIAL_NUMBER].InnerText;
+					newExternalSubscriber.name =entryNodes[i][FormSyncProgress.XML_NAME].InnerText;
+					newExternalSubscriber.firstName=entryNodes[i][FormSyncProgress.XML_FIRST_NAME].InnerText;
+					newExternalSubscriber.externalCallNumber=entryNodes[i][FormSyncProgress.XML_EXTERNAL_CALL_NUMBER].InnerText;
+					newExternalSubscriber.shortNumber=int.Parse(entryNodes[i][FormSyncProgress.XML_SHORT_NUMBER].InnerText);
+					newwCSExternalSubscribers[i] = newExternalSubscriber;
+				}
 				return newwCSExternalSubscribers;
 			}
 			catch (Exception exc)

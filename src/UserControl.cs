@@ -2003,6 +2003,9 @@ namespace vellaTra
                 m_PropDlg.MobilePhoneLabel = strLabelMobile;
                 m_PropDlg.OtherPhoneLabel = strLabelOther;
 
+                // get info not displayed in regular BLF form
+                this.GetPartialUserProfile();
+
                 m_PropDlg.FirstName = FirstName;
                 m_PropDlg.LastName = LastName;
                 m_PropDlg.Email = Mail;
@@ -2026,9 +2029,6 @@ namespace vellaTra
                 m_PropDlg.PcxSite = PcxSite;
                 m_PropDlg.AvailaibleLanguagesShort = Device.Site.AvailableLanguages;
                 m_PropDlg.LocalExt = this.LocalExt;
-
-                // get info not displayed in regular BLF form
-                this.GetPartialUserProfile();
 
                 m_PropDlg.Show();
             }

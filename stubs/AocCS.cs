@@ -254,7 +254,7 @@ namespace AocCS
             {
                 return CSReturnCode.InvalidParameter;
             }
-            PbxDevice renamed = null;
+            PbxDevice modified = null;
             lock (Model.Lock)
             {
                 PbxDevice d = FindDevice(profile.Edn, profile.SiteGuid);
@@ -266,7 +266,6 @@ namespace AocCS
                 {
                     return CSReturnCode.NotLoggedIn;
                 }
-                string oldFirst = d.Firstname, oldName = d.Name;
                 foreach (KeyValuePair<string, string> kv in profile.Values)
                 {
                     switch (kv.Key)
@@ -281,15 +280,16 @@ namespace AocCS
                         default: d.Profile[kv.Key] = kv.Value; break;
                     }
                 }
-                if (d.Firstname != oldFirst || d.Name != oldName)
+                // A changed name, e-mail or number is reported by the PBX as a modified device.
+                if (profile.Written.Count > 0)
                 {
-                    renamed = d;
+                    modified = d;
                 }
                 profile.Written.Clear();
             }
-            if (renamed != null)
+            if (modified != null)
             {
-                Model.OnDeviceRenamed(renamed);
+                Model.OnDeviceRenamed(modified);
             }
             return CSReturnCode.Success;
         }
