@@ -8,12 +8,18 @@ namespace vellaTra.Tests
     /// <summary>The host's administration calls (ICSAdmin), made on the window's thread as the host makes them.</summary>
     public class AdminTests
     {
+        /// <summary>Each test is a first start: nothing kept from another test.</summary>
+        public AdminTests()
+        {
+            TestPbx.ForgetSettings();
+        }
+
         [Fact]
         public void SetOXOTimeAsksThePasswordThenSetsThePbxClockAndLogsOut()
         {
             Stubs.PbxModel model = TestPbx.Load();
             DateTime sampleClock = model.Clock;
-            BlfForm form = Dialogs.Show(model, 3);
+            BlfForm form = TestPbx.Show(model, 3);
             try
             {
                 Dialogs.ForgetOperatorPassword();
@@ -64,7 +70,7 @@ namespace vellaTra.Tests
         public void PhonebookSyncWindowListsSynchronisesExportsAndQuits()
         {
             Stubs.PbxModel model = TestPbx.Load();
-            BlfForm form = Dialogs.Show(model, 3);
+            BlfForm form = TestPbx.Show(model, 3);
             string file = Path.Combine(Directory.CreateDirectory(Path.Combine(TestPbx.Home, Guid.NewGuid().ToString("N"))).FullName, "export.xml");
             try
             {

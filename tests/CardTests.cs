@@ -11,6 +11,12 @@ namespace vellaTra.Tests
     /// <summary>The actions of a card: its context menu, its icons, clicks on it.</summary>
     public class CardTests
     {
+        /// <summary>Each test is a first start: nothing kept from another test.</summary>
+        public CardTests()
+        {
+            TestPbx.ForgetSettings();
+        }
+
         /// <summary>A mouse event on a part of the card, as the window system raises it.</summary>
         static void Mouse(Control c, string onEvent, int x, int y)
         {
@@ -50,7 +56,7 @@ namespace vellaTra.Tests
         [Fact]
         public void CallRingsTheCalledUserAndPutsTheOwnCardInACall()
         {
-            BlfForm form = TestPbx.ShowLoaded(TestPbx.Load(), 3);
+            BlfForm form = TestPbx.Show(TestPbx.Load(), 3);
             try
             {
                 Click(TestPbx.Card(form, "200"), "menuCall");
@@ -68,7 +74,7 @@ namespace vellaTra.Tests
         [Fact]
         public void PickupTakesTheCallRingingAtALocalUser()
         {
-            BlfForm form = TestPbx.ShowLoaded(TestPbx.Load(), 3);
+            BlfForm form = TestPbx.Show(TestPbx.Load(), 3);
             try
             {
                 UserControl ringing = TestPbx.Card(form, "101");
@@ -86,7 +92,7 @@ namespace vellaTra.Tests
         [Fact]
         public void TransferToVoiceMailFromTheMenuOrTheIconTellsTheHost()
         {
-            BlfForm form = TestPbx.ShowLoaded(TestPbx.Load(), 3);
+            BlfForm form = TestPbx.Show(TestPbx.Load(), 3);
             string transferred = null;
             form.CallTransferred += delegate(string caller, string called) { transferred = caller + ">" + called; };
             try
@@ -112,7 +118,7 @@ namespace vellaTra.Tests
         public void ClickOnTheNameOrAPhoneAsksTheHostForAConsultCall()
         {
             Stubs.PbxModel model = TestPbx.Load();
-            BlfForm form = TestPbx.ShowLoaded(model, 3);
+            BlfForm form = TestPbx.Show(model, 3);
             string consult = null;
             form.MakeConsultCall += delegate(string number, string first, string last) { consult = number + "," + first + "," + last; };
             try
@@ -158,7 +164,7 @@ namespace vellaTra.Tests
         [Fact]
         public void MailToStartsMailtoWithTheAddressOrLogsAMissingOne()
         {
-            BlfForm form = TestPbx.ShowLoaded(TestPbx.Load(), 3);
+            BlfForm form = TestPbx.Show(TestPbx.Load(), 3);
             try
             {
                 UserControl anna = TestPbx.Card(form, "100");
@@ -181,7 +187,7 @@ namespace vellaTra.Tests
         public void PreferredCardGoesToTheTopStripAndComesBackAtTheNextStart()
         {
             Stubs.PbxModel model = TestPbx.Load();
-            BlfForm form = TestPbx.ShowLoaded(model, 3);
+            BlfForm form = TestPbx.Show(model, 3);
             try
             {
                 UserControl card = TestPbx.Card(form, "200");
@@ -195,7 +201,7 @@ namespace vellaTra.Tests
             {
                 TestPbx.Close(form);
             }
-            form = TestPbx.ShowLoaded(model, 3);
+            form = TestPbx.Show(model, 3);
             try
             {
                 Assert.True(TestPbx.WaitFor(() => TestPbx.Cards(form).Count == 9));
@@ -215,7 +221,7 @@ namespace vellaTra.Tests
         [Fact]
         public void CardsJoinAndLeaveAGroupFromTheMenuWithOneAssistantAtMost()
         {
-            BlfForm form = TestPbx.ShowLoaded(TestPbx.Load(), 3);
+            BlfForm form = TestPbx.Show(TestPbx.Load(), 3);
             try
             {
                 GroupFilterControl groups = TestPbx.Field<GroupFilterControl>(form, "m_GroupsFilter");
@@ -252,7 +258,7 @@ namespace vellaTra.Tests
         [Fact]
         public void MoreLessButtonTogglesTheFullView()
         {
-            BlfForm form = TestPbx.ShowLoaded(TestPbx.Load(), 3);
+            BlfForm form = TestPbx.Show(TestPbx.Load(), 3);
             try
             {
                 UserControl card = TestPbx.Card(form, "100");
@@ -275,7 +281,7 @@ namespace vellaTra.Tests
         public void HostReadsTheCardCopiesItAndUnsubscribesItsEvents()
         {
             Stubs.PbxModel model = TestPbx.Load();
-            BlfForm form = TestPbx.ShowLoaded(model, 3);
+            BlfForm form = TestPbx.Show(model, 3);
             try
             {
                 IUserControl anna = form.getEmployee("Martin,Anna", "100");

@@ -8,17 +8,6 @@ namespace vellaTra.Tests
 {
     static class Dialogs
     {
-        /// <summary>
-        /// TestPbx.Show, then waits until the window's handle belongs to its UI thread again (while
-        /// it loads, the window recreates its handle, and in between Invoke runs on the caller).
-        /// </summary>
-        public static BlfForm Show(Stubs.PbxModel model, int profile)
-        {
-            BlfForm form = TestPbx.Show(model, profile);
-            Assert.True(TestPbx.WaitFor(() => form.InvokeRequired));
-            return form;
-        }
-
         /// <summary>Waits for a shown form of that type.</summary>
         public static T Wait<T>() where T : Form
         {

@@ -12,6 +12,12 @@ namespace vellaTra.Tests
     /// <summary>The panel menu and the filter tabs: persons, groups (teams), sites.</summary>
     public class FilterTests
     {
+        /// <summary>Each test is a first start: nothing kept from another test.</summary>
+        public FilterTests()
+        {
+            TestPbx.ForgetSettings();
+        }
+
         [Fact]
         public void PanelMenuTitlesCardsByPhoneAndSortsThemDescending()
         {
@@ -304,12 +310,6 @@ namespace vellaTra.Tests
         static BlfForm Show(Stubs.PbxModel model)
         {
             BlfForm form = TestPbx.Show(model, 3);
-            // Its handle is made again while it loads; until then Invoke may run a call on the
-            // calling thread. Wait until a call really runs on the window's thread.
-            FieldInfo loaded = typeof(BlfForm).GetField("bIsLoaded", BindingFlags.Instance | BindingFlags.NonPublic);
-            int caller = System.Threading.Thread.CurrentThread.ManagedThreadId;
-            Assert.True(TestPbx.WaitFor(() => (bool)loaded.GetValue(form)
-                && TestPbx.OnUi(form, () => System.Threading.Thread.CurrentThread.ManagedThreadId) != caller), "the window did not load");
             Assert.True(TestPbx.WaitFor(() => TestPbx.Cards(form).Count == 9), "the cards were not shown");
             return form;
         }

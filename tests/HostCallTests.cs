@@ -11,6 +11,12 @@ namespace vellaTra.Tests
     /// </summary>
     public class HostCallTests
     {
+        /// <summary>Each test is a first start: nothing kept from another test.</summary>
+        public HostCallTests()
+        {
+            TestPbx.ForgetSettings();
+        }
+
         const string Paris = "{6F1C2A10-0000-4000-8000-000000000001}";
         const string Lyon = "{6F1C2A10-0000-4000-8000-000000000002}";
         /// <summary>Two teams, as GroupFilterControl.XmlSaveTeams writes them: Sales (assistant 101) and Support.</summary>
@@ -55,7 +61,6 @@ namespace vellaTra.Tests
             finally
             {
                 TestPbx.Close((BlfForm)blf);
-                TestPbx.ForgetSettings();
             }
         }
 
@@ -72,7 +77,6 @@ namespace vellaTra.Tests
             finally
             {
                 TestPbx.Close((BlfForm)blf);
-                TestPbx.ForgetSettings();
             }
         }
 
@@ -110,7 +114,6 @@ namespace vellaTra.Tests
             finally
             {
                 TestPbx.Close(form);
-                TestPbx.ForgetSettings();
             }
         }
 
@@ -149,7 +152,6 @@ namespace vellaTra.Tests
             finally
             {
                 TestPbx.Close((BlfForm)blf);
-                TestPbx.ForgetSettings();
             }
         }
 
@@ -265,7 +267,6 @@ namespace vellaTra.Tests
             finally
             {
                 TestPbx.Close(form);
-                TestPbx.ForgetSettings();
             }
         }
     }

@@ -9,6 +9,12 @@ namespace vellaTra.Tests
     /// <summary>Live lamps: changes of the PBX data file reach the cards and the site list.</summary>
     public class LampTests
     {
+        /// <summary>Each test is a first start: nothing kept from another test.</summary>
+        public LampTests()
+        {
+            TestPbx.ForgetSettings();
+        }
+
         static string Lamp(UserControl card)
         {
             return TestPbx.OnUi(card, () => TestPbx.Field<ToolTip>(card, "toolTip1").GetToolTip(TestPbx.Field<Control>(card, "m_Status")));
@@ -18,7 +24,7 @@ namespace vellaTra.Tests
         public void DeviceStateAndForwardShowOnTheLampAndRaiseTheStateEvents()
         {
             Stubs.PbxModel model = TestPbx.Load();
-            BlfForm form = TestPbx.ShowLoaded(model, 3);
+            BlfForm form = TestPbx.Show(model, 3);
             try
             {
                 Assert.True(TestPbx.WaitFor(() => TestPbx.Card(form, "104") != null));
@@ -65,7 +71,7 @@ namespace vellaTra.Tests
         public void DevicesAddedRenamedAndRemovedFollowOnTheCards()
         {
             Stubs.PbxModel model = TestPbx.Load();
-            BlfForm form = TestPbx.ShowLoaded(model, 3);
+            BlfForm form = TestPbx.Show(model, 3);
             try
             {
                 TestPbx.EditFile(model, doc =>
@@ -102,7 +108,7 @@ namespace vellaTra.Tests
         public void SitesAddedAndRemovedBringAndTakeTheirCards()
         {
             Stubs.PbxModel model = TestPbx.Load();
-            BlfForm form = TestPbx.ShowLoaded(model, 3);
+            BlfForm form = TestPbx.Show(model, 3);
             try
             {
                 TestPbx.EditFile(model, doc =>
@@ -140,7 +146,7 @@ namespace vellaTra.Tests
         public void OperatorSeesASiteOutOfServiceGreyInTheSitesList()
         {
             Stubs.PbxModel model = TestPbx.Load();
-            BlfForm form = TestPbx.ShowLoaded(model, 3);
+            BlfForm form = TestPbx.Show(model, 3);
             try
             {
                 StringCollection outOfService = TestPbx.Field<StringCollection>(TestPbx.Field<FilterControl>(form, "m_SitesFilter"), "m_colSitesOutOfService");

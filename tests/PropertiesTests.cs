@@ -6,6 +6,12 @@ namespace vellaTra.Tests
     /// <summary>The user properties dialog, opened from a card's menu as the user opens it.</summary>
     public class PropertiesTests
     {
+        /// <summary>Each test is a first start: nothing kept from another test.</summary>
+        public PropertiesTests()
+        {
+            TestPbx.ForgetSettings();
+        }
+
         const int MenuSettings = 11, MenuProperties = 12;
 
         /// <summary>Clicks the card's menu item and returns the dialog once it has loaded the user's data.</summary>
@@ -31,7 +37,7 @@ namespace vellaTra.Tests
         [Fact]
         public void AnotherUserIsShownReadOnly()
         {
-            BlfForm form = Dialogs.Show(TestPbx.Load(), 1);
+            BlfForm form = TestPbx.Show(TestPbx.Load(), 1);
             try
             {
                 Properties dlg = Open(form, "101", MenuProperties);
@@ -60,7 +66,7 @@ namespace vellaTra.Tests
         public void OwnCardSavesMailForwardAndNomadicAndTheCardShowsTheForward()
         {
             Stubs.PbxModel model = TestPbx.Load();
-            BlfForm form = Dialogs.Show(model, 1);
+            BlfForm form = TestPbx.Show(model, 1);
             try
             {
                 Properties dlg = Open(form, "100", MenuSettings);
@@ -98,7 +104,7 @@ namespace vellaTra.Tests
         public void OperatorSavesOnlyAfterTheOperatorPassword()
         {
             Stubs.PbxModel model = TestPbx.Load();
-            BlfForm form = Dialogs.Show(model, 3);
+            BlfForm form = TestPbx.Show(model, 3);
             try
             {
                 Dialogs.ForgetOperatorPassword();
@@ -133,7 +139,7 @@ namespace vellaTra.Tests
         public void ReopeningShowsTheSavedValuesCancelKeepsThemAndABadFirstNameIsRefused()
         {
             Stubs.PbxModel model = TestPbx.Load();
-            BlfForm form = Dialogs.Show(model, 3);
+            BlfForm form = TestPbx.Show(model, 3);
             try
             {
                 Dialogs.ForgetOperatorPassword();

@@ -9,6 +9,12 @@ namespace vellaTra.Tests
     /// <summary>The start: the host connects and shows the window with the PBX's users.</summary>
     public class StartTests
     {
+        /// <summary>Each test is a first start: nothing kept from another test.</summary>
+        public StartTests()
+        {
+            TestPbx.ForgetSettings();
+        }
+
         const string LocalSite = "{6F1C2A10-0000-4000-8000-000000000001}";
 
         static int TabCount(BlfForm form)

@@ -91,18 +91,9 @@ namespace vellaTra.Tests
             System.Windows.Forms.Timer startup = (System.Windows.Forms.Timer)typeof(BlfForm).GetField("StartUptimer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
             WaitFor(() => startup.Enabled);
             WaitFor(() => !startup.Enabled);
-            return form;
-        }
-
-        /// <summary>
-        /// Show, then waits until the window has finished loading (its cards then belong to its UI
-        /// thread), before a test changes the data file.
-        /// </summary>
-        public static BlfForm ShowLoaded(Stubs.PbxModel model, int profile)
-        {
-            BlfForm form = Show(model, profile);
-            Assert.True(WaitFor(() => Field<bool>(form, "bIsLoaded")), "the window did not load");
-            OnUi(form, () => form.IsHandleCreated);
+            // While it loads the window recreates its handle, and in between Invoke runs on the
+            // caller: tests start once the handle belongs to the UI thread again.
+            Assert.True(WaitFor(() => Field<bool>(form, "bIsLoaded") && form.InvokeRequired), "the window did not load");
             return form;
         }
 
