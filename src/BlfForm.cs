@@ -855,7 +855,7 @@ namespace vellaTra
                     csite.ConnectionStatusChangeEventHandler += new Supervision.Site.ConnectionStatusChangeEventHandlerEventHandler(Site_ConnectionStatusChangeEventHandler);
                     // Applies the current status once by hand, because the subscription only
                     // reports later changes.
-                    Site_ConnectionStatusChangeEventHandler( sender, new Supervision.ConnectionStatusEventArgs( csite.ConnectionStatus )  );
+                    Site_ConnectionStatusChangeEventHandler( csite, new Supervision.ConnectionStatusEventArgs( csite.ConnectionStatus )  );
                     IEnumerator myEnumerator = csite.Devices.GetEnumerator();
                     while ( myEnumerator.MoveNext() )
                     {

@@ -118,6 +118,7 @@ namespace vellaTra.Tests
                     site.SetAttribute("name", "Nice");
                     site.SetAttribute("ip", "127.0.0.9");
                     site.SetAttribute("location", "REMOTE");
+                    site.SetAttribute("status", "OUT_OF_SERVICE");
                     XmlElement device = doc.CreateElement("device");
                     device.SetAttribute("number", "900");
                     device.SetAttribute("firstname", "Nina");
@@ -127,6 +128,8 @@ namespace vellaTra.Tests
                 });
                 Assert.True(TestPbx.WaitFor(() => TestPbx.Card(form, "900") != null));
                 Assert.Equal("Nice", TestPbx.Card(form, "900").PcxSite);
+                // an added site's status is applied at once
+                Assert.True(TestPbx.OnUi(form, () => TestPbx.Field<StringCollection>(TestPbx.Field<FilterControl>(form, "m_SitesFilter"), "m_colSitesOutOfService").Contains("Nice")));
 
                 TestPbx.EditFile(model, doc =>
                 {
