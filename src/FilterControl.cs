@@ -340,7 +340,8 @@ namespace vellaTra
 			{
 				m_colSitesOutOfService.Add(szSiteName);
 				AddToList(szSiteName);
-				Refresh();
+				// The list itself is redrawn: Mono's Refresh of this control does not reach it.
+				listFilter.Refresh();
 			}
 		}
 		
@@ -353,7 +354,7 @@ namespace vellaTra
 				// Removing a site from out of service still calls AddToList, which only adds it if
 				// it is missing, and the refresh redraws it in the normal colour.
 				AddToList(szSiteName);
-				Refresh();
+				listFilter.Refresh();
 			}
 		}
 

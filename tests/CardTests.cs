@@ -324,5 +324,29 @@ namespace vellaTra.Tests
                 TestPbx.Close(form);
             }
         }
+
+        [Fact]
+        public void PressOnTheNameOrLampArmsACardDragThatReleaseCancels()
+        {
+            BlfForm form = TestPbx.ShowLoaded(TestPbx.Load(), 3);
+            try
+            {
+                UserControl card = TestPbx.Card(form, "104");
+                foreach (string part in new[] { "m_Name", "m_Status" })
+                {
+                    Control c = TestPbx.Field<Control>(card, part);
+                    Mouse(c, "OnMouseDown", 8, 8);
+                    Rectangle box = TestPbx.Field<Rectangle>(card, "m_dragBoxFromMouseDown");
+                    Assert.Equal(SystemInformation.DragSize, box.Size);
+                    Assert.True(box.Contains(8, 8), part);
+                    Mouse(c, "OnMouseUp", 8, 8);
+                    Assert.Equal(Rectangle.Empty, TestPbx.Field<Rectangle>(card, "m_dragBoxFromMouseDown"));
+                }
+            }
+            finally
+            {
+                TestPbx.Close(form);
+            }
+        }
     }
 }

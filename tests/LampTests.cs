@@ -1,4 +1,4 @@
-using System.Collections.Specialized;
+using System.Drawing;
 using System.Windows.Forms;
 using System.Xml;
 using AocDial.Supervision;
@@ -136,6 +136,33 @@ namespace vellaTra.Tests
             }
         }
 
+        /// <summary>Whether the item shows on the screen in black (else grey).</summary>
+        static bool IsBlack(ListBox list, string item)
+        {
+            return TestPbx.OnUi(list, delegate
+            {
+                Rectangle r = list.GetItemRectangle(list.Items.IndexOf(item));
+                using (Bitmap shot = new Bitmap(r.Width, r.Height))
+                {
+                    using (Graphics g = Graphics.FromImage(shot))
+                    {
+                        g.CopyFromScreen(list.PointToScreen(r.Location), Point.Empty, r.Size);
+                    }
+                    for (int x = 0; x < r.Width; x++)
+                    {
+                        for (int y = 0; y < r.Height; y++)
+                        {
+                            if (shot.GetPixel(x, y).GetBrightness() < 0.1)
+                            {
+                                return true;
+                            }
+                        }
+                    }
+                    return false;
+                }
+            });
+        }
+
         [Fact]
         public void OperatorSeesASiteOutOfServiceGreyInTheSitesList()
         {
@@ -143,11 +170,14 @@ namespace vellaTra.Tests
             BlfForm form = TestPbx.ShowLoaded(model, 3);
             try
             {
-                StringCollection outOfService = TestPbx.Field<StringCollection>(TestPbx.Field<FilterControl>(form, "m_SitesFilter"), "m_colSitesOutOfService");
+                TabControl tabs = (TabControl)TestPbx.OnUi(form, () => form.Controls.Find("tabControl", true)[0]);
+                TestPbx.OnUi(form, () => tabs.SelectedIndex = tabs.TabPages.Count - 1);
+                ListBox sites = TestPbx.Field<ListBox>(TestPbx.Field<FilterControl>(form, "m_SitesFilter"), "listFilter");
+                Assert.True(TestPbx.WaitFor(() => IsBlack(sites, "Lyon")));
                 TestPbx.EditFile(model, doc => ((XmlElement)doc.SelectSingleNode("//site[@name='Lyon']")).SetAttribute("status", "OUT_OF_SERVICE"));
-                Assert.True(TestPbx.WaitFor(() => TestPbx.OnUi(form, () => outOfService.Contains("Lyon"))));
+                Assert.True(TestPbx.WaitFor(() => !IsBlack(sites, "Lyon")));
                 TestPbx.EditFile(model, doc => ((XmlElement)doc.SelectSingleNode("//site[@name='Lyon']")).SetAttribute("status", "CONNECTED_READY"));
-                Assert.True(TestPbx.WaitFor(() => TestPbx.OnUi(form, () => !outOfService.Contains("Lyon"))));
+                Assert.True(TestPbx.WaitFor(() => IsBlack(sites, "Lyon")));
             }
             finally
             {
