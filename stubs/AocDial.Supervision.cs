@@ -30,8 +30,16 @@
 //     DFS_FORWARD_RETURN                             back to the other caller
 //     TDM_Office2, Home, Mobile, Vmmodified          name which of the user's numbers
 //                                                    destination is (office 2, home, mobile, other)
-//   (UserData names the kind "BUSY" for the immediate forward: it shows it as "Forward to" and
-//   DEFLECT as "On busy, forward to"; so BUSY, not FWD_BUSY, is DFS_FORWARD_ALL.)
+//   Why these values: UserData picks the lamp from the plain names (EXTERNAL, BUSY, DND, DEFLECT,
+//   NOANSWER, POSTED: text, "Forward to", do not disturb, "On busy, forward to", "After delay,
+//   forward to", nomadic) and Properties from the DFS_ names (DFS_FORWARD_ALL is its plain
+//   forward, DFS_FORWARD_BUSY its busy one); so BUSY is DFS_FORWARD_ALL and DEFLECT is
+//   DFS_FORWARD_BUSY, and a forward shows as the same kind on the card and in Properties. The FWD_
+//   names are the DFS_FORWARD_ ones (FWD_BUSY = FWD_DEFLECT = DFS_FORWARD_BUSY, FWD_NOANSWER,
+//   FWD_DND); UserData keeps the strongest of them for the card (FWD_NOANSWER > FWD_VOICEMAIL >
+//   FWD_DEFLECT > FWD_DND > FWD_BUSY), and the card reads that value as the destination type:
+//   FWD_VOICEMAIL = VoiceMail shows the voice mail (icon and text); any other forward shows
+//   "destination" as its number (the TDM_Office2/Home/Mobile/Vmmodified icons never come through).
 using System;
 using System.Collections;
 using System.Collections.Generic;
