@@ -119,6 +119,11 @@ namespace vellaTra.Tests
             {
                 Mouse(TestPbx.Field<Control>(TestPbx.Card(form, "104"), "m_Name"), "OnMouseUp", 5, 5);
                 Assert.Equal("104,Emma,Leroy", consult);
+                // Deflect / transfer from the menu, during a call.
+                Click(TestPbx.Card(form, "200"), "menuCall");
+                Popup(TestPbx.Card(form, "104"));
+                Click(TestPbx.Card(form, "104"), "menuDeflect");
+                Assert.Equal("dt:104,Emma,Leroy", consult);
                 // A user of a remote site is called at the number of the phone book.
                 Mouse(TestPbx.Field<Control>(TestPbx.Card(form, "200"), "m_Name"), "OnMouseUp", 5, 5);
                 Assert.Equal("4200,Gabriel,Simon", consult);
