@@ -2153,6 +2153,12 @@ namespace vellaTra
 		/// </summary>
 		private void Site_ConnectionStatusChangeEventHandler( object sender, AocDial.Supervision.ConnectionStatusEventArgs CnxStatus )
 		{
+            // Like PbxList_Added: the Sites list is marked and redrawn on the UI thread.
+            if ( this.InvokeRequired)
+            {
+                this.Invoke( new Supervision.Site.ConnectionStatusChangeEventHandlerEventHandler(Site_ConnectionStatusChangeEventHandler), new Object[] { sender, CnxStatus });
+                return;
+            }
             if ( m_Profile == (int)eProfile.Operator )
             {
                 Supervision.Site site = sender as Supervision.Site;

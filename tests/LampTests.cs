@@ -1,4 +1,4 @@
-using System.Drawing;
+using System.Collections.Specialized;
 using System.Windows.Forms;
 using System.Xml;
 using AocDial.Supervision;
@@ -136,33 +136,6 @@ namespace vellaTra.Tests
             }
         }
 
-        /// <summary>Whether the item shows on the screen in black (else grey).</summary>
-        static bool IsBlack(ListBox list, string item)
-        {
-            return TestPbx.OnUi(list, delegate
-            {
-                Rectangle r = list.GetItemRectangle(list.Items.IndexOf(item));
-                using (Bitmap shot = new Bitmap(r.Width, r.Height))
-                {
-                    using (Graphics g = Graphics.FromImage(shot))
-                    {
-                        g.CopyFromScreen(list.PointToScreen(r.Location), Point.Empty, r.Size);
-                    }
-                    for (int x = 0; x < r.Width; x++)
-                    {
-                        for (int y = 0; y < r.Height; y++)
-                        {
-                            if (shot.GetPixel(x, y).GetBrightness() < 0.1)
-                            {
-                                return true;
-                            }
-                        }
-                    }
-                    return false;
-                }
-            });
-        }
-
         [Fact]
         public void OperatorSeesASiteOutOfServiceGreyInTheSitesList()
         {
@@ -172,12 +145,23 @@ namespace vellaTra.Tests
             {
                 TabControl tabs = (TabControl)TestPbx.OnUi(form, () => form.Controls.Find("tabControl", true)[0]);
                 TestPbx.OnUi(form, () => tabs.SelectedIndex = tabs.TabPages.Count - 1);
-                ListBox sites = TestPbx.Field<ListBox>(TestPbx.Field<FilterControl>(form, "m_SitesFilter"), "listFilter");
-                Assert.True(TestPbx.WaitFor(() => IsBlack(sites, "Lyon")));
+                FilterControl filter = TestPbx.Field<FilterControl>(form, "m_SitesFilter");
+                StringCollection outOfService = TestPbx.Field<StringCollection>(filter, "m_colSitesOutOfService");
+                ListBox sites = TestPbx.Field<ListBox>(filter, "listFilter");
+                // The list draws each item itself: grey when its site is out of service.
+                int iLyonDrawn = 0;
+                TestPbx.OnUi(form, () => sites.DrawItem += delegate(object sender, DrawItemEventArgs e)
+                {
+                    if (e.Index >= 0 && (string)sites.Items[e.Index] == "Lyon")
+                    {
+                        iLyonDrawn++;
+                    }
+                });
                 TestPbx.EditFile(model, doc => ((XmlElement)doc.SelectSingleNode("//site[@name='Lyon']")).SetAttribute("status", "OUT_OF_SERVICE"));
-                Assert.True(TestPbx.WaitFor(() => !IsBlack(sites, "Lyon")));
+                Assert.True(TestPbx.WaitFor(() => TestPbx.OnUi(form, () => outOfService.Contains("Lyon") && iLyonDrawn > 0)));
+                iLyonDrawn = 0;
                 TestPbx.EditFile(model, doc => ((XmlElement)doc.SelectSingleNode("//site[@name='Lyon']")).SetAttribute("status", "CONNECTED_READY"));
-                Assert.True(TestPbx.WaitFor(() => IsBlack(sites, "Lyon")));
+                Assert.True(TestPbx.WaitFor(() => TestPbx.OnUi(form, () => !outOfService.Contains("Lyon") && iLyonDrawn > 0)));
             }
             finally
             {

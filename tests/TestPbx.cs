@@ -86,6 +86,10 @@ namespace vellaTra.Tests
         /// </summary>
         public static BlfForm ShowLoaded(Stubs.PbxModel model, int profile)
         {
+            // A window left undisposed by an earlier test would, when finalized, clear the log
+            // that every window shares (BlfForm.m_GLog) under this one.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             BlfForm form = Show(model, profile);
             Assert.True(WaitFor(() => Field<bool>(form, "bIsLoaded")), "the window did not load");
             OnUi(form, () => form.IsHandleCreated);
