@@ -125,6 +125,11 @@ namespace vellaTra.Tests
             {
                 Mouse(TestPbx.Field<Control>(TestPbx.Card(form, "104"), "m_Name"), "OnMouseUp", 5, 5);
                 Assert.Equal("104,Emma,Leroy", consult);
+                // Deflect / transfer from the menu, during a call.
+                Click(TestPbx.Card(form, "200"), "menuCall");
+                Popup(TestPbx.Card(form, "104"));
+                Click(TestPbx.Card(form, "104"), "menuDeflect");
+                Assert.Equal("dt:104,Emma,Leroy", consult);
                 // A user of a remote site is called at the number of the phone book.
                 Mouse(TestPbx.Field<Control>(TestPbx.Card(form, "200"), "m_Name"), "OnMouseUp", 5, 5);
                 Assert.Equal("4200,Gabriel,Simon", consult);
@@ -324,6 +329,30 @@ namespace vellaTra.Tests
                 TestPbx.SetDevice(model, "100", "forward", "DND");
                 Assert.True(TestPbx.WaitFor(() => card.CurrentPhoneSetStateText == "100 - Do not disturb"));
                 Assert.Equal(0, iStates + iTexts);
+            }
+            finally
+            {
+                TestPbx.Close(form);
+            }
+        }
+
+        [Fact]
+        public void PressOnTheNameOrLampArmsACardDragThatReleaseCancels()
+        {
+            BlfForm form = TestPbx.Show(TestPbx.Load(), 3);
+            try
+            {
+                UserControl card = TestPbx.Card(form, "104");
+                foreach (string part in new[] { "m_Name", "m_Status" })
+                {
+                    Control c = TestPbx.Field<Control>(card, part);
+                    Mouse(c, "OnMouseDown", 8, 8);
+                    Rectangle box = TestPbx.Field<Rectangle>(card, "m_dragBoxFromMouseDown");
+                    Assert.Equal(SystemInformation.DragSize, box.Size);
+                    Assert.True(box.Contains(8, 8), part);
+                    Mouse(c, "OnMouseUp", 8, 8);
+                    Assert.Equal(Rectangle.Empty, TestPbx.Field<Rectangle>(card, "m_dragBoxFromMouseDown"));
+                }
             }
             finally
             {

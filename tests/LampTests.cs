@@ -152,11 +152,25 @@ namespace vellaTra.Tests
             BlfForm form = TestPbx.Show(model, 3);
             try
             {
-                StringCollection outOfService = TestPbx.Field<StringCollection>(TestPbx.Field<FilterControl>(form, "m_SitesFilter"), "m_colSitesOutOfService");
+                TabControl tabs = (TabControl)TestPbx.OnUi(form, () => form.Controls.Find("tabControl", true)[0]);
+                TestPbx.OnUi(form, () => tabs.SelectedIndex = tabs.TabPages.Count - 1);
+                FilterControl filter = TestPbx.Field<FilterControl>(form, "m_SitesFilter");
+                StringCollection outOfService = TestPbx.Field<StringCollection>(filter, "m_colSitesOutOfService");
+                ListBox sites = TestPbx.Field<ListBox>(filter, "listFilter");
+                // The list draws each item itself: grey when its site is out of service.
+                int iLyonDrawn = 0;
+                TestPbx.OnUi(form, () => sites.DrawItem += delegate(object sender, DrawItemEventArgs e)
+                {
+                    if (e.Index >= 0 && (string)sites.Items[e.Index] == "Lyon")
+                    {
+                        iLyonDrawn++;
+                    }
+                });
                 TestPbx.EditFile(model, doc => ((XmlElement)doc.SelectSingleNode("//site[@name='Lyon']")).SetAttribute("status", "OUT_OF_SERVICE"));
-                Assert.True(TestPbx.WaitFor(() => TestPbx.OnUi(form, () => outOfService.Contains("Lyon"))));
+                Assert.True(TestPbx.WaitFor(() => TestPbx.OnUi(form, () => outOfService.Contains("Lyon") && iLyonDrawn > 0)));
+                iLyonDrawn = 0;
                 TestPbx.EditFile(model, doc => ((XmlElement)doc.SelectSingleNode("//site[@name='Lyon']")).SetAttribute("status", "CONNECTED_READY"));
-                Assert.True(TestPbx.WaitFor(() => TestPbx.OnUi(form, () => !outOfService.Contains("Lyon"))));
+                Assert.True(TestPbx.WaitFor(() => TestPbx.OnUi(form, () => !outOfService.Contains("Lyon") && iLyonDrawn > 0)));
             }
             finally
             {

@@ -54,6 +54,10 @@ namespace vellaTra.Tests
         /// </summary>
         public static BlfForm Show(Stubs.PbxModel model, int profile, Action<BlfForm> beforeConnect = null)
         {
+            // A window left undisposed by an earlier test would, when finalized, clear the log
+            // that every window shares (BlfForm.m_GLog) under this one.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             BlfForm form = null;
             bool bConnected = false;
             ManualResetEvent created = new ManualResetEvent(false);
