@@ -63,7 +63,6 @@ namespace vellaTra.Tests
         [Fact]
         public void TeamsAreAddedFilledRenamedEmptiedAndRemoved()
         {
-            File.Delete(General.GetConfigFileName());
             BlfForm form = Show(TestPbx.Load());
             try
             {
@@ -100,7 +99,6 @@ namespace vellaTra.Tests
         [Fact]
         public void ATeamDraggedFromTheListOntoTheTrashIsRemoved()
         {
-            File.Delete(General.GetConfigFileName());
             BlfForm form = Show(TestPbx.Load());
             try
             {
@@ -137,7 +135,6 @@ namespace vellaTra.Tests
         [Fact]
         public void TeamsAreKeptInBlfConfigAndComeBackAtTheNextStart()
         {
-            File.Delete(General.GetConfigFileName());
             Stubs.PbxModel model = TestPbx.Load();
             BlfForm form = Show(model);
             try
@@ -164,7 +161,6 @@ namespace vellaTra.Tests
             {
                 TestPbx.Close(form);
             }
-            File.Delete(General.GetConfigFileName());
         }
 
         [Fact]
