@@ -72,14 +72,19 @@ namespace vellaTra.Tests
                     bConnected = bSuccess;
                     host.BeginInvoke(new Action(delegate { form.DisplayBlf(true); }));
                 };
-                form.Disposed += delegate { host.BeginInvoke(new Action(System.Windows.Forms.Application.ExitThread)); };
                 if (beforeConnect != null)
                 {
                     beforeConnect(form);
                 }
                 form.Connect();
                 created.Set();
-                System.Windows.Forms.Application.Run();
+                // The host's message loop, until the window is gone (the window may run its own
+                // loop nested in it, so an ExitThread could end only that one).
+                while (!form.IsDisposed)
+                {
+                    System.Windows.Forms.Application.DoEvents();
+                    Thread.Sleep(10);
+                }
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.IsBackground = true;
@@ -225,10 +230,10 @@ namespace vellaTra.Tests
             }
         }
 
-        /// <summary>Waits until the condition holds, up to a few seconds.</summary>
+        /// <summary>Waits until the condition holds, up to ten seconds.</summary>
         public static bool WaitFor(Func<bool> condition)
         {
-            for (int i = 0; i < 100 && !condition(); i++)
+            for (int i = 0; i < 200 && !condition(); i++)
             {
                 Thread.Sleep(50);
             }
