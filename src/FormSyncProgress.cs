@@ -23,6 +23,11 @@ namespace vellaTra
 		/// </summary>
 		private delegate void UpdateDelegate( string szGuid, string szName,int iStatus,string szSyncInfo );
 
+		/// <summary>
+		/// Same signature as AddLog, so AddLog can marshal itself onto the UI thread as AddSite does.
+		/// </summary>
+		private delegate void LogDelegate( string szText );
+
 		private bool              	m_bWorkingInProgress      = false;
 		private Hashtable         	m_SiteMap;		// key:GUID,value:SiteStatusComponent. map all sites displayed in the list
 		private CaocCentralServices m_AocCS;          // interface to aocCentralServices library
@@ -337,6 +342,12 @@ namespace vellaTra
 		
 		public void RemoveAllSiteComponents()
 		{
+			// Called from the worker threads too: like AddSite, it runs again on the form's thread.
+			if ( this.InvokeRequired )
+			{
+				this.Invoke(new MethodInvoker(RemoveAllSiteComponents));	// invoke synchronously
+				return;
+			}
 			// The count is read once before the loop, because RemoveAt(0) shrinks the collection
 			// on every pass.
 			int iCount = flowLayoutControl.Controls.Count;
@@ -374,6 +385,13 @@ namespace vellaTra
 			
 			try
 			{
+				// Called from the worker threads too: like AddSite, it runs again on the form's
+				// thread.
+				if ( this.InvokeRequired )
+				{
+					this.Invoke(new LogDelegate(AddLog), new Object[]{szText});	// invoke synchronously
+					return;
+				}
 			
 				// Each line is stamped with the time to the millisecond, for example "14:03:07 052
 				// : Starting Init".
@@ -549,6 +567,14 @@ namespace vellaTra
 		
 		public void OnSiteStatusEvent(object sender, SiteStatusEventArgs e )
 		{
+			// Raised on the synchronizer's thread: like AddSite, the handler runs again on the
+			// form's thread, which owns the site rows and the popup.
+			if ( this.InvokeRequired )
+			{
+				this.Invoke(new SiteStatusEventHandler(OnSiteStatusEvent), new Object[]{sender, e});	// invoke synchronously
+				return;
+			}
+			
 			UpdateSiteStatus(e.Guid,e.Status);
 			UpdateSiteInfomations(e.Guid,e.Info);
 			
@@ -567,6 +593,14 @@ namespace vellaTra
 		
 		public void OnGlobalSynchroEvent(object sender, GlobalSynchroEventArgs e)
 		{
+			// Raised on a worker or the synchronizer's thread: like AddSite, the handler runs again
+			// on the form's thread, synchronously, so the message box still comes before the commit.
+			if ( this.InvokeRequired )
+			{
+				this.Invoke(new GlobalSynchroEventHandler(OnGlobalSynchroEvent), new Object[]{sender, e});	// invoke synchronously
+				return;
+			}
+			
 			if ( e.Status==GlobalSynchroEventArgs.SynchroStatus.SitesRetrieved )
 			{
 				if ( e.RefNodeWorker!=null )

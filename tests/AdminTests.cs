@@ -72,6 +72,8 @@ namespace vellaTra.Tests
             Stubs.PbxModel model = TestPbx.Load();
             BlfForm form = TestPbx.Show(model, 3);
             string file = Path.Combine(Directory.CreateDirectory(Path.Combine(TestPbx.Home, Guid.NewGuid().ToString("N"))).FullName, "export.xml");
+            // a control touched off its window's thread throws, as it would under .NET's debugger
+            Control.CheckForIllegalCrossThreadCalls = true;
             try
             {
                 CSAdmin admin = new CSAdmin();
@@ -79,9 +81,6 @@ namespace vellaTra.Tests
                 TestPbx.OnUi(form, () => admin.PhonebookSync());
                 Dialogs.AnswerPassword("1234");
                 FormSyncProgress sync = Dialogs.Wait<FormSyncProgress>();
-                // tall enough that the log never scrolls: under Mono a scrolling text box can wait
-                // forever for an X event that the other UI thread (the host's) takes
-                TestPbx.OnUi(sync, () => sync.Height = 700);
                 Menu.MenuItemCollection file_ = sync.Menu.MenuItems[0].MenuItems, synchro = sync.Menu.MenuItems[1].MenuItems;
                 Control sites = TestPbx.OnUi(sync, () => Dialogs.Control<Control>(sync, "flowLayoutControl"));
 
@@ -104,7 +103,7 @@ namespace vellaTra.Tests
                 TestPbx.OnUi(sync, () =>
                 {
                     SaveFileDialog dialog = (SaveFileDialog)typeof(FormSyncProgress).GetField("saveFileDialog", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(sync);
-                    dialog.InitialDirectory = Path.GetDirectoryName(file);      // a folder of a few files: no scrolling (see above)
+                    dialog.InitialDirectory = Path.GetDirectoryName(file);
                     dialog.FileName = Path.GetFileName(file);
                 });
                 sync.BeginInvoke(new Action(() => file_[1].PerformClick()));
@@ -123,6 +122,7 @@ namespace vellaTra.Tests
             }
             finally
             {
+                Control.CheckForIllegalCrossThreadCalls = false;
                 TestPbx.Close(form);
             }
         }
