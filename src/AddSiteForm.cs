@@ -446,8 +446,9 @@ namespace vellaTra
 			int iErrCode = 0;
 			string[] strIPLANAdds = null;
 			char[] chSeparator={' ',';'};
-			// Spaces and ';' both separate names, matching the ';' the list selection appends.
-			strIPLANAdds = txtIPLANAdd.Text.Split(chSeparator);
+			// Spaces and ';' both separate names, matching the ';' the list selection appends; the
+			// empty pieces they leave (after the last ';' or between two separators) are skipped.
+			strIPLANAdds = txtIPLANAdd.Text.Split(chSeparator, StringSplitOptions.RemoveEmptyEntries);
 	
 			this.Cursor = Cursors.WaitCursor;
 			btnVoIpDetect.Enabled = false;

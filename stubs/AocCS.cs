@@ -544,7 +544,8 @@ namespace AocCS
             return CSReturnCode.Success;
         }
 
-        /// <summary>Adds the PBX at that address to the network as a remote site (administrator session needed).</summary>
+        /// <summary>Adds the PBX at that address to the network as a remote site (administrator session needed);
+        /// an address that is not one of the data file's servers is an unknown site.</summary>
         public int AddNode(string hostOrIp, int port, bool https)
         {
             if (!IsAdmin)
@@ -562,6 +563,11 @@ namespace AocCS
                 if (Model.Sites.Exists(s => string.Equals(s.IPAddress, host, StringComparison.OrdinalIgnoreCase)))
                 {
                     return CSReturnCode.NodeExists;
+                }
+                // No PBX answers at an address that no server of the data file has.
+                if (!Model.Servers.Exists(s => string.Equals(s, host, StringComparison.OrdinalIgnoreCase)))
+                {
+                    return CSReturnCode.UnknownNode;
                 }
                 site = new PbxSite();
                 site.Guid = Guid.NewGuid().ToString().ToUpperInvariant();

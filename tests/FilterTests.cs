@@ -226,6 +226,16 @@ namespace vellaTra.Tests
                 FilterControl sites = Filter(form, "m_SitesFilter");
                 ClickMenu(form, sites, 2);
                 Form add = WaitForForm("AddSiteForm");
+                // A name that no server answers to: its error is shown and the form stays open.
+                TestPbx.OnUi(form, delegate
+                {
+                    Find(add, "txtIPLANAdd").Text = "nosuchserver";
+                    ((Button)Find(add, "btnOk")).PerformClick();
+                });
+                AnswerPassword(form, () => OpenForm("Message") != null);
+                Assert.Equal("Unknown site", CloseMessage());
+                Assert.True(TestPbx.WaitFor(() => TestPbx.OnUi(form, () => Find(add, "btnOk").Enabled)), "the add thread did not end");
+                Assert.False(add.IsDisposed);
                 ListBox found = TestPbx.OnUi(form, delegate
                 {
                     ((Button)Find(add, "btnVoIpDetect")).PerformClick();
@@ -246,12 +256,10 @@ namespace vellaTra.Tests
                 // The PBX found there joins with its users: their cards and its name in the list.
                 Assert.True(TestPbx.WaitFor(() => TestPbx.Cards(form).Count == 11), "the new site's cards are not shown");
                 Assert.Contains("Marseille", TestPbx.OnUi(form, () => ToList(sites.GetList())));
-                // The selection's trailing ';' leaves an empty entry, which the server refuses:
-                // its error is shown and the form stays open.
-                Assert.Equal("Invalid parameter", CloseMessage());
-                Assert.True(TestPbx.WaitFor(() => TestPbx.OnUi(form, () => Find(add, "btnOk").Enabled)), "the add thread did not end");
-                Assert.False(add.IsDisposed);
-                TestPbx.OnUi(form, () => add.Close());
+                // The selection's trailing ';' only ends the name: all was added, so the form
+                // closes with no error shown.
+                Assert.True(TestPbx.WaitFor(() => add.IsDisposed), "the form did not close");
+                Assert.Null(OpenForm("Message"));
             }
             finally
             {
