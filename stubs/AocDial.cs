@@ -1,7 +1,9 @@
 // Stand-in for the telephony library (namespace AocDial): the session over the shared PBX model
 // (Stubs.PbxModel), the user's own extension with its calls (make call, pick up, blind
-// transfer), and the number converter Address. Calls change the devices' states in the model
-// and raise the model's DeviceChanged, which the supervision turns into Device.ChangeEvent.
+// transfer, to the phone or, when asked, to its voice mail, which answers at once and leaves
+// the phone as it is), and the number converter Address. Calls change the devices' states in
+// the model and raise the model's DeviceChanged, which the supervision turns into
+// Device.ChangeEvent.
 // Written from vellaTra's calls only.
 using System;
 using System.Collections;
@@ -185,10 +187,11 @@ namespace AocDial
         public aocCallStates State { get { return m_Calls.StateOf(this); } }
 
         /// <summary>Hands the call on to dest and leaves it: the other party stays and dest rings
-        /// (a call still ringing at the called party: dest waits for it instead). bAsk is left as it is.</summary>
+        /// (a call still ringing at the called party: dest waits for it instead). With bAsk, dest's
+        /// voice mail takes the call at once. bAsk is left as it is.</summary>
         public void BlindTransfer(ref string dest, ref bool bAsk)
         {
-            m_Calls.BlindTransfer(this, dest);
+            m_Calls.BlindTransfer(this, dest, bAsk);
         }
     }
 
@@ -342,7 +345,7 @@ namespace AocDial
             Raise(changed);
         }
 
-        public void BlindTransfer(CallItem call, string dest)
+        public void BlindTransfer(CallItem call, string dest, bool bVoiceMail)
         {
             List<PbxDevice> changed = new List<PbxDevice>();
             lock (Lock)
@@ -357,6 +360,11 @@ namespace AocDial
                 if (target.Device != null && target.Device == other.Device)
                 {
                     return;
+                }
+                if (bVoiceMail)
+                {
+                    // The destination's voice mail, not its phone: its device is left as it is.
+                    target.Device = null;
                 }
                 if (!call.Answered && IsOwn(call.A, own))
                 {

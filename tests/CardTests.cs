@@ -92,13 +92,14 @@ namespace vellaTra.Tests
         [Fact]
         public void TransferToVoiceMailFromTheMenuOrTheIconTellsTheHost()
         {
-            BlfForm form = TestPbx.Show(TestPbx.Load(), 3);
+            Stubs.PbxModel model = TestPbx.Load();
+            BlfForm form = TestPbx.Show(model, 3);
             string transferred = null;
             form.CallTransferred += delegate(string caller, string called) { transferred = caller + ">" + called; };
             try
             {
-                Click(TestPbx.Card(form, "200"), "menuCall");
-                Assert.True(TestPbx.WaitFor(() => Lamp(TestPbx.Card(form, "200")) == "Ringing"));
+                Click(TestPbx.Card(form, "201"), "menuCall");
+                Assert.True(TestPbx.WaitFor(() => Lamp(TestPbx.Card(form, "201")) == "Ringing"));
                 Click(TestPbx.Card(form, "105"), "menuTransferVMB");
                 Assert.True(TestPbx.WaitFor(() => transferred == "100>105"));
                 Assert.Equal(0, TestPbx.Card(form, "100").LocalExt.CallItems.Count);
@@ -107,6 +108,14 @@ namespace vellaTra.Tests
                 Assert.Equal(1, TestPbx.Card(form, "100").LocalExt.CallItems.Count);
                 Mouse(TestPbx.Field<Control>(TestPbx.Card(form, "103"), "pictureBox3"), "OnMouseUp", 5, 5);
                 Assert.True(TestPbx.WaitFor(() => transferred == "100>103"));
+
+                // An idle user without a forward (remote: the phone-book number): the voice mail
+                // answers, the phone does not ring.
+                Click(TestPbx.Card(form, "104"), "menuCall");
+                Click(TestPbx.Card(form, "200"), "menuTransferVMB");
+                Assert.True(TestPbx.WaitFor(() => transferred == "100>4200"));
+                Assert.Equal("IN_SERVICE", model.Sites[1].Devices.Find(d => d.Number == "200").State);
+                Assert.Equal(0, TestPbx.Card(form, "100").LocalExt.CallItems.Count);
             }
             finally
             {
