@@ -2022,6 +2022,9 @@ namespace vellaTra
             }
         }
 
+        [ComVisible(false)]
+        private delegate bool SearchUserDelegate(string szUsername);
+
         /// <summary>
         /// A repeated identical query does nothing. Null is treated as empty, which matches every
         /// card. The match is a case-insensitive prefix of "Last First", with commas in the query
@@ -2029,6 +2032,11 @@ namespace vellaTra
         /// </summary>
         public bool SearchUser(string szUsername)
         {
+            // A host call, made on the host's thread: like PbxList_Added, it runs on the UI thread.
+            if ( this.InvokeRequired)
+            {
+                return (bool)this.Invoke( new SearchUserDelegate(SearchUser), new Object[] { szUsername });
+            }
             bool bValueRet = false;
             if ( szUsername != m_szUsername )
             {
