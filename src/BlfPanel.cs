@@ -181,7 +181,7 @@ namespace vellaTra
             bool bFilterValueStillAvailable = false;
             foreach (UserControl CurrentControl in ((BlfForm)this.ParentForm).m_UserArray)
             {
-                if (m_Filter.IsSameFilterValue(User, CurrentControl))
+                if (m_Filter != null && m_Filter.IsSameFilterValue(User, CurrentControl))
                 {
                     bFilterValueStillAvailable = true;
                     break;
@@ -660,11 +660,11 @@ namespace vellaTra
                 int iResult = 0;
 
                 // Sorts by last name, then first name, then Edn, so that cards with equal names
-                // get a stable order.
-                iResult = userControl1.LastName.CompareTo(userControl2.LastName);
+                // get a stable order. A null name sorts ahead of every other name.
+                iResult = string.Compare(userControl1.LastName, userControl2.LastName);
                 if (iResult == 0)
                 {
-                    iResult = userControl1.FirstName.CompareTo(userControl2.FirstName);
+                    iResult = string.Compare(userControl1.FirstName, userControl2.FirstName);
                     if (iResult == 0)
                     {
                         iResult = userControl1.Edn.CompareTo(userControl2.Edn);
@@ -683,10 +683,10 @@ namespace vellaTra
 
                 int iResult = 0;
 
-                iResult = userControl2.LastName.CompareTo(userControl1.LastName);
+                iResult = string.Compare(userControl2.LastName, userControl1.LastName);
                 if (iResult == 0)
                 {
-                    iResult = userControl2.FirstName.CompareTo(userControl1.FirstName);
+                    iResult = string.Compare(userControl2.FirstName, userControl1.FirstName);
                     if (iResult == 0)
                     {
                         iResult = userControl2.Edn.CompareTo(userControl1.Edn);

@@ -79,6 +79,8 @@ namespace vellaTra
 				{
 					components.Dispose();
 				}
+				m_HighlightBrush.Dispose();
+				m_NormalBrush.Dispose();
 			}
 			base.Dispose( disposing );
 		}
@@ -226,7 +228,7 @@ namespace vellaTra
 
 		public bool IsDefaultItem()
 		{
-			if( listFilter.SelectedItem.Equals(szAllCards) )
+			if( szAllCards.Equals(listFilter.SelectedItem) )
 				return true;
 			else
 				return false;
@@ -377,7 +379,7 @@ namespace vellaTra
 			{
 				// if compare alpha we only check that both values are the same first letter.
 				// in this case compare it is not case sensitive
-				if( (szUserValue != string.Empty) && (szComparedTo != string.Empty) 
+				if( !string.IsNullOrEmpty(szUserValue) && !string.IsNullOrEmpty(szComparedTo) 
 					&& (string.Compare(szComparedTo.Substring(0,1),szUserValue.Substring(0,1),true) == 0)  )
 				{
 					bSameFilterValue = true;
@@ -430,10 +432,9 @@ namespace vellaTra
 		{
 			// If alphabetic mode only takes the first letter
 			string szNewTeamTemp = szNewTeam;
-			if( ListType == elistType.Alpha )
+			if( ListType == elistType.Alpha && szNewTeamTemp.Length > 0 )
 			{
-				// Substring(0,1) throws on an empty name in Alpha mode; unlike the UserControl
-				// overload there is no length check before it.
+				// An empty name is left as it is, and the length check below skips it.
 				szNewTeamTemp = szNewTeamTemp.Substring(0,1).ToUpper();
 			}
 
@@ -475,7 +476,7 @@ namespace vellaTra
 
 			// Getting the reflection value
 			PropertyInfo MyProperty = typeof(UserControl).GetProperty(FilterValue);
-			szValue = (string) MyProperty.GetValue(User,null);
+			szValue = Convert.ToString(MyProperty.GetValue(User,null));
 			// if the filter is in alphabetic mode we need to get only the first letter
 			if( szValue != string.Empty && m_ListType == elistType.Alpha )
 			{
@@ -514,9 +515,9 @@ namespace vellaTra
 					}
 
 					
-					// Any failure while reading a card, such as a null property value, is
-					// swallowed by the catch below and leaves the remaining cards with their
-					// previous visibility.
+					// A null property value reads as empty. Any other failure while reading a
+					// card is swallowed by the catch below and leaves the remaining cards with
+					// their previous visibility.
 					IEnumerator Enumerator = ((BlfForm)ParentForm).m_UserArray.GetArray(UserArray.eArray.Cards).GetEnumerator();
 					while (Enumerator.MoveNext())
 					{
@@ -524,7 +525,7 @@ namespace vellaTra
 
                         // Getting the reflection value
 						PropertyInfo MyProperty = typeof(UserControl).GetProperty(FilterValue);
-						szCurrentValue = ((string) MyProperty.GetValue(User,null));
+						szCurrentValue = Convert.ToString(MyProperty.GetValue(User,null));
 	
 						// In Alpha mode the value is upper-cased so StartsWith matches the
 						// upper-case letter entries; for "smith" and entry "S" it becomes "SMITH"
@@ -786,8 +787,14 @@ namespace vellaTra
 			}
 			// A new Font is built per item so the local site can be bold without changing the
 			// control's font.
-			Font MyFont = new Font(Font,FontStyle);
-			e.Graphics.DrawString(szText, MyFont, Brush, e.Bounds);
+			using( Font MyFont = new Font(Font,FontStyle) )
+			{
+				e.Graphics.DrawString(szText, MyFont, Brush, e.Bounds);
+			}
+			if( Brush != m_HighlightBrush && Brush != m_NormalBrush )
+			{
+				Brush.Dispose();
+			}
 			e.DrawFocusRectangle();
 		}
 

@@ -21,11 +21,16 @@ namespace vellaTra.Tests
         [Fact]
         public void PanelMenuTitlesCardsByPhoneAndSortsThemDescending()
         {
-            BlfForm form = Show(TestPbx.Load());
+            Stubs.PbxModel model = TestPbx.Load();
+            BlfForm form = Show(model);
             try
             {
                 Control panel = TestPbx.OnUi(form, () => Find(form, "m_BlfPanel"));
                 Assert.Equal("Bernard Bruno", Titles(form)[0]);
+                // the supervision may give a device no name (null; the stand-in gives empty names):
+                // its card is hidden and sorted with the others
+                UserControl leroy = Card(form, "104");
+                typeof(AocDial.Supervision.Device).GetField("m_Name", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(leroy.Device, null);
                 ClickMenu(form, panel, 1);
                 Assert.Equal(new[] { "100 - Martin", "101 - Bernard" }, Titles(form).GetRange(0, 2));
                 ClickMenu(form, panel, 4);
@@ -34,6 +39,16 @@ namespace vellaTra.Tests
                 Assert.Equal(new[] { "Simon Gabriel", "Moreau Felix" }, Titles(form).GetRange(0, 2));
                 ClickMenu(form, panel, 3);
                 Assert.Equal("Bernard Bruno", Titles(form)[0]);
+                // it and a card beside it go with their devices
+                Select(form, Filter(form, "m_PersonsFilter"), null);
+                TestPbx.EditFile(model, doc =>
+                {
+                    System.Xml.XmlNode device = doc.SelectSingleNode("//device[@number='105']");
+                    device.ParentNode.RemoveChild(device);
+                    device = doc.SelectSingleNode("//device[@number='104']");
+                    device.ParentNode.RemoveChild(device);
+                });
+                Assert.True(TestPbx.WaitFor(() => Card(form, "105") == null && TestPbx.OnUi(form, () => leroy.Parent) == null));
             }
             finally
             {
@@ -44,7 +59,8 @@ namespace vellaTra.Tests
         [Fact]
         public void PersonsLetterShowsTheUsersWhoseLastNameStartsWithIt()
         {
-            BlfForm form = Show(TestPbx.Load());
+            Stubs.PbxModel model = TestPbx.Load();
+            BlfForm form = Show(model);
             try
             {
                 FilterControl persons = Filter(form, "m_PersonsFilter");
@@ -53,6 +69,16 @@ namespace vellaTra.Tests
                 Assert.Equal(new[] { "Martin Anna", "Michel Ines", "Moreau Felix" }, Titles(form));
                 TestPbx.OnUi(form, () => List(persons).SelectedIndex = 0);
                 Assert.Equal(9, TestPbx.Cards(form).Count);
+                // the selected letter's only user goes: nothing is selected, and a search still runs
+                Select(form, persons, "S");
+                TestPbx.EditFile(model, doc =>
+                {
+                    System.Xml.XmlNode device = doc.SelectSingleNode("//device[@number='200']");
+                    device.ParentNode.RemoveChild(device);
+                });
+                Assert.True(TestPbx.WaitFor(() => TestPbx.OnUi(form, () => List(persons).SelectedIndex == -1)));
+                Assert.False(((IBlfForm)form).SearchUser("Zed"));
+                Assert.Equal(0, TestPbx.OnUi(form, () => List(persons).SelectedIndex));
             }
             finally
             {
