@@ -842,13 +842,15 @@ namespace vellaTra
         private void _PbxList_Added( object sender, Supervision.SiteEventArgs e )
 		{
             m_GLog.Add(Assembly.VELLATRA, Severity.INFO, Category.MAIN, this.ToString() + " Event Added pbx " + e.GUID);
-            // Connect is given csite.GUID before the null check below, so a GUID that cannot be
-            // resolved fails here rather than being skipped.
+            // A GUID that cannot be resolved is skipped.
             Supervision.Site csite = m_Supervision.PbxList.GetSiteFromGuid( e.GUID );
-            m_Supervision.PbxList.Connect( csite.GUID );
+            if ( csite != null )
+            {
+                m_Supervision.PbxList.Connect( csite.GUID );
+            }
             // Only operators see devices from every site. Other profiles only fill devices from
             // the local site.
-            if ( (m_Profile == (int)eProfile.Operator) || (csite.Location == AocDial.Supervision.SiteLocation.LOCAL) )
+            if ( (csite != null) && ((m_Profile == (int)eProfile.Operator) || (csite.Location == AocDial.Supervision.SiteLocation.LOCAL)) )
             {
                 if ( csite != null )
                 {

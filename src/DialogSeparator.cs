@@ -95,6 +95,7 @@ namespace vellaTra
 			SizeF theSize = new SizeF();
 			Graphics g = this.lblTitle.CreateGraphics();
 			theSize = g.MeasureString(this.lblTitle.Text + " ",this.lblTitle.Font); 
+			g.Dispose();
 			this.labelLineDark.Left = this.lblTitle.Left + 
 				(int)theSize.Width;
 			this.labelLineDark.Width = this.Width - this.labelLineDark.Left;

@@ -297,7 +297,7 @@ namespace vellaTra {
 								{
 									// The assistant flag is set or cleared on every loaded member,
 									// so flags left from earlier state are overwritten.
-									uCtrl.Group=szTeam;
+									typeof(UserControl).GetProperty(this.TeamManagement).SetValue(uCtrl,szTeam,null);
 									if (szAssistant==uCtrl.Edn)
 									{
 										uCtrl.IsAssistant=true;

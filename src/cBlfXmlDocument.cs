@@ -110,12 +110,15 @@ namespace vellaTra
 		{
 			try 
 			{ 
-				// The output is written as indented UTF-8. Failures are logged, not thrown.
-				XmlTextWriter Writer = new XmlTextWriter (FileName, Encoding.UTF8);
-				Writer.Formatting = System.Xml.Formatting.Indented; 
-				Save (Writer);
-				Writer.Flush();
-				Writer.Close();
+				// The output is written as indented UTF-8. Failures are logged, not thrown, and the
+				// file is closed either way.
+				using (XmlTextWriter Writer = new XmlTextWriter (FileName, Encoding.UTF8))
+				{
+					Writer.Formatting = System.Xml.Formatting.Indented; 
+					Save (Writer);
+					Writer.Flush();
+					Writer.Close();
+				}
 			}
 			catch (Exception exc)
 			{
