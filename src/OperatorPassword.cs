@@ -17,8 +17,8 @@ namespace vellaTra
 		private const string s_szLoginName = "operator";
 		/// <summary>
 		/// Static, so one password is shared by every instance for the life of the process.
-		/// LoginAdmin reuses it without showing the dialog, and empty means nothing has been typed
-		/// yet.
+		/// LoginAdmin reuses it without showing the dialog, and empty means no typed password has
+		/// been accepted yet.
 		/// </summary>
 		private static string m_szValidPassword = String.Empty;
 		private System.Windows.Forms.Button btnOk;
@@ -200,8 +200,9 @@ namespace vellaTra
 			else
 			{
 				lblMsg.Text = cErrorMessage.GetErrorMessageFromCode(iRetCode);
-				// On failure the box is cleared and refocused for a retry, and the dialog stays
-				// open.
+				// On failure the rejected password is not kept, the box is cleared and refocused
+				// for a retry, and the dialog stays open.
+				OperatorPassword.m_szValidPassword = String.Empty;
 				textOperatorPassword.Text="";
 				textOperatorPassword.Focus();
 			}
@@ -209,10 +210,22 @@ namespace vellaTra
 
 		private void btnCancel_Click(object sender, System.EventArgs e )
 		{
+			// Hidden first, as on a successful login, so OnClosing tells it from the title bar.
+			this.Visible = false;
 			if(AdminLogCancel != null)
 				this.AdminLogCancel(this, System.EventArgs.Empty);
 
 			this.Close();
+		}
+
+		/// <summary>
+		/// Closed from the title bar while still asking: the owner learns it as a cancel.
+		/// </summary>
+		protected override void OnClosing(CancelEventArgs e)
+		{
+			if(this.Visible && AdminLogCancel != null)
+				this.AdminLogCancel(this, System.EventArgs.Empty);
+			base.OnClosing(e);
 		}
 
 		/// <summary>

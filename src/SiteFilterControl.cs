@@ -29,6 +29,7 @@ namespace vellaTra {
 		private System.ComponentModel.IContainer components = null;
 
 		private AddSiteForm m_AddSite = null;
+		private Site m_RemoveSite = null;
 
 		// ========================================
 		// Constructor/Destructor
@@ -134,6 +135,10 @@ namespace vellaTra {
 				this.menuAddSite.Enabled = false;	
 				this.menuUpdate.Enabled = false;	
 			}
+			else {
+				this.menuAddSite.Enabled = true;	
+				this.menuUpdate.Enabled = true;	
+			}
 		}
 
 		private void menuSiteProperties_Click(object sender, System.EventArgs e) {
@@ -211,6 +216,8 @@ namespace vellaTra {
 			if(pcxsite!=null) { 
 				OperatorPassword	PasswordForm = new OperatorPassword();
 
+				m_RemoveSite = pcxsite;
+
 				// Removal only starts once the admin sign-in event fires.
 				PasswordForm.AdminLogged += new EventHandler(PasswordForm_AdminLogged);
 				PasswordForm.LoginAdmin();
@@ -232,8 +239,7 @@ namespace vellaTra {
 
 		private void PasswordForm_AdminLogged(object sender, System.EventArgs e) {
 			System.Threading.Thread	thread;
-			// Removal runs on its own thread, which looks the site up again from the selection
-			// current at that moment.
+			// Removal runs on its own thread, on the site that the menu was opened for.
 			thread = new System.Threading.Thread(new System.Threading.ThreadStart(RemoveNodeThreadProc));
 			thread.Start();
 		}
@@ -283,7 +289,7 @@ namespace vellaTra {
 			int			nReturn;
 			Site		pcxsite = null;
 
-			pcxsite = this.GetCurrentSite();
+			pcxsite = m_RemoveSite;
 			if(pcxsite != null) {
 				BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.TRCE, Category.CSCAPIFORM, this.ToString() + " Remove site " + pcxsite.GUID );
 				// The site is disconnected before deletion and stays disconnected even if

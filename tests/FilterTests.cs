@@ -301,8 +301,12 @@ namespace vellaTra.Tests
             try
             {
                 FilterControl sites = Filter(form, "m_SitesFilter");
+                // The site chosen in the menu is removed, whatever is selected when the password is typed.
+                Dialogs.ForgetOperatorPassword();
                 Select(form, sites, "Paris");
                 ClickMenu(form, sites, 3);
+                Dialogs.Wait<OperatorPassword>();
+                Select(form, sites, "Lyon");
                 AnswerPassword(form, () => model.Sites.Count == 1);
                 Assert.True(TestPbx.WaitFor(() => TestPbx.Cards(form).Count == 3), "the site's cards are still shown");
                 Assert.Equal(new[] { "Lyon" }, TestPbx.OnUi(form, () => ToList(sites.GetList())));
@@ -324,6 +328,22 @@ namespace vellaTra.Tests
             try
             {
                 FilterControl sites = Filter(form, "m_SitesFilter");
+                // Add Site and Update follow the profile each time the menu opens.
+                TestPbx.OnUi(form, delegate
+                {
+                    form.Profile = 2;
+                    sites.ContextMenu.GetType().GetMethod("OnPopup", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(sites.ContextMenu, new object[] { EventArgs.Empty });
+                    Assert.False(sites.ContextMenu.MenuItems[4].Enabled);
+                    form.Profile = 3;
+                });
+                // The password dialog closed from its title bar tells its owner that it was cancelled.
+                Dialogs.ForgetOperatorPassword();
+                ClickMenu(form, sites, 4);
+                OperatorPassword dialog = Dialogs.Wait<OperatorPassword>();
+                int cancels = 0;
+                dialog.AdminLogCancel += delegate { cancels++; };
+                TestPbx.OnUi(form, () => dialog.Close());
+                Assert.Equal(1, cancels);
                 ClickMenu(form, sites, 4);
                 AnswerPassword(form, () => OpenForm("Message") != null);
                 Assert.Equal(cLocalizeBlf.Localizer.GetString("2372=Operation completed successfully."), CloseMessage());
