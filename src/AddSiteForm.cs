@@ -70,6 +70,7 @@ namespace vellaTra
 
 	    int m_iPort;
 		bool m_bHttps;
+		string m_strIPLANAdds;
 
         /// <summary>
         /// Clean up any resources being used.
@@ -361,10 +362,11 @@ namespace vellaTra
 
         private void PasswordForm_AdminLogged(object sender, System.EventArgs e)
         {
-			// Port and mode are copied before the worker starts, so the thread does not read them
-			// from the controls.
+			// Port, mode and names are copied before the worker starts, so the thread does not read
+			// them from the controls.
 			m_iPort = System.Convert.ToInt32(PortCombo.Text);
 			m_bHttps = HttpscheckBox.Checked;
+			m_strIPLANAdds = txtIPLANAdd.Text;
 
 			Thread oThread = new Thread(new ThreadStart(AddNodeThreadProc));
 			oThread.Start();
@@ -448,21 +450,29 @@ namespace vellaTra
 			char[] chSeparator={' ',';'};
 			// Spaces and ';' both separate names, matching the ';' the list selection appends; the
 			// empty pieces they leave (after the last ';' or between two separators) are skipped.
-			strIPLANAdds = txtIPLANAdd.Text.Split(chSeparator, StringSplitOptions.RemoveEmptyEntries);
+			strIPLANAdds = m_strIPLANAdds.Split(chSeparator, StringSplitOptions.RemoveEmptyEntries);
 	
-			this.Cursor = Cursors.WaitCursor;
-			btnVoIpDetect.Enabled = false;
-			btnCancel.Enabled = false;
-			btnOk.Enabled = false;
+			// The form's controls and dialogs are used on the form's thread; AddNode stays here.
+			Invoke(new MethodInvoker(delegate
+			{
+				this.Cursor = Cursors.WaitCursor;
+				btnVoIpDetect.Enabled = false;
+				btnCancel.Enabled = false;
+				btnOk.Enabled = false;
+			}));
 			foreach (string strIPLANAdd in strIPLANAdds)
 			{
 				BlfForm.m_GLog.Add(Assembly.AssemblyBLF, Severity.INF, Category.BLF, this.ToString() + " Adding site " + strIPLANAdd);
 				iErrCode=BlfForm.m_CentralServices.AddNode(strIPLANAdd, m_iPort, m_bHttps);
 				if(iErrCode!=0)
 				{
-					Message m;
-					m = new Message(cErrorMessage.GetErrorMessageFromCode(iErrCode),cLocalizeBlf.Localizer.GetString("2006=Unable to add site:")+" "+strIPLANAdd);
-					m.ShowDialog();
+					Invoke(new MethodInvoker(delegate
+					{
+						Message m;
+						m = new Message(cErrorMessage.GetErrorMessageFromCode(iErrCode),cLocalizeBlf.Localizer.GetString("2006=Unable to add site:")+" "+strIPLANAdd);
+						m.ShowDialog();
+						m.Dispose();
+					}));
 					BlfForm.m_GLog.Add(Assembly.AssemblyBLF, Severity.ERROR, Category.BLF, this.ToString() + " Unable to add site: " + strIPLANAdd);
 					// Stops at the first failure. Sites added before it stay added, and later ones
 					// are not tried.
@@ -471,16 +481,19 @@ namespace vellaTra
 			}
 			// Logout runs whether or not every site was added.
 			BlfForm.m_CentralServices.LogoutAdmin();
-			btnVoIpDetect.Enabled = true;
-			btnCancel.Enabled = true;
-			btnOk.Enabled = true;
-			this.Cursor = Cursors.Default;
-
-			// If all was added, close.
-			if (iErrCode == 0)
+			Invoke(new MethodInvoker(delegate
 			{
-				this.Close();
-			}
+				btnVoIpDetect.Enabled = true;
+				btnCancel.Enabled = true;
+				btnOk.Enabled = true;
+				this.Cursor = Cursors.Default;
+
+				// If all was added, close.
+				if (iErrCode == 0)
+				{
+					this.Close();
+				}
+			}));
 		}
 		
 

@@ -247,6 +247,8 @@ namespace vellaTra.Tests
         {
             Stubs.PbxModel model = TestPbx.Load();
             BlfForm form = Show(model);
+            // the add thread touches no control off its window's thread
+            Control.CheckForIllegalCrossThreadCalls = true;
             try
             {
                 FilterControl sites = Filter(form, "m_SitesFilter");
@@ -289,6 +291,7 @@ namespace vellaTra.Tests
             }
             finally
             {
+                Control.CheckForIllegalCrossThreadCalls = false;
                 TestPbx.Close(form);
             }
         }
