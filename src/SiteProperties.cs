@@ -610,7 +610,9 @@ namespace vellaTra
     private void InitThreadProc()
     {
       Init();
-      this.Cursor = Cursors.Default;
+      // Init closes the form when the site is not found: then nothing is left to set.
+      if (IsDisposed) return;
+      Invoke(new MethodInvoker(delegate { this.Cursor = Cursors.Default; }));
       SiteProperties_SetFocus();
     }
 
@@ -627,7 +629,8 @@ namespace vellaTra
           string strHost = "";
           string strPort = "";
     
-          SetEditionMode();
+          // The controls are filled on the form's thread; the network is read here.
+          Invoke(new MethodInvoker(SetEditionMode));
           m_CurrentNode = null;
           CSNetwork csNetwork;
           CSNode[] Nodes;
@@ -656,57 +659,63 @@ namespace vellaTra
                 break;
               }
             }
-                if(m_CurrentNode != null)
+            Invoke(new MethodInvoker(delegate
+            {
+                  if(m_CurrentNode != null)
+                  {
+                m_CurrentNode.ReadPropertyString("Name", out(stringValue), out(iErr));
+                SiteName = stringValue;
+                m_CurrentNode.ReadPropertyString("IPaddress", out(stringValue), out(iErr));
+                IPAddress = stringValue;
+                m_CurrentNode.ReadPropertyInt("SiteType", out(intValue), out(iErr));
+                m_textType.Text = "";
+                m_checkReferenceSite.Checked = false;
+                // SiteType is a bit set: 1 Monosite, 2 Reference, 4 Secondary, 8 Local. Each set bit
+                // appends its localized word and a space, so 10 (2 + 8) gives "Reference Local " and
+                // checks the reference box.
+                if((intValue & 1) == 1) m_textType.Text += Localizer.GetString("2561=Monosite") + " ";
+                if((intValue & 2) == 2) { m_textType.Text += Localizer.GetString("2563=Reference") + " "; m_checkReferenceSite.Checked = true;    }
+                if((intValue & 4) == 4) m_textType.Text += Localizer.GetString("2564=Secondary") + " ";
+                if((intValue & 8) == 8) m_textType.Text += Localizer.GetString("2565=Local") + " ";
+                m_CurrentNode.ReadPropertyInt("HttpsPort", out(intValue), out(iErr));
+                // eProtocol values are used directly as indexes into m_UpDownProtocol.Items, so HTTP
+                // = 0 and HTTPS = 1 must stay in the same order as the items added in
+                // InitializeComponent.
+                m_UpDownProtocol.SelectedIndex = (int) eProtocol.HTTPS;
+                // A HttpsPort of -1 means the site uses HTTP. The port then comes from HttpPort, so
+                // HttpsPort 443 shows "443 HTTPS" while -1 with HttpPort 80 shows "80 HTTP".
+                if(intValue == -1)
                 {
-              m_CurrentNode.ReadPropertyString("Name", out(stringValue), out(iErr));
-              SiteName = stringValue;
-              m_CurrentNode.ReadPropertyString("IPaddress", out(stringValue), out(iErr));
-              IPAddress = stringValue;
-              m_CurrentNode.ReadPropertyInt("SiteType", out(intValue), out(iErr));
-              m_textType.Text = "";
-              m_checkReferenceSite.Checked = false;
-              // SiteType is a bit set: 1 Monosite, 2 Reference, 4 Secondary, 8 Local. Each set bit
-              // appends its localized word and a space, so 10 (2 + 8) gives "Reference Local " and
-              // checks the reference box.
-              if((intValue & 1) == 1) m_textType.Text += Localizer.GetString("2561=Monosite") + " ";
-              if((intValue & 2) == 2) { m_textType.Text += Localizer.GetString("2563=Reference") + " "; m_checkReferenceSite.Checked = true;    }
-              if((intValue & 4) == 4) m_textType.Text += Localizer.GetString("2564=Secondary") + " ";
-              if((intValue & 8) == 8) m_textType.Text += Localizer.GetString("2565=Local") + " ";
-              m_CurrentNode.ReadPropertyInt("HttpsPort", out(intValue), out(iErr));
-              // eProtocol values are used directly as indexes into m_UpDownProtocol.Items, so HTTP
-              // = 0 and HTTPS = 1 must stay in the same order as the items added in
-              // InitializeComponent.
-              m_UpDownProtocol.SelectedIndex = (int) eProtocol.HTTPS;
-              // A HttpsPort of -1 means the site uses HTTP. The port then comes from HttpPort, so
-              // HttpsPort 443 shows "443 HTTPS" while -1 with HttpPort 80 shows "80 HTTP".
-              if(intValue == -1)
-              {
-               m_CurrentNode.ReadPropertyInt("HttpPort", out(intValue), out(iErr));
-               m_UpDownProtocol.SelectedIndex = (int) eProtocol.HTTP;
-              }
-              m_textPort.Text = intValue.ToString();
-                  m_CurrentNode.ReadPropertyDateTime("LastSyncDate", out(DateTimeValue), out(iErr));
-              m_textSyncDate.Text = DateTimeValue.ToString();
-              m_CurrentNode.ReadPropertyString("SyncInfo", out(stringValue), out(iErr));
-              m_textInfo.Text = stringValue;
-                  m_CurrentNode.ReadPropertyString("OXO_release", out(stringValue), out(iErr));
-              m_textOXORelease.Text = stringValue;
-                  m_CurrentNode.ReadPropertyString("API_version", out(stringValue), out(iErr));
-              m_textAPIVersion.Text = stringValue;
-            }
-                else
-                {
-                    BlfForm.m_GLog.Add( Assembly.BLF, Severity.ERROR, Category.SUPERVISION, ToString() + " Unable to find site : " + strHost + ", " + strPort);
-                    Close();
+                 m_CurrentNode.ReadPropertyInt("HttpPort", out(intValue), out(iErr));
+                 m_UpDownProtocol.SelectedIndex = (int) eProtocol.HTTP;
                 }
+                m_textPort.Text = intValue.ToString();
+                    m_CurrentNode.ReadPropertyDateTime("LastSyncDate", out(DateTimeValue), out(iErr));
+                m_textSyncDate.Text = DateTimeValue.ToString();
+                m_CurrentNode.ReadPropertyString("SyncInfo", out(stringValue), out(iErr));
+                m_textInfo.Text = stringValue;
+                    m_CurrentNode.ReadPropertyString("OXO_release", out(stringValue), out(iErr));
+                m_textOXORelease.Text = stringValue;
+                    m_CurrentNode.ReadPropertyString("API_version", out(stringValue), out(iErr));
+                m_textAPIVersion.Text = stringValue;
+              }
+                  else
+                  {
+                      BlfForm.m_GLog.Add( Assembly.BLF, Severity.ERROR, Category.SUPERVISION, ToString() + " Unable to find site : " + Guid);
+                      Close();
+                  }
+            }));
           }
           catch (Exception e)
           {
             BlfForm.m_GLog.Add( Assembly.BLF, Severity.ERROR, Category.MIRROR_BLF_TO_EXCHANGE, ToString() + " Unable to read SiteProperties: " + e.Message);
                 // The message shown uses the return code from GetNetworkGlobalProperties, not the
                 // exception.
-                Message oMsg = new Message(cErrorMessage.GetErrorMessageFromCode(iRet), Localizer.GetString("2566=Change site properties"));
-                oMsg.Show();
+                Invoke(new MethodInvoker(delegate
+                {
+                  Message oMsg = new Message(cErrorMessage.GetErrorMessageFromCode(iRet), Localizer.GetString("2566=Change site properties"));
+                  oMsg.Show();
+                }));
           }
           Cursor.Current = Cursors.Default;
         }
@@ -773,8 +782,8 @@ namespace vellaTra
       try
       {
         // Every field is compared against the node's stored values, not against what Init
-        // displayed. If the port text is not a number, the exception is logged and the flag
-        // collected up to that point is returned.
+        // displayed. If the port text is not a number, the exception is logged and the port
+        // counts as changed, so the save reports the error.
         m_CurrentNode.ReadPropertyString("Name", out(m_szOldName), out(iErr));
         if(SiteName != m_szOldName) 
         {
@@ -811,6 +820,7 @@ namespace vellaTra
       catch (Exception e)
       {
         BlfForm.m_GLog.Add( Assembly.BLF, Severity.ERROR, Category.MIRROR_BLF_TO_EXCHANGE, ToString() + " Unable to check SiteProperties: " + e.Message);
+        bSomethingHasChanged = true;
       }
       return bSomethingHasChanged;
     }
@@ -879,7 +889,7 @@ namespace vellaTra
           if(iProtocol != m_UpDownProtocol.SelectedIndex || intValue != Convert.ToInt32(m_textPort.Text))
           {
             // Non-numeric or out-of-range port text makes Convert.ToInt32 throw, and the catch
-            // below handles it.
+            // below fails the save.
             intValue = Convert.ToInt32(m_textPort.Text);
             // Switching protocol writes both ports. HTTPS stores the port and sets HttpPort to 0,
             // while HTTP sets HttpsPort to -1, the marker Init and SomethingHasChanged read as
@@ -906,6 +916,7 @@ namespace vellaTra
       catch (Exception e)
       {
         BlfForm.m_GLog.Add( Assembly.BLF, Severity.ERROR, Category.MIRROR_BLF_TO_EXCHANGE, ToString() + " Unable to update SiteProperties: " + e.Message);
+        iRet = -1;
       }
 
       return iRet;
@@ -916,6 +927,12 @@ namespace vellaTra
     #region WritePropThreadProc
 
     /// <summary>
+    /// Update changes, on the form's thread
+    /// </summary>
+    [System.Runtime.InteropServices.ComVisibleAttribute(false)]
+    private delegate int UpdateChangesDelegate();
+
+    /// <summary>
     /// Write node to CentralService Thread proc
     /// </summary>
     private void WritePropThreadProc()
@@ -923,11 +940,14 @@ namespace vellaTra
       // Log
       BlfForm.m_GLog.Add( Assembly.BLF, Severity.DEBUG, Category.SUPERVISION, ToString() + " Admin Logged in, writing Network node to CentralServices");
 
-      // Set form mode
-      panel1.Enabled = false;
-      this.Cursor = Cursors.WaitCursor;
+      // Set form mode (the controls are used on the form's thread; the server calls run here)
+      Invoke(new MethodInvoker(delegate
+      {
+        panel1.Enabled = false;
+        this.Cursor = Cursors.WaitCursor;
+      }));
 
-      int iRet = UpdateChanges();
+      int iRet = (int)Invoke(new UpdateChangesDelegate(UpdateChanges));
             // The network is committed only when all node writes returned 0.
             if (iRet == 0)
             {
@@ -936,32 +956,35 @@ namespace vellaTra
       if (iRet == 0)
       {    
         // Raise event
-        if(PbxNameChanged != null)
+        Invoke(new MethodInvoker(delegate
         {
-            int iSiteType, iErr;
-          SitePropertiesChangedEventArgs myEventArgs = new SitePropertiesChangedEventArgs();
-          if (m_szOldName != String.Empty)
+          if(PbxNameChanged != null)
           {
-            myEventArgs.OldName = m_szOldName;
-          } else
-          {
-            myEventArgs.OldName = IPAddress;
-          }
-          if(m_textSiteName.Text!=String.Empty)
-          {
-            myEventArgs.NewName = m_textSiteName.Text;
-          } else
-          {
-            myEventArgs.NewName = IPAddress;
-          }
+              int iSiteType, iErr;
+            SitePropertiesChangedEventArgs myEventArgs = new SitePropertiesChangedEventArgs();
+            if (m_szOldName != String.Empty)
+            {
+              myEventArgs.OldName = m_szOldName;
+            } else
+            {
+              myEventArgs.OldName = IPAddress;
+            }
+            if(m_textSiteName.Text!=String.Empty)
+            {
+              myEventArgs.NewName = m_textSiteName.Text;
+            } else
+            {
+              myEventArgs.NewName = IPAddress;
+            }
 
-          // SiteType is read again after the writes, so LocalSite and ReferenceSite reflect the
-          // stored bits 8 and 2.
-          m_CurrentNode.ReadPropertyInt("SiteType", out(iSiteType), out(iErr));
-          myEventArgs.LocalSite = (iSiteType & 8) == 8;
-          myEventArgs.ReferenceSite = (iSiteType & 2) == 2;
-          PbxNameChanged(this, myEventArgs);
-        }
+            // SiteType is read again after the writes, so LocalSite and ReferenceSite reflect the
+            // stored bits 8 and 2.
+            m_CurrentNode.ReadPropertyInt("SiteType", out(iSiteType), out(iErr));
+            myEventArgs.LocalSite = (iSiteType & 8) == 8;
+            myEventArgs.ReferenceSite = (iSiteType & 2) == 2;
+            PbxNameChanged(this, myEventArgs);
+          }
+        }));
 
         // Logout admin
         BlfForm.m_CentralServices.LogoutAdmin();
@@ -971,13 +994,19 @@ namespace vellaTra
         // Logout admin
         BlfForm.m_CentralServices.LogoutAdmin();
 
-        Message oMsg = new Message(cErrorMessage.GetErrorMessageFromCode(iRet), Localizer.GetString("2566=Change site properties"));
-        oMsg.ShowDialog();
+        Invoke(new MethodInvoker(delegate
+        {
+          Message oMsg = new Message(cErrorMessage.GetErrorMessageFromCode(iRet), Localizer.GetString("2566=Change site properties"));
+          oMsg.ShowDialog();
+        }));
       }
-      panel1.Enabled = true;
-      this.Cursor = Cursors.Default;
-      // The form closes after a write attempt whether it succeeded or not.
-      this.Close();
+      Invoke(new MethodInvoker(delegate
+      {
+        panel1.Enabled = true;
+        this.Cursor = Cursors.Default;
+        // The form closes after a write attempt whether it succeeded or not.
+        this.Close();
+      }));
     }
 
     #endregion

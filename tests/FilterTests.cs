@@ -217,12 +217,28 @@ namespace vellaTra.Tests
         {
             Stubs.PbxModel model = TestPbx.Load();
             BlfForm form = Show(model);
+            // the read and the write threads touch no control off its window's thread
+            Control.CheckForIllegalCrossThreadCalls = true;
             try
             {
                 FilterControl sites = Filter(form, "m_SitesFilter");
                 Select(form, sites, "Lyon");
+                // A port that is no number: the error is shown and nothing is committed.
                 ClickMenu(form, sites, 0);
                 Form props = WaitForForm("SiteProperties");
+                Assert.True(TestPbx.WaitFor(() => TestPbx.OnUi(form, () => Find(props, "panel1").Enabled)), "properties not read");
+                TestPbx.OnUi(form, delegate
+                {
+                    Find(props, "m_textSiteName").Text = "Lyon Sud";
+                    Find(props, "m_textPort").Text = "8o";
+                    ((Button)Find(props, "btnOk")).PerformClick();
+                });
+                AnswerPassword(form, () => OpenForm("Message") != null);
+                CloseMessage();
+                Assert.True(TestPbx.WaitFor(() => props.IsDisposed), "properties not closed");
+                Assert.Equal("Lyon", model.FindSite("{6F1C2A10-0000-4000-8000-000000000002}").Name);
+                ClickMenu(form, sites, 0);
+                props = WaitForForm("SiteProperties");
                 Assert.True(TestPbx.WaitFor(() => TestPbx.OnUi(form, () => Find(props, "panel1").Enabled)), "properties not read");
                 Assert.Equal("127.0.0.2", TestPbx.OnUi(form, () => Find(props, "m_textIPAddress").Text));
                 TestPbx.OnUi(form, delegate
@@ -238,6 +254,7 @@ namespace vellaTra.Tests
             }
             finally
             {
+                Control.CheckForIllegalCrossThreadCalls = false;
                 TestPbx.Close(form);
             }
         }
