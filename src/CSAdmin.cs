@@ -78,7 +78,8 @@ namespace vellaTra
 		public int GetPhonebookSyncState(string szSate)
 		{
 			// This holds the status of the latest call only. The value returned to the caller is
-			// iRetValue, which starts at 0, so an empty site list reports "synchronised".
+			// iRetValue, which starts at 0, so an empty site list reports "synchronised"; a network
+			// or site list that can't be read reports -2.
 			int bPhonebookStatus=0;
 			CSNode []nodeList;
 			DateTime wantedSyncDate =new DateTime(0);
@@ -125,9 +126,10 @@ namespace vellaTra
 								}
 								else
 								{
-									// A failed SyncInfo read is only logged and leaves the result
-									// unchanged.
+									// A failed SyncInfo read, like a failed date read, makes the
+									// site's state unreadable.
 									BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Diagnostic, this.ToString() + " Error while getting site synchro state (SYNC_INFO). " + DateTime.Now.ToString());
+									iRetValue=-2;
 								}
 							}
 							else
@@ -143,17 +145,20 @@ namespace vellaTra
 					else
 					{
 						BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Diagnostic, this.ToString() + " Unable to read network site list" + DateTime.Now.ToString());
+						iRetValue=-2;
 					}
 				}
 				else
 				{
 					BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Diagnostic, this.ToString() + " Unable to read network topology" + DateTime.Now.ToString());
+					iRetValue=-2;
 				}
 			}
 			catch (Exception ex)
 			{
-				// Exceptions are logged, and the result built up to that point is returned.
+				// Exceptions are logged, and the sites not yet checked leave the state unread.
 				BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Technical, this.ToString() + " Error while getting Phonebook synchro state. " + DateTime.Now.ToString() + " " + ex.Message);
+				iRetValue=-2;
 			}
 			return iRetValue;
 		}
@@ -251,15 +256,21 @@ namespace vellaTra
 
 
 		/// <summary>
-		/// This sets the switch clock to this PC's local time and then logs the administrator out.
-		/// If setting the time throws, the logout call is skipped.
+		/// This sets the switch clock to this PC's local time and then logs the administrator out,
+		/// also when setting the time throws.
 		/// </summary>
 		private void PasswordFormSetOXOTime_AdminLogged(object sender, EventArgs e) 
 		{
 			try
 			{
-				BlfForm.m_CentralServices.SetOXOTime(DateTime.Now);
-				BlfForm.m_CentralServices.LogoutAdmin();
+				try
+				{
+					BlfForm.m_CentralServices.SetOXOTime(DateTime.Now);
+				}
+				finally
+				{
+					BlfForm.m_CentralServices.LogoutAdmin();
+				}
 			}
 			catch (Exception exc)
 			{
@@ -269,7 +280,7 @@ namespace vellaTra
 
 		/// <summary>
 		/// This returns the central-services status, where 0 means Network was filled. An exception
-		/// is logged and 0 is returned.
+		/// is logged and -1 is returned.
 		/// </summary>
 		private int ReadNodeList()
 		{
@@ -282,6 +293,7 @@ namespace vellaTra
 			catch (Exception exc)
 			{
 				BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Technical, this.ToString() + " Error while reading node list " + DateTime.Now.ToString() + " "+ exc.Message);	
+				retValue=-1;
 			}			
 			return retValue;
 		}

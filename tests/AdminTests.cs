@@ -60,6 +60,10 @@ namespace vellaTra.Tests
                 site.Node["SyncInfo"] = "PIMphony has updated";
             }
             Assert.Equal(0, admin.GetPhonebookSyncState(""));
+            // the server's PBX out of service: the network can't be read, so no site's state is known
+            model.Sites[0].Status = "OUT_OF_SERVICE";
+            Assert.Equal(-2, admin.GetPhonebookSyncState(""));
+            model.Sites[0].Status = "CONNECTED_READY";
             model.Sites[1].Node["LastSyncDate"] = "2026-12-02 02:00:00";
             Assert.Equal(-1, admin.GetPhonebookSyncState(""));
             model.Sites[1].Node["LastSyncDate"] = "not a date";
