@@ -62,6 +62,7 @@ namespace vellaTra
             {
                 if( components != null )
                     components.Dispose();
+                m_FormInfoPopup.Dispose();
             }
             base.Dispose( disposing );
         }
@@ -353,6 +354,8 @@ namespace vellaTra
 			int iCount = flowLayoutControl.Controls.Count;
 			for ( int i=0; i<iCount; i++ )
 				flowLayoutControl.Controls.RemoveAt(0);
+			foreach ( SiteStatusComponent site in m_SiteMap.Values )
+				site.Dispose();
 			// Clearing the map too lets the next run add the same GUIDs again instead of skipping
 			// them as duplicates.
 			m_SiteMap.Clear();
@@ -460,6 +463,7 @@ namespace vellaTra
             }
             catch( Exception er ) 
             {
+                m_bWorkingInProgress=false;
                 AddLog( "Unexpected exception : " + er.Message + " " + er.StackTrace );
             }
 		}
@@ -483,6 +487,7 @@ namespace vellaTra
             }
             catch( Exception er ) 
             {
+                m_bWorkingInProgress=false;
                 AddLog( "Unexpected exception : " + er.Message + " " + er.StackTrace );
             }
 		}
@@ -503,6 +508,7 @@ namespace vellaTra
             }
             catch( Exception er ) 
             {
+                m_bWorkingInProgress=false;
                 AddLog( "Unexpected exception : " + er.Message + " " + er.StackTrace );
             }
 		}
@@ -525,6 +531,7 @@ namespace vellaTra
             }
             catch( Exception er ) 
             {
+                m_bWorkingInProgress=false;
                 AddLog( "Unexpected exception : " + er.Message + " " + er.StackTrace );
             }
 		}
@@ -578,7 +585,7 @@ namespace vellaTra
 			UpdateSiteStatus(e.Guid,e.Status);
 			UpdateSiteInfomations(e.Guid,e.Info);
 			
-			if ( m_FormInfoPopup.Visible )
+			if ( m_FormInfoPopup.Visible && m_SiteMap.ContainsKey(e.Guid) )
 			{
 				// Refreshes the open popup with the accumulated text and scrolls it to the newest
 				// line.
@@ -720,45 +727,55 @@ namespace vellaTra
 		/// </summary>
 		public void StartXmlExportation()
 		{
-			int iRes=0;
-			
-			// init sync
-			InitializeSynchro();
-			
-			// init file
-			cBlfXmlDocument doc = new cBlfXmlDocument();
-			
-			XmlNode pNodeTotalPhoneBook = doc.CreateElement(XML_FULL_PHONE_BOOK);
-		
-			// get collectiveSpeedDial
-			CSExternalSubscriber[] extSubscribers=null;
-			m_PbkSynchronizer.GetCollectiveSpeedDial(out extSubscribers);
-			
-			XmlNode pExternalSubscribersNode=null;
-			
-			if ( iRes==0 && extSubscribers!=null ) 
+			try
 			{
-				pExternalSubscribersNode=GetXmlCollectiveSpeedDialFile(doc,extSubscribers);
-				pNodeTotalPhoneBook.AppendChild( pExternalSubscribersNode );
-			}
+				int iRes=0;
+				
+				// init sync
+				InitializeSynchro();
+				
+				// init file
+				cBlfXmlDocument doc = new cBlfXmlDocument();
+				
+				XmlNode pNodeTotalPhoneBook = doc.CreateElement(XML_FULL_PHONE_BOOK);
 			
-			// get phonebook
-			CSPhoneBookEntry[] phoneBookEntries=null;
-			m_PbkSynchronizer.GetGlobalPhoneBook(out phoneBookEntries);
-			
-			XmlNode pPhoneBookNode=null;
-			
-			if ( iRes==0 && phoneBookEntries!=null )
-			{
-				pPhoneBookNode=GetXmlPhoneBook(doc,phoneBookEntries);
-				pNodeTotalPhoneBook.AppendChild( pPhoneBookNode );
-			}
-			
-			doc.UpdateNode(pNodeTotalPhoneBook, XML_OXO_PHONE_BOOK );
+				// get collectiveSpeedDial
+				CSExternalSubscriber[] extSubscribers=null;
+				m_PbkSynchronizer.GetCollectiveSpeedDial(out extSubscribers);
+				
+				XmlNode pExternalSubscribersNode=null;
+				
+				if ( iRes==0 && extSubscribers!=null ) 
+				{
+					pExternalSubscribersNode=GetXmlCollectiveSpeedDialFile(doc,extSubscribers);
+					pNodeTotalPhoneBook.AppendChild( pExternalSubscribersNode );
+				}
+				
+				// get phonebook
+				CSPhoneBookEntry[] phoneBookEntries=null;
+				m_PbkSynchronizer.GetGlobalPhoneBook(out phoneBookEntries);
+				
+				XmlNode pPhoneBookNode=null;
+				
+				if ( iRes==0 && phoneBookEntries!=null )
+				{
+					pPhoneBookNode=GetXmlPhoneBook(doc,phoneBookEntries);
+					pNodeTotalPhoneBook.AppendChild( pPhoneBookNode );
+				}
+				
+				doc.UpdateNode(pNodeTotalPhoneBook, XML_OXO_PHONE_BOOK );
 
-			AddLog("Exportation Done in file : " + m_strFileName);
-			
-			doc.Save(m_strFileName);
+				// Saved through a writer, as CSAdmin saves the speed dial, so that a failed write
+				// reaches the catch below instead of the success line.
+				using (System.IO.StreamWriter Writer = new System.IO.StreamWriter(m_strFileName))
+					doc.Save(Writer);
+				
+				AddLog("Exportation Done in file : " + m_strFileName);
+            }
+            catch( Exception er ) 
+            {
+                AddLog( "Unexpected exception : " + er.Message + " " + er.StackTrace );
+            }
 		}
 		
 		/// <summary>

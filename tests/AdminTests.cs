@@ -119,6 +119,20 @@ namespace vellaTra.Tests
                 Assert.True(TestPbx.WaitFor(() => { try { xml = File.ReadAllText(file); return xml.Contains("</OxoPhoneBook>"); } catch (IOException) { return false; } }));
                 Assert.Contains("<speedDialingNumber>8013</speedDialingNumber>", xml);
                 Assert.Contains("<dirNumber>4202</dirNumber>", xml);
+                // Export again onto that file while another program holds it: a failure in the log, no second success
+                TextBox log = TestPbx.OnUi(sync, () => Dialogs.Control<TextBox>(sync, "textBoxLog"));
+                using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                {
+                    sync.BeginInvoke(new Action(() => file_[1].PerformClick()));
+                    Assert.True(TestPbx.WaitFor(() => (save = FindForm(f => f.AcceptButton != null && f.Text.Contains("Collective Speed Dial"))) != null));
+                    save.BeginInvoke(new Action(((Button)save.AcceptButton).PerformClick));
+                    // the file exists: "replace it?", OK
+                    Form replace = null;
+                    Assert.True(TestPbx.WaitFor(() => (replace = FindMessageBox()) != null), "replace");
+                    TestPbx.OnUi(replace, () => ((Button)replace.AcceptButton).PerformClick());
+                    Assert.True(TestPbx.WaitFor(() => TestPbx.OnUi(sync, () => log.Text).Contains("Unexpected exception")), "failure logged");
+                }
+                Assert.Single(System.Text.RegularExpressions.Regex.Matches(TestPbx.OnUi(sync, () => log.Text), "Exportation Done"));
                 // Quit
                 Assert.True(TestPbx.WaitFor(() => Idle(sync)));
                 TestPbx.OnUi(sync, () => file_[2].PerformClick());
