@@ -126,6 +126,15 @@ namespace vellaTra
 		[ComVisible(false)]
 		public delegate void DelegateRadioButtonChecked(RadioButton rBtn, bool bChecked);
 
+		[ComVisible(false)]
+		public delegate void DelegateControlBackColor(Control ctrl, Color color);
+
+		[ComVisible(false)]
+		public delegate void DelegateComboBoxItem(ComboBox cBox, object item);
+
+		[ComVisible(false)]
+		public delegate DialogResult DelegateShowDialog();
+
 		#region Variable declaration
 		private System.Windows.Forms.Label label1;
 		private System.Windows.Forms.Label label2;
@@ -1993,6 +2002,12 @@ namespace vellaTra
 		/// </summary>
 		private void SaveFwdInfoInRegistry()
 		{
+			// Called from the write thread: it runs again on the form's thread, which owns the combo.
+			if (InvokeRequired)
+			{
+				Invoke(new MethodInvoker(SaveFwdInfoInRegistry));
+				return;
+			}
 			if( this.comboTextFwd.Text.Length != 0)
 			{
 				if( this.comboTextFwd.Items.Contains( this.comboTextFwd.Text) == false)
@@ -2076,11 +2091,12 @@ namespace vellaTra
 				Message Msg = new Message(
 					cErrorMessage.GetErrorMessageFromCode(iReturnCode),
 					cLocalizeBlf.Localizer.GetString("2511=Change user properties"));
-				Msg.ShowDialog();
+				this.Invoke(new DelegateShowDialog(Msg.ShowDialog));
 			}
 			SetEnabled(tabControl1, true);
-			// Closes after errors too, so a failed save is not kept open for retry.
-			this.Close();
+			// Closes after errors too, so a failed save is not kept open for retry; the message
+			// and the close run on the form's thread, which owns the form.
+			this.Invoke(new MethodInvoker(this.Close));
 			SetCursor(this, Cursors.Default);
 		}
 
@@ -3113,8 +3129,8 @@ namespace vellaTra
 						case ePIMphonyType.IP:
 							this.SetText(this.textPhoneType, cLocalizeBlf.Localizer.GetString("2499=Multimedia PC Based Set"));
 							// A PC-based set has no device language to edit here.
-							comboDeviceLanguage.Enabled			= false;
-							comboDeviceLanguage.BackColor		= SystemColors.InactiveBorder;
+							SetEnabled(comboDeviceLanguage, false);
+							SetBackColor(comboDeviceLanguage, SystemColors.InactiveBorder);
 							break;
 						default:
 							break;
@@ -3176,9 +3192,9 @@ namespace vellaTra
 					// For these set types, forwarding can only be viewed, not changed.
 					if ( "TERM_SIP" == strTemp || "TERM_OT_4135" == strTemp)
 					{
-						this.radioCurrentFwdMode.Enabled		= false;
-						this.radioNewFwdMode.Enabled			= false;				
-						this.comboForwardState.Enabled			= false;
+						this.SetEnabled(this.radioCurrentFwdMode, false);
+						this.SetEnabled(this.radioNewFwdMode, false);
+						this.SetEnabled(this.comboForwardState, false);
 					}
 					if ( "TERM_ICT_VHE" == strTemp ||
 						"TERM_SIP" == strTemp || "TERM_OT_4135" == strTemp ||
@@ -3190,13 +3206,13 @@ namespace vellaTra
 						// Unticking the right here also fires checkNomadicRight_CheckedChanged,
 						// and on save a stored right of 1 or more then counts as changed and is
 						// written as 0.
-						this.checkNomadicRight.Enabled			= false;
-						this.label6.Enabled						= false;
-						this.checkChangeLock.Enabled			= false;
-						this.checkNomadicRight.Checked			= false;
+						this.SetEnabled(this.checkNomadicRight, false);
+						this.SetEnabled(this.label6, false);
+						this.SetEnabled(this.checkChangeLock, false);
+						this.SetChecked(this.checkNomadicRight, false);
 						// After this removal, s_iForwardText's index no longer exists in the
 						// combo.
-						this.comboForwardState.Items.Remove(s_strForwardText);	
+						this.RemoveItem(this.comboForwardState, s_strForwardText);
 					}
 
 					// Re-evaluated because the nomadic right may have just been cleared.
@@ -3209,16 +3225,16 @@ namespace vellaTra
 					switch( iPhoneState)
 					{
 						case BARRING_VERY_LOW:
-							this.comboCallBarring.SelectedItem = comboCallBarring.Items[3];
+							this.SetSelectedItem(this.comboCallBarring, comboCallBarring.Items[3]);
 							break;
 						case BARRING_LOW:
-							this.comboCallBarring.SelectedItem = comboCallBarring.Items[2];
+							this.SetSelectedItem(this.comboCallBarring, comboCallBarring.Items[2]);
 							break;
 						case BARRING_HIGH:
-							this.comboCallBarring.SelectedItem = comboCallBarring.Items[1];
+							this.SetSelectedItem(this.comboCallBarring, comboCallBarring.Items[1]);
 							break;
 						case BARRING_VERY_HIGH:
-							this.comboCallBarring.SelectedItem = comboCallBarring.Items[0];
+							this.SetSelectedItem(this.comboCallBarring, comboCallBarring.Items[0]);
 							break;
 						default:
 							break;
@@ -3259,7 +3275,7 @@ namespace vellaTra
 					if(strTemp.Equals(string.Empty) == true)
 					{
 						bPimphonyInstalled = false;
-						Invalidate();
+						this.Invoke(new MethodInvoker(Invalidate));
 					}
 
 
@@ -3272,7 +3288,7 @@ namespace vellaTra
 					Message Msg = new Message(
 						cLocalizeBlf.Localizer.GetString("2510=Unable to read user data"),
 						cLocalizeBlf.Localizer.GetString("2511=Change user properties"));
-					Msg.Show();
+					this.Invoke(new MethodInvoker(Msg.Show));
 					BlfForm.m_GLog.Add( AocCommon.Assembly.AocFormBlf, AocCommon.Severity.eError, AocCommon.Category.Exception, 
 						this.ToString() + " Unable to read UserState/UserProfile from Central Services: " + e.Message);
 				}
@@ -3379,6 +3395,12 @@ namespace vellaTra
 		///<summary>Enables and disables Nomad Controls (Pictures translated labels and combo box)</summary>
 		private void UpdateNomadDisplayField()
 		{
+			// Init calls it from its worker thread: it runs again on the form's thread.
+			if (InvokeRequired)
+			{
+				Invoke(new MethodInvoker(UpdateNomadDisplayField));
+				return;
+			}
 			// The nomadic controls are enabled only when the right is ticked and the mode is
 			// Operator or Self; in View mode, or without the right, all five are disabled.
 			bool bEnabled = false;
@@ -3742,6 +3764,49 @@ namespace vellaTra
 		private void _SetChecked(RadioButton rBtn, bool bChecked)
 		{
 			rBtn.Checked = bChecked;
+		}
+
+		private void SetBackColor(Control ctrl, Color color)
+		{
+			if (ctrl.InvokeRequired)
+				ctrl.Invoke(new DelegateControlBackColor(_SetBackColor), new object[] 
+								  { ctrl, color }
+					);
+			else
+				_SetBackColor(ctrl, color);
+		}
+		private void _SetBackColor(Control ctrl, Color color)
+		{
+			ctrl.BackColor = color;
+		}
+
+		private void SetSelectedItem(ComboBox cBox, object item)
+		{
+			// Used by Init to select the stored barring level from its worker thread.
+			if (cBox.InvokeRequired)
+				cBox.Invoke(new DelegateComboBoxItem(_SetSelectedItem), new object[] 
+								  { cBox, item }
+					);
+			else
+				_SetSelectedItem(cBox, item);
+		}
+		private void _SetSelectedItem(ComboBox cBox, object item)
+		{
+			cBox.SelectedItem = item;
+		}
+
+		private void RemoveItem(ComboBox cBox, object item)
+		{
+			if (cBox.InvokeRequired)
+				cBox.Invoke(new DelegateComboBoxItem(_RemoveItem), new object[] 
+								  { cBox, item }
+					);
+			else
+				_RemoveItem(cBox, item);
+		}
+		private void _RemoveItem(ComboBox cBox, object item)
+		{
+			cBox.Items.Remove(item);
 		}
 	}
 }

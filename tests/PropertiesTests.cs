@@ -67,9 +67,12 @@ namespace vellaTra.Tests
         {
             Stubs.PbxModel model = TestPbx.Load();
             BlfForm form = TestPbx.Show(model, 1);
+            // a control touched off its window's thread throws, as it would under .NET's debugger
+            Control.CheckForIllegalCrossThreadCalls = true;
             try
             {
                 Properties dlg = Open(form, "100", MenuSettings);
+                TestPbx.OnUi(dlg, () => Assert.Equal(2, Field<ComboBox>(dlg, "comboCallBarring").SelectedIndex));   // stored low barring
                 TestPbx.OnUi(dlg, () =>
                 {
                     Assert.False(Field<TextBox>(dlg, "textFirstName").Enabled);
@@ -93,9 +96,26 @@ namespace vellaTra.Tests
                 UserControl card = TestPbx.Cards(form).Find(c => c.Edn == "100");
                 Assert.True(TestPbx.WaitFor(() => TestPbx.OnUi(form, () => card.CurrentPhoneSetStateText).Contains("0600000100")),
                     TestPbx.OnUi(form, () => card.CurrentPhoneSetStateText));
+
+                // a text forward: the text is kept first in the list of messages
+                dlg = Open(form, "100", MenuSettings);
+                TestPbx.OnUi(dlg, () =>
+                {
+                    Field<RadioButton>(dlg, "radioNewFwdMode").Checked = true;
+                    ComboBox forward = Field<ComboBox>(dlg, "comboForwardState");
+                    forward.SelectedIndex = 3;      // Text
+                    typeof(Properties).GetMethod("comboForwardState_SelectionChangeCommitted", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                        .Invoke(dlg, new object[] { forward, System.EventArgs.Empty });
+                    Field<ComboBox>(dlg, "comboTextFwd").Text = "Back at two";
+                });
+                Click(dlg, "btnOk");
+                Assert.True(TestPbx.WaitFor(() => dlg.IsDisposed));
+                Assert.Equal("Back at two", anna.Destination);
+                Assert.Equal("Back at two", new cRegistry().GetValue(@"Software\Lormevan\4902\AOCPhone\Settings", "ProgButFwdMsg0", ""));
             }
             finally
             {
+                Control.CheckForIllegalCrossThreadCalls = false;
                 TestPbx.Close(form);
             }
         }
@@ -139,11 +159,20 @@ namespace vellaTra.Tests
         public void ReopeningShowsTheSavedValuesCancelKeepsThemAndABadFirstNameIsRefused()
         {
             Stubs.PbxModel model = TestPbx.Load();
+            model.FindDevice("101", null).Profile["User_setType"] = "TERM_SIP";     // forward and nomadic right only shown
             BlfForm form = TestPbx.Show(model, 3);
+            Control.CheckForIllegalCrossThreadCalls = true;
             try
             {
                 Dialogs.ForgetOperatorPassword();
-                Properties dlg = Open(form, "101", MenuProperties);
+                Properties dlg = Open(form, "101", MenuSettings);
+                TestPbx.OnUi(dlg, () =>
+                {
+                    Assert.False(Field<ComboBox>(dlg, "comboForwardState").Enabled);
+                    Assert.False(Field<CheckBox>(dlg, "checkNomadicRight").Enabled);
+                    Assert.True(Field<RadioButton>(dlg, "radioCurrentFwdMode").Checked);
+                });
+                Assert.Null(Dialogs.Find<Message>());
                 TestPbx.OnUi(dlg, () => Field<TextBox>(dlg, "textEmail").Text = "bruno@example.net");
                 Click(dlg, "btnOk");
                 Dialogs.AnswerPassword("1234");
@@ -170,6 +199,7 @@ namespace vellaTra.Tests
             }
             finally
             {
+                Control.CheckForIllegalCrossThreadCalls = false;
                 TestPbx.Close(form);
             }
         }
