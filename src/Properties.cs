@@ -3633,7 +3633,7 @@ namespace vellaTra
 		private void SetVisible(Control ctrl, bool bVisible)
 		{
 			if (ctrl.InvokeRequired)
-				ctrl.Invoke(new DelegateControlEnabled(_SetEnabled), new object[] 
+				ctrl.Invoke(new DelegateControlVisible(_SetVisible), new object[] 
 								  { ctrl, bVisible }
 					);
 			else
