@@ -32,9 +32,11 @@ namespace vellaTra
 		{
 			try
 			{
-				RegistryKey keyWorkingKey = m_BaseKey.OpenSubKey(strKeyName);
-				int iResult = (int) keyWorkingKey.GetValue(strName, DefaultValue);
-				return iResult;
+				using (RegistryKey keyWorkingKey = m_BaseKey.OpenSubKey(strKeyName))
+				{
+					int iResult = (int) keyWorkingKey.GetValue(strName, DefaultValue);
+					return iResult;
+				}
 			}
 			catch
 			{
@@ -50,12 +52,14 @@ namespace vellaTra
 		{	
 			try
 			{
-				RegistryKey keyWorkingKey = m_BaseKey.CreateSubKey(strKeyName);
-				if (Value != (int) keyWorkingKey.GetValue(strName, -1))
+				using (RegistryKey keyWorkingKey = m_BaseKey.CreateSubKey(strKeyName))
 				{
-					keyWorkingKey.SetValue(strName, Value);
+					if (Value != (int) keyWorkingKey.GetValue(strName, -1))
+					{
+						keyWorkingKey.SetValue(strName, Value);
+					}
+					return true;
 				}
-				return true;
 			}
 			catch
 			{
@@ -69,12 +73,14 @@ namespace vellaTra
 			{
 				// CreateSubKey opens the key or creates it, so a missing key path is not an error
 				// here.
-				RegistryKey keyWorkingKey = m_BaseKey.CreateSubKey(strKeyName);
-				if (strValue != (string) keyWorkingKey.GetValue(strName, ""))
+				using (RegistryKey keyWorkingKey = m_BaseKey.CreateSubKey(strKeyName))
 				{
-					keyWorkingKey.SetValue(strName, strValue);
+					if (strValue != (string) keyWorkingKey.GetValue(strName, ""))
+					{
+						keyWorkingKey.SetValue(strName, strValue);
+					}
+					return true;
 				}
-				return true;
 			}
 			catch
 			{
@@ -89,9 +95,11 @@ namespace vellaTra
 		{
 			try
 			{
-				RegistryKey keyWorkingKey = m_BaseKey.OpenSubKey(strKeyName);
-				string strResult = (string) keyWorkingKey.GetValue(strName, strDefaultValue);
-				return strResult;
+				using (RegistryKey keyWorkingKey = m_BaseKey.OpenSubKey(strKeyName))
+				{
+					string strResult = (string) keyWorkingKey.GetValue(strName, strDefaultValue);
+					return strResult;
+				}
 			}
 			catch
 			{
