@@ -273,11 +273,14 @@ namespace vellaTra
                 m_bSynchro = value;
                 if (m_bSynchro == true)
                 {
-                    MoreLessPic.Image = BlfForm.s_imglistButtons.Images[1];
+                    // As FullView: the more or less image of the view, none on a preferred card.
+                    MoreLessPic.Image = Preferred ? null : BlfForm.s_imglistButtons.Images[m_bFullView ? s_imgLess : s_imgMore];
+                    MoreLessPic.Visible = !Preferred;
                 }
                 else
                 {
                     MoreLessPic.Image = BlfForm.s_imglistButtons.Images[2];
+                    MoreLessPic.Visible = true;
                 }
             }
         }
@@ -354,9 +357,11 @@ namespace vellaTra
 
                 m_bIsAssistant = value;
                 System.Drawing.Font myname;
+                // The label's own font, once it has one, is replaced and disposed; the inherited
+                // font of its parent stays.
+                System.Drawing.Font oldFont = m_Name.Font;
                 if (m_bIsAssistant == true)
                 {
-                    // A new Font is built on each set and the previous one is not disposed here.
                     myname = new Font(m_Name.Font, FontStyle.Italic);
                     m_Name.Font = myname;
                     this.menuIsAssistant.Text = Localizer.GetString("2652=Set Assistant");
@@ -367,6 +372,8 @@ namespace vellaTra
                     m_Name.Font = myname;
                     this.menuIsAssistant.Text = Localizer.GetString("2651=Set Assistant");
                 }
+                if (oldFont != m_Name.Parent.Font)
+                    oldFont.Dispose();
             }
         }
 
@@ -1311,9 +1318,8 @@ namespace vellaTra
         /// <summary>Returns the hash code of the objects</summary>
         public override int GetHashCode()
         {
-            // Two cards are equal when SiteGuid and Edn hash the same, so distinct users can
-            // compare equal on a hash collision; SiteGuid must be set before hashing or this
-            // throws.
+            // Equal cards (same SiteGuid and Edn) hash the same; SiteGuid must be set before
+            // hashing or this throws.
             return (SiteGuid.GetHashCode() ^ Edn.GetHashCode());
         }
 
@@ -1322,9 +1328,8 @@ namespace vellaTra
         {
             bool bResult = false;
 
-            // Equality here is only a hash comparison; OtherUser null throws rather than returning
-            // false.
-            if (this.GetHashCode() == OtherUser.GetHashCode())
+            // The same user is the same site and the same number.
+            if (OtherUser != null && this.SiteGuid == OtherUser.SiteGuid && this.Edn == OtherUser.Edn)
                 bResult = true;
 
             return (bResult);
@@ -1549,7 +1554,9 @@ namespace vellaTra
                     panel2.BackColor = Color.FromArgb(221, 241, 255);
                     break;
                 default:
-                    panel2.BackgroundImage = (Image)(resources.GetObject("panel2.BackgroundImage"));
+                    // Loaded once: the image already shown stays.
+                    if (panel2.BackgroundImage == null)
+                        panel2.BackgroundImage = (Image)(resources.GetObject("panel2.BackgroundImage"));
                     break;
             }
         }
@@ -2085,8 +2092,6 @@ namespace vellaTra
             {
                 try
                 {
-                    // On failure the wait cursor is left set because the reset follows the reads
-                    // inside the try.
                     this.Cursor = Cursors.WaitCursor;
 
                     int iEnum;
@@ -2117,6 +2122,7 @@ namespace vellaTra
                 }
                 catch (System.Exception e)
                 {
+                    this.Cursor = Cursors.Default;
                     BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Error, AocCommon.Category.BlfException, this.ToString() + " Unable to read UserProfile: " + Edn + " " + SiteGuid + " " + e.Message);
                 }
             }
@@ -2815,7 +2821,8 @@ namespace vellaTra
             if (m_Highlight == true)
             {
                 using (Graphics g = this.CreateGraphics())
-                    g.DrawLine(new Pen(Color.Red, 1), this.panel2.Location.X + this.panel2.Width, this.panel2.Location.Y, this.panel2.Location.X + this.panel2.Width, this.panel2.Location.Y + this.panel2.Height - 1);
+                using (Pen pen = new Pen(Color.Red, 1))
+                    g.DrawLine(pen, this.panel2.Location.X + this.panel2.Width, this.panel2.Location.Y, this.panel2.Location.X + this.panel2.Width, this.panel2.Location.Y + this.panel2.Height - 1);
             }
         }
 
