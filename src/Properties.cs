@@ -2094,10 +2094,11 @@ namespace vellaTra
 				this.Invoke(new DelegateShowDialog(Msg.ShowDialog));
 			}
 			SetEnabled(tabControl1, true);
-			// Closes after errors too, so a failed save is not kept open for retry; the message
-			// and the close run on the form's thread, which owns the form.
-			this.Invoke(new MethodInvoker(this.Close));
 			SetCursor(this, Cursors.Default);
+			// Closes after errors too, so a failed save is not kept open for retry; the message
+			// and the close run on the form's thread, which owns the form (closed, it takes no
+			// more calls).
+			this.Invoke(new MethodInvoker(this.Close));
 		}
 
 		private void LocalizeFormStrings()
