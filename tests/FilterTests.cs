@@ -329,6 +329,9 @@ namespace vellaTra.Tests
                 Select(form, sites, "Lyon");
                 AnswerPassword(form, () => model.Sites.Count == 1);
                 Assert.True(TestPbx.WaitFor(() => TestPbx.Cards(form).Count == 3), "the site's cards are still shown");
+                // The window may handle this check while it still removes the site (Mono pumps
+                // messages as it shows the tabs again), so the list is waited for too.
+                TestPbx.WaitFor(() => TestPbx.OnUi(form, () => sites.GetList().Count) == 1);
                 Assert.Equal(new[] { "Lyon" }, TestPbx.OnUi(form, () => ToList(sites.GetList())));
                 Assert.Null(model.FindSite("{6F1C2A10-0000-4000-8000-000000000001}"));
                 // The removal thread lays the panel out last: let it end before the window closes.

@@ -111,29 +111,19 @@ namespace vellaTra.Tests
             try
             {
                 Assert.True(TestPbx.WaitFor(() => TestPbx.Cards(form).Count == 9));
-                Exception error = null;
-                Thread thread = new Thread(delegate()
+                // On the window's thread, as the window opens its dialogs (a third UI thread of the
+                // test's own would race the window's in Mono's X11 driver).
+                TestPbx.OnUi(form, delegate
                 {
-                    try
+                    foreach (Form dialog in new Form[] { new Properties(), new Message("text", "topic"), new OperatorPassword(),
+                        new SiteProperties(), new AddSiteForm(), new FormSyncProgress(form.CentralServices) })
                     {
-                        foreach (Form dialog in new Form[] { new Properties(), new Message("text", "topic"), new OperatorPassword(),
-                            new SiteProperties(), new AddSiteForm(), new FormSyncProgress(form.CentralServices) })
-                        {
-                            dialog.Show();
-                            Application.DoEvents();
-                            Assert.True(dialog.Visible, dialog.Name);
-                            dialog.Close();
-                        }
-                    }
-                    catch (Exception e)
-                    {
-                        error = e;
+                        dialog.Show();
+                        Application.DoEvents();
+                        Assert.True(dialog.Visible, dialog.Name);
+                        dialog.Close();
                     }
                 });
-                thread.SetApartmentState(ApartmentState.STA);
-                thread.Start();
-                thread.Join();
-                Assert.Null(error);
             }
             finally
             {
