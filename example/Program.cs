@@ -24,6 +24,11 @@ namespace Host
                 Console.Error.WriteLine("usage: Host.exe pbx.xml [profile 0..3]");
                 return 2;
             }
+            // Mono's X11 driver gives each window an input context of the X input method; with
+            // the window's UI thread beside the host's, one thread then adds to Xlib's list of
+            // event filters while the other reads it (a crash in XFilterEvent). Typing needs no
+            // input method here, so none is used.
+            Environment.SetEnvironmentVariable("MONO_WINFORMS_XIM_STYLE", "disabled");
             Stubs.PbxModel model = Stubs.PbxModel.Load(args[0]);
             // The host's own thread, with its message loop, as the phone client has.
             Control host = new Control();

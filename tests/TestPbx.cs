@@ -22,6 +22,8 @@ namespace vellaTra.Tests
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Home, "registry"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, "config"));
             Environment.SetEnvironmentVariable("VELLATRA_LOG", Path.Combine(Home, "vellaTra.log"));
+            // As the example host: no X input method (see example/Program.cs).
+            Environment.SetEnvironmentVariable("MONO_WINFORMS_XIM_STYLE", "disabled");
         }
 
         /// <summary>A fresh copy of the sample data file, that a test may edit.</summary>
