@@ -1,5 +1,7 @@
-// Test helpers: each test gets its own copy of the sample PBX data file, and the settings
-// (Mono's registry, Blf.config under ApplicationData) go to a temporary folder.
+// Test helpers: each test gets its own copy of the sample PBX data file, and Blf.config (under
+// ApplicationData) goes to a temporary folder. Mono reads HOME once, as the test run starts, so
+// the current user's registry stays there; the tests clear the window's settings with
+// ForgetSettings, and two test runs at once share them.
 using System;
 using System.IO;
 using System.Threading;
@@ -17,7 +19,7 @@ namespace vellaTra.Tests
         static TestPbx()
         {
             Directory.CreateDirectory(Home);
-            // Mono keeps the current user's registry under HOME, the machine's under MONO_REGISTRY_PATH.
+            // The machine's registry goes under MONO_REGISTRY_PATH (the current user's stays, see above).
             Environment.SetEnvironmentVariable("HOME", Home);
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Home, "registry"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, "config"));
