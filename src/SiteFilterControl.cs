@@ -156,7 +156,7 @@ namespace vellaTra {
 			}
 			if(guid != string.Empty) {
 				foreach(Site siteItem in ((BlfForm) ParentForm).Session.Supervision.PbxList) {
-					pcxsite = (Site) siteItem;
+					pcxsite = siteItem;
 					if(pcxsite.GUID == guid) {
 						found = true;
 						break;
