@@ -164,14 +164,14 @@ namespace vellaTra {
 				}
 			}
 			if(found==true) {
-				bool	Form_opened = false;
+				bool	createForm = false;
 				// There is one properties window per parent form. A new one is created only if
 				// none exists or the old one was disposed; otherwise the existing window is
 				// raised.
-				if (((BlfForm) ParentForm).m_SiteProps == null) Form_opened = true;
-				else { if (((BlfForm) ParentForm).m_SiteProps.IsDisposed) Form_opened = true; }
+				if (((BlfForm) ParentForm).m_SiteProps == null) createForm = true;
+				else { if (((BlfForm) ParentForm).m_SiteProps.IsDisposed) createForm = true; }
 
-				if (Form_opened == true) {
+				if (createForm == true) {
 					BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.TRCE, Category.CSCAPIFORM, this.ToString() + " opening SiteProperties form");
 					((BlfForm) ParentForm).m_SiteProps = new SiteProperties();
 					((BlfForm) ParentForm).m_SiteProps.Guid = pcxsite.GUID;
