@@ -259,10 +259,10 @@ namespace vellaTra {
 		private void UpdateNetworkThreadProc() {
 			Message Msg;
 			int nReturn;
-			AocCS.CSNetwork	construct;
+			AocCS.CSNetwork	csNetwork;
 
 			BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.TRCE, Category.CSCAPIFORM, this.ToString() + " Reading Network Properties");
-			nReturn = BlfForm.m_CentralServices.GetNetworkGlobalProperties(out construct);
+			nReturn = BlfForm.m_CentralServices.GetNetworkGlobalProperties(out csNetwork);
 			// Commit runs only if the read succeeded, so nReturn holds the first failing code.
 			if(nReturn == ErrorReturnCode.SV_SUCCESS) {
 				BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.TRCE, Category.CSCAPIFORM, this.ToString() + " Updating Network Properties");
