@@ -639,7 +639,7 @@ namespace vellaTra
           DateTime DateTimeValue;
           // Administrators (Profile 3) use the one-argument overload, and all other profiles pass
           // true.
-          if(Profile == 3)
+          if(Profile == UserProfile.ADMIN)
             iRet = BlfForm.m_CentralServices.GetNetworkGlobalProperties(out(csNetwork));
           else
             iRet = BlfForm.m_CentralServices.GetNetworkGlobalProperties(true, out(csNetwork));
@@ -734,7 +734,7 @@ namespace vellaTra
 
       // Only Profile 3 (Admin) can edit the name, address, reference flag, port and protocol.
       // Operator (1), Supervisor (2) and any other value get greyed, disabled fields.
-      if (Profile == 3) // Admin mode
+      if (Profile == UserProfile.ADMIN) // Admin mode
       {
         m_textSiteName.BackColor = color;
         m_textSiteName.Enabled = true;
@@ -1031,7 +1031,7 @@ namespace vellaTra
     private void btnOk_Click(object sender, System.EventArgs e)
     {
       
-      if (Profile == 3) // Admin mode
+      if (Profile == UserProfile.ADMIN) // Admin mode
       {
         // Write sequence
         if (SomethingHasChanged() == true)
