@@ -626,8 +626,6 @@ namespace vellaTra
         public void Init()
         {
           Cursor.Current = Cursors.WaitCursor;
-          string strHost = "";
-          string strPort = "";
     
           // The controls are filled on the form's thread; the network is read here.
           Invoke(new MethodInvoker(SetEditionMode));
