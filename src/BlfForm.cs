@@ -976,21 +976,21 @@ namespace vellaTra
         /// </summary>
         private void BlfForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            bool m_ForceClose = true;
+            bool bCloseAllowed = true;
             try
             {
                 if (m_BlfClosingHandler != null)
                 {
-                    m_BlfClosingHandler(ref m_ForceClose);
+                    m_BlfClosingHandler(ref bCloseAllowed);
                 }
                 SetVisible(this, false);
             }
             catch
             {
-                m_ForceClose = true;
+                bCloseAllowed = true;
             }
 
-            if (m_ForceClose || m_bForceClose)
+            if (bCloseAllowed || m_bForceClose)
             {
                 e.Cancel = false;
             }
