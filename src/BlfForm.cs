@@ -1619,10 +1619,10 @@ namespace vellaTra
                 // get menustring of SC_MOVE
                 System.Text.StringBuilder sb = new System.Text.StringBuilder(256);
                 m_bMoveMenuRemoved = true;
-                Int32 intResult = GetMenuString(hMenuSys, SC_MOVE, sb, (int) sb.Capacity, MF_BYCOMMAND);
+                Int32 intResult = GetMenuString(hMenuSys, SC_MOVE, sb, sb.Capacity, MF_BYCOMMAND);
                 // GetMenuString returns the number of characters copied, so the buffer is cut to
                 // that length. The 256-character StringBuilder is the upper bound.
-                m_szMoveMenuText = (String)sb.ToString().Substring(0, (int)intResult);
+                m_szMoveMenuText = sb.ToString().Substring(0, intResult);
                 RemoveMenu(hMenuSys, SC_MOVE, MF_BYCOMMAND);
             }
         }
