@@ -1611,7 +1611,7 @@ namespace vellaTra
                 // window is first detached.
                 if ( m_bMoveMenuRemoved )
                 {
-                    InsertMenu( hMenuSys, SC_SIZE, 0, SC_MOVE, m_szMoveMenuText);
+                    InsertMenu( hMenuSys, SC_SIZE, MF_BYCOMMAND, SC_MOVE, m_szMoveMenuText);
                 }
             }
             else
