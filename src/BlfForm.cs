@@ -942,15 +942,13 @@ namespace vellaTra
 		private void Devices_Deleted(object sender, Supervision.DeviceEventArgs e)
 		{
             m_GLog.Add(Assembly.VELLATRA, Severity.INFO, Category.MAIN, this.ToString() + " Event Removed device " + e.Device.Number);
-            DelegateDeleteUserControlThreaded Dlg = this.m_DeleteUserControlThreaded;
-            this.Invoke( Dlg, new Object[] { e.Device, e.Device.Site.GUID });
+            this.Invoke( this.m_DeleteUserControlThreaded, new Object[] { e.Device, e.Device.Site.GUID });
 		}
 
 		private void Devices_Modified(object sender, Supervision.DeviceEventArgs e)
 		{
             m_GLog.Add(Assembly.VELLATRA, Severity.INFO, Category.MAIN, this.ToString() + " Event Modified device " + e.Device.Number);
-            DelegateModifyUserControlThreaded Dlg = m_ModifyUserControlThreaded;
-            this.Invoke( Dlg, new Object[] { e.Device, e.Device.Site.GUID });
+            this.Invoke( m_ModifyUserControlThreaded, new Object[] { e.Device, e.Device.Site.GUID });
 		}
 
 		private void User_ChangedView(object sender,ChangedViewEventArgs cve )
