@@ -8,7 +8,7 @@ using AocCommon;
 namespace vellaTra
 {
 	/// <summary>
-	/// Summary description for CorporateDirectoryDocument
+	/// Summary description for cBlfXmlDocument
 	/// </summary>
     [ComVisible(false)]
     internal class cBlfXmlDocument: XmlDocument
