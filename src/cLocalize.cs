@@ -129,7 +129,7 @@ public class cLocalize
         // and localize if needed:
         foreach (Control ctrlControl in frmForm.Controls)
         {
-            // Unlike top-level controls, a control that has children is still translated itself
+            // Unlike menu items, a control that has children is still translated itself
             // after the recursion.
             if (ctrlControl.HasChildren == true)
                 // Note:  Recursion will take care of ctrlControl
