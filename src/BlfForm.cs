@@ -2058,7 +2058,7 @@ namespace vellaTra
                 m_CurrentGroup.Clear();
                 int i = 0;
                 IEnumerator myEnumerator = m_UserArray.GetEnumerator();
-                UserControl LocalUser = null;
+                UserControl MatchedUser = null;
                 string szFullName = string.Empty;
                 while (myEnumerator.MoveNext())
                 {
@@ -2067,7 +2067,7 @@ namespace vellaTra
                     if (szFullName.ToLower().StartsWith(szUsername.ToLower()))
                     {
                         i++;
-                        LocalUser = (UserControl)myEnumerator.Current;
+                        MatchedUser = (UserControl)myEnumerator.Current;
                         ((UserControl)myEnumerator.Current).FilterVisible = true;
                     }
                     else if (((UserControl)myEnumerator.Current).Preferred)
@@ -2084,23 +2084,23 @@ namespace vellaTra
                 // team. With zero or several matches the default filter item is restored.
                 if (i == 1)
                 {
-                    if (LocalUser != null)
+                    if (MatchedUser != null)
                     {
-                        if (LocalUser.Group != string.Empty)
+                        if (MatchedUser.Group != string.Empty)
                         {
                             if (this.CurrentBlfFilter != m_GroupsFilter)
                             {
                                 this.tabControl.SelectedTab = this.tabPageGroups;
                             }
                             this.CurrentBlfFilter.SelectDefaultItem();
-                            this.CurrentBlfFilter.SelectedItem = LocalUser.Group;
-                            this.SelectGroup(LocalUser.Group);
+                            this.CurrentBlfFilter.SelectedItem = MatchedUser.Group;
+                            this.SelectGroup(MatchedUser.Group);
                         }
-                        m_LastSelectedUser = LocalUser;
-                        m_LastSelectedUserFullView = LocalUser.FullView;
-                        LocalUser.FullView = true;
-                        LocalUser.Highlight = true;
-                        LocalUser.Refresh();
+                        m_LastSelectedUser = MatchedUser;
+                        m_LastSelectedUserFullView = MatchedUser.FullView;
+                        MatchedUser.FullView = true;
+                        MatchedUser.Highlight = true;
+                        MatchedUser.Refresh();
                     }
                 }
                 else
