@@ -1540,8 +1540,8 @@ namespace vellaTra
 		}
 
 		/// <summary>
-		/// A missing site part throws on al[1] and is logged per entry. A bad entry does not stop
-		/// the rest from loading.
+		/// A missing site part throws on splitStr[1] and is logged per entry. A bad entry does not
+		/// stop the rest from loading.
 		/// </summary>
 		private void XmlLoadPreferredUsers()
 		{
@@ -1559,13 +1559,13 @@ namespace vellaTra
 					{
 						if (xn.Name.Equals("Person"))
 						{
-							string[] al = xn.InnerText.Split('@');
+							string[] splitStr = xn.InnerText.Split('@');
 
 							string szEdn, szSiteGuid;
 							try
 							{
-								szEdn = al[0].ToString();
-								szSiteGuid = al[1].ToString();
+								szEdn = splitStr[0].ToString();
+								szSiteGuid = splitStr[1].ToString();
 								UserControl uc = this.FindUserFromEdn( szEdn, szSiteGuid );
 								if ( uc != null )
 								{
