@@ -591,7 +591,7 @@ namespace vellaTra
         public void SetFilterControl(IBlfFilter blfFilter)
         {
             m_Filter = blfFilter;
-            m_Filter.FilterChanged += new System.EventHandler(m_Filter_SizeChanged);
+            m_Filter.FilterChanged += new System.EventHandler(m_Filter_FilterChanged);
             if (m_Filter.CurrentSortingMode == SortingMode.Descending)
             {
                 this.tabMenuDescending.Checked = true;
@@ -732,7 +732,7 @@ namespace vellaTra
         /// A filter change lays out only the cards panel and leaves the preferred strip height as
         /// it is.
         /// </summary>
-        private void m_Filter_SizeChanged(object sender, EventArgs e)
+        private void m_Filter_FilterChanged(object sender, EventArgs e)
         {
             SetUserControls( false, UserArray.eArray.Cards );
         }
