@@ -945,28 +945,28 @@ namespace vellaTra
         private void splitter1_DoubleClick(object sender, EventArgs e)
         {
             // Autosize (h) the preferred user panel
-            int temp = 0;
+            int iPreferredHeight = 0;
             foreach(Control CurrentControl in this.preferredPanel.Controls)
             {
                 UserControl u = null;
                 if (CurrentControl is UserControl)
                 {
                     u = CurrentControl as UserControl;
-                    if (u.Bottom + 4 > temp) temp = u.Bottom + 4;
+                    if (u.Bottom + 4 > iPreferredHeight) iPreferredHeight = u.Bottom + 4;
                 }
             }
-            // A temp of 0 means the strip holds no cards, so it collapses to height 0 with
+            // A height of 0 means the strip holds no cards, so it collapses to height 0 with
             // scrolling off.
-            if (temp == 0)
+            if (iPreferredHeight == 0)
             {
                 preferredPanel.AutoScroll = false;
                 preferredPanel.Height = 0;
                 SetUserControls(true);
             }
-            else if (preferredPanel.Height != temp)
+            else if (preferredPanel.Height != iPreferredHeight)
             {
-                preferredPanel.Height = temp;
-                minPanelHeight = temp;
+                preferredPanel.Height = iPreferredHeight;
+                minPanelHeight = iPreferredHeight;
                 splitter1.MinSize = minPanelHeight;
                 SetUserControls(true);
             }
