@@ -294,10 +294,10 @@ namespace vellaTra
                         // Y 4, the cards sit at 4, 28, 52 and so on. The next card starts a new
                         // column when its bottom plus the 4 pixel gap would pass 522. The new
                         // column is placed 4 pixels right of the last card, back at Y 4.
-                        if (rectMax.Bottom + CurrentControl.Height + 4 > hUpdate)
+                        if (rectMax.Bottom + CurrentControl.Height + displayYMargin > hUpdate)
                         {
-                            pControl.X = rectMax.Right + 4;
-                            pControl.Y = 4;
+                            pControl.X = rectMax.Right + displayXMargin;
+                            pControl.Y = displayYMargin;
                             CurrentControl.Location = pControl;
                             rectMax.Location = CurrentControl.Location;
                             rectMax.Size = CurrentControl.Size;
@@ -308,14 +308,14 @@ namespace vellaTra
                             // in the column reuse the X of the card above.
                             if (bStartNewLine)
                             {
-                                pControl.X = rectMax.X + 4;
+                                pControl.X = rectMax.X + displayXMargin;
                                 bStartNewLine = false;
                             }
                             else
                             {
                                 pControl.X = rectMax.X;
                             }
-                            pControl.Y = rectMax.Bottom + 4;
+                            pControl.Y = rectMax.Bottom + displayYMargin;
                             CurrentControl.Location = pControl;
                             rectMax.Location = CurrentControl.Location;
                             rectMax.Size = CurrentControl.Size;
@@ -336,22 +336,22 @@ namespace vellaTra
                         // Row wrap for preferred cards. A card that would pass the panel width by
                         // more than the 4 pixel gap goes to X 4, 4 pixels below the last placed
                         // card.
-                        if (rectMax.Right + CurrentControl.Width + 4 > wUpdate)
+                        if (rectMax.Right + CurrentControl.Width + displayXMargin > wUpdate)
                         {
-                            pControl.X = 4;
-                            pControl.Y = rectMax.Bottom + 4 ;
+                            pControl.X = displayXMargin;
+                            pControl.Y = rectMax.Bottom + displayYMargin ;
                             CurrentControl.Location = pControl;
                             rectMax.Location = CurrentControl.Location;
                             rectMax.Size = CurrentControl.Size;
                         }
                         else
                         {
-                            pControl.X = rectMax.Right + 4;
+                            pControl.X = rectMax.Right + displayXMargin;
                             // Only the first preferred card gets the 4 pixel top margin. Later
                             // cards on the row share the Y of the previous card.
                             if ( bStartNewLine )
                             {
-                                pControl.Y = rectMax.Y + 4;
+                                pControl.Y = rectMax.Y + displayYMargin;
                                 bStartNewLine = false;
                             }
                             else
@@ -952,7 +952,7 @@ namespace vellaTra
                 if (CurrentControl is UserControl)
                 {
                     u = CurrentControl as UserControl;
-                    if (u.Bottom + 4 > iPreferredHeight) iPreferredHeight = u.Bottom + 4;
+                    if (u.Bottom + displayYMargin > iPreferredHeight) iPreferredHeight = u.Bottom + displayYMargin;
                 }
             }
             // A height of 0 means the strip holds no cards, so it collapses to height 0 with
