@@ -333,9 +333,9 @@ namespace vellaTra
                     // them.
                     if (ShouldBeDisplayed(CurrentControl))
                     {
-                        // Row wrap for preferred cards. A card that would pass the panel width by
-                        // more than the 4 pixel gap goes to X 4, 4 pixels below the last placed
-                        // card.
+                        // Row wrap for preferred cards. A card that, placed 4 pixels right of the
+                        // last one, would pass the panel width goes to X 4, 4 pixels below the last
+                        // placed card.
                         if (rectMax.Right + CurrentControl.Width + displayXMargin > wUpdate)
                         {
                             pControl.X = displayXMargin;
