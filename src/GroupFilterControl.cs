@@ -161,7 +161,7 @@ namespace vellaTra {
 				try
 				{
 					string szUser=string.Empty;
-					XmlNode NewTeam;
+					XmlNode NewPerson;
 					// Get the config file 
 					string szFile=General.GetConfigFileName();
 
@@ -196,10 +196,10 @@ namespace vellaTra {
 							prop = typeof(UserControl).GetProperty(this.TeamManagement);
 							if ((string)prop.GetValue(User,null)==xmlAttribute.Value)
 							{
-								NewTeam=(XmlNode)xmlDoc.CreateElement("Person");
+								NewPerson=(XmlNode)xmlDoc.CreateElement("Person");
 								// Each member is stored as "Edn@SiteGuid", e.g. "E1@S1".
 								// XmlLoadTeams splits on '@' and uses only the first two parts.
-								NewTeam.InnerText=User.Edn+"@"+User.SiteGuid;
+								NewPerson.InnerText=User.Edn+"@"+User.SiteGuid;
 								if(User.IsAssistant)
 								{
 									// Only the Edn is kept, and XmlLoadTeams compares only the
@@ -207,7 +207,7 @@ namespace vellaTra {
 									// enumerated wins.
 									szUser=User.Edn;
 								}
-								newXmlElement.AppendChild(NewTeam);
+								newXmlElement.AppendChild(NewPerson);
 							}						
 						}
 						// add assitant attribute
