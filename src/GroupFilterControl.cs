@@ -196,7 +196,7 @@ namespace vellaTra {
 							prop = typeof(UserControl).GetProperty(this.TeamManagement);
 							if ((string)prop.GetValue(User,null)==xmlAttribute.Value)
 							{
-								NewPerson=(XmlNode)xmlDoc.CreateElement("Person");
+								NewPerson=xmlDoc.CreateElement("Person");
 								// Each member is stored as "Edn@SiteGuid", e.g. "E1@S1".
 								// XmlLoadTeams splits on '@' and uses only the first two parts.
 								NewPerson.InnerText=User.Edn+"@"+User.SiteGuid;
@@ -671,7 +671,7 @@ namespace vellaTra {
 
 		private void menuRemove_Click(object sender, System.EventArgs e)
 		{
-			string szToRemove=this.SelectedItem as string;
+			string szToRemove=this.SelectedItem;
 			BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.LOG_VERBOSE , Category.NONE, this.ToString() + " Removing "+szToRemove);
 			// Removing a team is a rename to the empty name, which clears membership and assistant
 			// flags.
