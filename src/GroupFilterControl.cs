@@ -160,7 +160,7 @@ namespace vellaTra {
 			{
 				try
 				{
-					string szUser=string.Empty;
+					string szAssistant=string.Empty;
 					XmlNode NewPerson;
 					// Get the config file 
 					string szFile=General.GetConfigFileName();
@@ -185,7 +185,7 @@ namespace vellaTra {
 						newXmlElement.SetAttributeNode(xmlAttribute);
 						// Reset for every team so an assistant found in one team is never written
 						// on the next.
-						szUser=string.Empty; // In order to write something
+						szAssistant=string.Empty; // In order to write something
 						System.Reflection.PropertyInfo prop;
 						// Membership is read through reflection on the property named by
 						// TeamManagement, so that name must be a string property of UserControl.
@@ -205,17 +205,17 @@ namespace vellaTra {
 									// Only the Edn is kept, and XmlLoadTeams compares only the
 									// Edn. If several members were flagged, the last one
 									// enumerated wins.
-									szUser=User.Edn;
+									szAssistant=User.Edn;
 								}
 								newXmlElement.AppendChild(NewPerson);
 							}						
 						}
 						// add assitant attribute
-						if(szUser.Length!=0)
+						if(szAssistant.Length!=0)
 						{
 							XmlAttribute xmlAttribute2;
 							xmlAttribute2 = xmlDoc.CreateAttribute("Assistant");
-							xmlAttribute2.Value = szUser;
+							xmlAttribute2.Value = szAssistant;
 							newXmlElement.SetAttributeNode(xmlAttribute2);
 						}
 
