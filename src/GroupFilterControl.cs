@@ -629,11 +629,11 @@ namespace vellaTra {
 				!m_dragBoxFromMouseDown.Contains(e.X, e.Y))
 			{
 				m_screenOffset=SystemInformation.WorkingArea.Location; 
-				Point tpt=new Point(m_dragBoxFromMouseDown.X,m_dragBoxFromMouseDown.Y);
+				Point ptDragCentre=new Point(m_dragBoxFromMouseDown.X,m_dragBoxFromMouseDown.Y);
 				// Offsetting the box corner by half the system drag size gives its centre. For
 				// example, a 4x4 drag size shifts it by 2,2.
-				tpt.Offset(SystemInformation.DragSize.Width/2, SystemInformation.DragSize.Height/2);
-				string szItem=GetItemFromPoint(ListFilterPointToScreen(tpt));
+				ptDragCentre.Offset(SystemInformation.DragSize.Width/2, SystemInformation.DragSize.Height/2);
+				string szItem=GetItemFromPoint(ListFilterPointToScreen(ptDragCentre));
 				DoDragDrop(szItem, DragDropEffects.Move);
 				}
 		}
