@@ -780,7 +780,7 @@ namespace vellaTra
 			}
 
 			// local site is drawn in bold
-			FontStyle FontStyle=0;
+			FontStyle FontStyle=FontStyle.Regular;
 			if( szText == m_LocalSite )
 			{
 				FontStyle|=FontStyle.Bold;
