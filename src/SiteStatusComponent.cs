@@ -10,14 +10,14 @@ namespace vellaTra {
 
 	[ComVisible(false)]
 	public class SiteStatusComponent : System.Windows.Forms.UserControl {
-		private SiteInfoTextEventHandler h;
+		private SiteInfoTextEventHandler m_SiteInfoTextHandler;
 
 		public event SiteInfoTextEventHandler SiteInfoTextEvent {
 			// Add and remove lock the instance, so subscribers can change from several threads.
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add { h += value; }
+			add { m_SiteInfoTextHandler += value; }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove { h -= value; }
+			remove { m_SiteInfoTextHandler -= value; }
 		}
 
 		/// <summary>
@@ -152,8 +152,8 @@ namespace vellaTra {
 		private void labelSite_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e) {
 			// Raises the event with this row's GUID. With the parameterless constructor the GUID
 			// is null.
-			if(h != null)
-				h(this, new SiteInfoTextEventArgs(m_Guid));
+			if(m_SiteInfoTextHandler != null)
+				m_SiteInfoTextHandler(this, new SiteInfoTextEventArgs(m_Guid));
 		}
 
 		// --------------------
