@@ -155,9 +155,9 @@ namespace vellaTra
 		/// <summary>
 		/// The index counts from the top. A step inserted at 0 moves to 1 after the next Insert.
 		/// </summary>
-		public void SetItemChecked(int m_CurrentProgressIndex, bool bCheckState)
+		public void SetItemChecked(int iIndex, bool bCheckState)
 		{
-			this.listSyncState.SetItemChecked(m_CurrentProgressIndex, bCheckState);
+			this.listSyncState.SetItemChecked(iIndex, bCheckState);
 		}
 
 		#endregion
