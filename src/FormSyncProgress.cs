@@ -21,7 +21,7 @@ namespace vellaTra
 		/// Same signature as AddSite, so AddSite can marshal itself onto the UI thread through
 		/// Invoke.
 		/// </summary>
-		private delegate void UpdateDelegate( string szGuid, string szName,int iStatus,string szSyncInfo );
+		private delegate void AddSiteDelegate( string szGuid, string szName,int iStatus,string szSyncInfo );
 
 		/// <summary>
 		/// Same signature as AddLog, so AddLog can marshal itself onto the UI thread as AddSite does.
@@ -320,8 +320,8 @@ namespace vellaTra
 
 			if ( this.InvokeRequired )
 			{					
-				UpdateDelegate d = new UpdateDelegate(AddSite);
-				// The array order must match the UpdateDelegate parameters.
+				AddSiteDelegate d = new AddSiteDelegate(AddSite);
+				// The array order must match the AddSiteDelegate parameters.
 				Object[] arguments=new Object[]{szGuid, szName, iStatus, szSyncInfo};
 				this.Invoke(d,arguments);	// invoke syncrhonously
 			}
