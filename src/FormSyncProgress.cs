@@ -620,8 +620,8 @@ namespace vellaTra
 						AddSite(e.NodeWorkers[i].Guid,e.NodeWorkers[i].Name, e.NodeWorkers[i].Status, e.NodeWorkers[i].SyncInfo);
 						this.Refresh();
 					}
-                	// When sites are retrieved with a reference node, nothing is logged. Every
-                	// other status falls through to AddLog.
+                	// When sites are retrieved, nothing is logged, with or without a reference
+                	// node: only the other statuses reach AddLog.
                 	return;	
 				}
 			}
