@@ -80,7 +80,7 @@ namespace vellaTra
 			// This holds the status of the latest call only. The value returned to the caller is
 			// iRetValue, which starts at 0, so an empty site list reports "synchronised"; a network
 			// or site list that can't be read reports -2.
-			int bPhonebookStatus=0;
+			int iCallStatus=0;
 			CSNode []nodeList;
 			DateTime wantedSyncDate =new DateTime(0);
 			string wantedSyncInfo=string.Empty;
@@ -92,20 +92,20 @@ namespace vellaTra
 			
 			try
 			{
-				bPhonebookStatus=ReadNodeList();
-				if (0==bPhonebookStatus)
+				iCallStatus=ReadNodeList();
+				if (0==iCallStatus)
 				{
-					bPhonebookStatus=Network.getNodes(out nodeList);
-					if (0==bPhonebookStatus)
+					iCallStatus=Network.getNodes(out nodeList);
+					if (0==iCallStatus)
 					{
 						//Browse site list to determine phonebook synchronisation status
 						foreach (CSNode aSite in nodeList)
 						{
-							bPhonebookStatus=aSite.ReadPropertyDateTime("LastSyncDate",out lastSyncDate,out nRetValue);
-							if (0==bPhonebookStatus)
+							iCallStatus=aSite.ReadPropertyDateTime("LastSyncDate",out lastSyncDate,out nRetValue);
+							if (0==iCallStatus)
 							{
-								bPhonebookStatus=aSite.ReadPropertyString("SyncInfo",out lastSyncInfo,out nRetValue);
-								if (0==bPhonebookStatus)
+								iCallStatus=aSite.ReadPropertyString("SyncInfo",out lastSyncInfo,out nRetValue);
+								if (0==iCallStatus)
 								{
 									// The first site whose two properties were both read sets the
 									// reference date, and every later site is compared with it.
