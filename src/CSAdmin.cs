@@ -86,7 +86,7 @@ namespace vellaTra
 			string wantedSyncInfo=string.Empty;
 			DateTime lastSyncDate= new DateTime(0);
 			string lastSyncInfo =string.Empty;
-			bool bFirstSiteSynced=true;
+			bool bFirstSite=true;
 			int nRetValue;
 			int iRetValue=0;
 			
@@ -109,10 +109,10 @@ namespace vellaTra
 								{
 									// The first site whose two properties were both read sets the
 									// reference date, and every later site is compared with it.
-									if (bFirstSiteSynced)
+									if (bFirstSite)
 									{
 										wantedSyncDate=lastSyncDate;
-										bFirstSiteSynced=false;
+										bFirstSite=false;
 									}
 									else
 									{
