@@ -20,7 +20,7 @@ namespace vellaTra
         /// Filled as an out argument by ReadNodeList; GetPhonebookSyncState calls getNodes on it
         /// only after that call returned 0.
         /// </summary>
-        private CSNetwork Network;
+        private CSNetwork m_Network;
         private FormSyncProgress m_frmSyncProgress;
         private ArrayList m_pbkGlobalPhoneBook = new ArrayList();
         private ArrayList m_pbkNodesSpecifics = new ArrayList();
@@ -95,7 +95,7 @@ namespace vellaTra
 				iCallStatus=ReadNodeList();
 				if (0==iCallStatus)
 				{
-					iCallStatus=Network.getNodes(out nodeList);
+					iCallStatus=m_Network.getNodes(out nodeList);
 					if (0==iCallStatus)
 					{
 						//Browse site list to determine phonebook synchronisation status
@@ -279,7 +279,7 @@ namespace vellaTra
 		}
 
 		/// <summary>
-		/// This returns the central-services status, where 0 means Network was filled. An exception
+		/// This returns the central-services status, where 0 means m_Network was filled. An exception
 		/// is logged and -1 is returned.
 		/// </summary>
 		private int ReadNodeList()
@@ -288,7 +288,7 @@ namespace vellaTra
 
 			try
 			{
-				retValue=BlfForm.m_CentralServices.GetNetworkGlobalProperties(out Network);
+				retValue=BlfForm.m_CentralServices.GetNetworkGlobalProperties(out m_Network);
 			}
 			catch (Exception exc)
 			{
