@@ -305,7 +305,6 @@ namespace vellaTra
 		/// </summary>
 		private void XmlWriteCollectiveSpeedDialFile (string szFilename, CSExternalSubscriber[] extSubscribers)
 		{
-			string ExtDirfile = szFilename;
 			cBlfXmlDocument xmlExtDir = new cBlfXmlDocument();
 			XmlNode pNodeTotalPhoneBook = xmlExtDir.CreateElement(FormSyncProgress.XML_FULL_PHONE_BOOK);
 			XmlNode pExternalSubscribersNode = pNodeTotalPhoneBook.AppendChild(xmlExtDir.CreateElement(FormSyncProgress.XML_EXTERNAL_SUBSCRIBERS));
@@ -320,7 +319,7 @@ namespace vellaTra
 			}
 			xmlExtDir.UpdateNode(pNodeTotalPhoneBook, FormSyncProgress.XML_OXO_PHONE_BOOK);
 			// Saved through a writer, so that a failed write reaches the caller.
-			using (System.IO.StreamWriter Writer = new System.IO.StreamWriter(ExtDirfile))
+			using (System.IO.StreamWriter Writer = new System.IO.StreamWriter(szFilename))
 				xmlExtDir.Save(Writer);
 		}
 
