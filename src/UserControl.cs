@@ -143,7 +143,7 @@ namespace vellaTra
                                 // unsynchronized card always shows the sync image at index 2.
                                 if (!Preferred)
                                 {
-                                    MoreLessPic.Image = BlfForm.s_imglistButtons.Images[1];
+                                    MoreLessPic.Image = BlfForm.s_imglistButtons.Images[s_imgLess];
                                 }
                                 else
                                 {
@@ -153,7 +153,7 @@ namespace vellaTra
                             }
                             else
                             {
-                                MoreLessPic.Image = BlfForm.s_imglistButtons.Images[2];
+                                MoreLessPic.Image = BlfForm.s_imglistButtons.Images[s_imgSync];
                                 MoreLessPic.Visible = true;
                             }
                             panel1.Height = s_panelFullSize;
@@ -196,7 +196,7 @@ namespace vellaTra
                             {
                                 if (!Preferred)
                                 {
-                                    MoreLessPic.Image = BlfForm.s_imglistButtons.Images[0];
+                                    MoreLessPic.Image = BlfForm.s_imglistButtons.Images[s_imgMore];
                                 }
                                 else
                                 {
@@ -206,7 +206,7 @@ namespace vellaTra
                             }
                             else
                             {
-                                MoreLessPic.Image = BlfForm.s_imglistButtons.Images[2];
+                                MoreLessPic.Image = BlfForm.s_imglistButtons.Images[s_imgSync];
                                 MoreLessPic.Visible = true;
                             }
                             this.Height = s_heightSmallSize;
@@ -279,7 +279,7 @@ namespace vellaTra
                 }
                 else
                 {
-                    MoreLessPic.Image = BlfForm.s_imglistButtons.Images[2];
+                    MoreLessPic.Image = BlfForm.s_imglistButtons.Images[s_imgSync];
                     MoreLessPic.Visible = true;
                 }
             }
@@ -1244,7 +1244,7 @@ namespace vellaTra
         /// <summary>Initialize the object</summary>
         public void Init()
         {
-            MoreLessPic.Image = BlfForm.s_imglistButtons.Images[0];
+            MoreLessPic.Image = BlfForm.s_imglistButtons.Images[s_imgMore];
             UpdateTitleDisplay();
             SetCallOrigin(-1);
             SetDefaultColor();
@@ -1828,7 +1828,7 @@ namespace vellaTra
                     }
                     else
                     {
-                        MoreLessPic.Image = BlfForm.s_imglistButtons.Images[2];
+                        MoreLessPic.Image = BlfForm.s_imglistButtons.Images[s_imgSync];
                         MoreLessPic.Visible = true;
                     }
 
