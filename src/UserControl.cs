@@ -1246,7 +1246,7 @@ namespace vellaTra
         {
             MoreLessPic.Image = BlfForm.s_imglistButtons.Images[s_imgMore];
             UpdateTitleDisplay();
-            SetCallOrigin(-1);
+            SetCallOrigin(s_stateNone);
             SetDefaultColor();
             panel2.BackColor = DefaultControlColor;
 
@@ -1521,9 +1521,7 @@ namespace vellaTra
         /// <summary>Set the direction of the current call</summary>
         public void SetCallDirection(eCallDirection callDirection)
         {
-            eCallDirection CallDirection = callDirection;
-
-            switch (CallDirection)
+            switch (callDirection)
             {
                 case eCallDirection.Incoming:
                     this.pictureIncoming.Visible = true;
@@ -1545,11 +1543,9 @@ namespace vellaTra
         /// <summary>Set the orign of the call - rest remote</summary>
         public void SetCallOrigin(int Type)
         {
-            int Origin = Type;
-
-            switch (Origin)
+            switch (Type)
             {
-                case 1:
+                case s_stateCallExternal:
                     panel2.BackgroundImage = null;
                     panel2.BackColor = Color.FromArgb(221, 241, 255);
                     break;
@@ -1683,9 +1679,7 @@ namespace vellaTra
         /// <summary>Set the origin of the call</summary>
         private void SetOrigin(AocDial.Supervision.DeviceStates Origin)
         {
-            AocDial.Supervision.DeviceStates EnumOrigin = Origin;
-
-            switch (EnumOrigin)
+            switch (Origin)
             {
                 case DeviceStates.CallInternalReceived:
                     SetCallOrigin(s_stateCallInternal);
@@ -1704,9 +1698,7 @@ namespace vellaTra
         /// <summary>Set the direction of the call</summary>
         private void SetDirection(AocDial.Supervision.DeviceStates Direction)
         {
-            AocDial.Supervision.DeviceStates EnumDirection = Direction;
-
-            switch (EnumDirection)
+            switch (Direction)
             {
                 case DeviceStates.CallInWaiting:
                     SetCallDirection(eCallDirection.Incoming);
