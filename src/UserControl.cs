@@ -1978,7 +1978,7 @@ namespace vellaTra
                 {
                     // Profile 3 on the parent form gives operator editing; the user's own card
                     // gives self editing; everything else is view only.
-                    if (((BlfForm)this.ParentForm).Profile == 3)
+                    if (((BlfForm)this.ParentForm).Profile == (int)BlfForm.eProfile.Operator)
                     {
                         m_PropDlg.EditMode = Properties.eEditionMode.Operator;
                     }
@@ -2651,7 +2651,7 @@ namespace vellaTra
                     }
                     else
                     {
-                        SiteProperties.Profile = 2;
+                        SiteProperties.Profile = (int)BlfForm.eProfile.Team;
                     }
 
                     SiteProperties.PbxNameChanged += new SitePropertiesChangedEventHandler(SiteProps_PbxNameChanged);
