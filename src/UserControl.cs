@@ -356,20 +356,17 @@ namespace vellaTra
                 }
 
                 m_bIsAssistant = value;
-                System.Drawing.Font myname;
                 // The label's own font, once it has one, is replaced and disposed; the inherited
                 // font of its parent stays.
                 System.Drawing.Font oldFont = m_Name.Font;
                 if (m_bIsAssistant == true)
                 {
-                    myname = new Font(m_Name.Font, FontStyle.Italic);
-                    m_Name.Font = myname;
+                    m_Name.Font = new Font(m_Name.Font, FontStyle.Italic);
                     this.menuIsAssistant.Text = Localizer.GetString("2652=Set Assistant");
                 }
                 else
                 {
-                    myname = new Font(m_Name.Font, FontStyle.Regular);
-                    m_Name.Font = myname;
+                    m_Name.Font = new Font(m_Name.Font, FontStyle.Regular);
                     this.menuIsAssistant.Text = Localizer.GetString("2651=Set Assistant");
                 }
                 if (oldFont != m_Name.Parent.Font)
@@ -1824,8 +1821,7 @@ namespace vellaTra
                         MoreLessPic.Visible = true;
                     }
 
-                    string strClickAction = Localizer.GetString("2655=Remove from Preferred Cards");
-                    menuPreferredCards.Text = strClickAction;
+                    menuPreferredCards.Text = Localizer.GetString("2655=Remove from Preferred Cards");
 
                     panel1.Height = s_panelFullSize;
                     Height = s_heightPreferredSize;
@@ -2244,8 +2240,7 @@ namespace vellaTra
                 if (m_bPreferred)
                 {
                     if (!FullView) FullView = true;
-                    string strClickAction = Localizer.GetString("2655=Remove from Preferred Cards");
-                    menuPreferredCards.Text = strClickAction;
+                    menuPreferredCards.Text = Localizer.GetString("2655=Remove from Preferred Cards");
 
                     ((BlfForm)ParentForm).MoveUserToPreferred(this);
                     Parent.Invalidate(true);
@@ -2256,8 +2251,7 @@ namespace vellaTra
                     // Setting the flag to true before toggling makes FullView false, so the setter
                     // reruns and the card returns to the small height.
                     m_bFullView = true;
-                    string strClickAction = Localizer.GetString("2654=Add to Preferred Cards");
-                    menuPreferredCards.Text = strClickAction;
+                    menuPreferredCards.Text = Localizer.GetString("2654=Add to Preferred Cards");
                     FullView = !FullView;
 
                     ((BlfForm)ParentForm).MoveUserToCards(this);
