@@ -1336,14 +1336,14 @@ namespace vellaTra
 
         #region Method
 
-        /// <summary>See MainData (PhoneStates enum) for more details on arguments</summary>
+        /// <summary>See the s_phoneState constants for the values of State</summary>
         /// <summary>parameters that can be combined with arg1</summary>
         public void SetPhoneState(int State, bool bNomadic)
         {
             this.SetPhoneState(State, DeviceForwardStates.None, bNomadic);
         }
 
-        /// <summary>See MainData (PhoneStates enum) for more details on arguments</summary>
+        /// <summary>See the s_phoneState constants for the values of State</summary>
         /// <summary>parameters that can be combined with arg1</summary>
         public void SetPhoneState(int State, DeviceForwardStates ForwardDestination, bool bNomadic)
         {
