@@ -117,50 +117,50 @@ namespace vellaTra
 		        // flags are set, no branch matches and PhoneState keeps the raw state value.
 		        if ((_ForwardState & DeviceForwardStates.EXTERNAL) == DeviceForwardStates.EXTERNAL)
 		        {
-			        this.PhoneState = 8;
+			        this.PhoneState = UserControl.s_phoneStateForwardText;
 			        this.ForwardState = DeviceForwardStates.None;
 			        this.NomadicActivated = _PostedEnabled;
-			        this.DestinationState = 8;
+			        this.DestinationState = UserControl.s_phoneStateForwardText;
 		        }
 		        else if ((_ForwardState & DeviceForwardStates.BUSY) == DeviceForwardStates.BUSY)
 		        {
-			        this.PhoneState=2;
+			        this.PhoneState=UserControl.s_phoneStateForwardImmediate;
 			        this.ForwardState = _tmpForwardState;
 			        this.NomadicActivated = _PostedEnabled;
-			        this.DestinationState = 2;
+			        this.DestinationState = UserControl.s_phoneStateForwardImmediate;
 		        }
 		        else if ((_ForwardState & DeviceForwardStates.DND) == DeviceForwardStates.DND)
 		        {
-			        this.PhoneState=5;
+			        this.PhoneState=UserControl.s_phoneStateDoNotDisturb;
 			        this.ForwardState = DeviceForwardStates.None;
 			        this.NomadicActivated = _PostedEnabled;
-			        this.DestinationState = 5;
+			        this.DestinationState = UserControl.s_phoneStateDoNotDisturb;
 		        }
 		        else if ((_ForwardState & DeviceForwardStates.DEFLECT) == DeviceForwardStates.DEFLECT)
 		        {
-			        this.PhoneState = 6;
+			        this.PhoneState = UserControl.s_phoneStateForwardOccupied;
 			        this.ForwardState = _tmpForwardState;
 			        this.NomadicActivated = _PostedEnabled;
 			        // A deflected device that is not in service shows destination 2, as in the
 			        // busy case.
 			        if(_UserStates != DeviceStates.IN_SERVICE)
-				        this.DestinationState = 2;
+				        this.DestinationState = UserControl.s_phoneStateForwardImmediate;
 			        else
-				        this.DestinationState = 6;
+				        this.DestinationState = UserControl.s_phoneStateForwardOccupied;
 		        }
 		        else if ((_ForwardState & DeviceForwardStates.NOANSWER) == DeviceForwardStates.NOANSWER)
 		        {
-			        this.PhoneState = 7;
+			        this.PhoneState = UserControl.s_phoneStateForwardTemporized;
 			        this.ForwardState = _tmpForwardState;
 			        this.NomadicActivated = _PostedEnabled;
-			        this.DestinationState = 7;
+			        this.DestinationState = UserControl.s_phoneStateForwardTemporized;
 		        }
 		        else if ((_ForwardState & DeviceForwardStates.POSTED) == DeviceForwardStates.POSTED)
 		        {
-			        this.PhoneState = 4;
+			        this.PhoneState = UserControl.s_phoneStateNomadic;
 			        this.ForwardState = DeviceForwardStates.None;
 			        this.NomadicActivated = true;
-			        this.DestinationState = 4;
+			        this.DestinationState = UserControl.s_phoneStateNomadic;
 		        }
 	        }
 	        // Only the REMOTE case clears this; every other path offers settings.
@@ -172,18 +172,18 @@ namespace vellaTra
                     // forwarding state from above stays, and only the destination may be reset.
                     if(_ForwardState == DeviceForwardStates.None)
                     {
-                        PhoneState = 10;
+                        PhoneState = UserControl.s_phoneStateReady;
                         ForwardState = DeviceForwardStates.None;
                         NomadicActivated = _PostedEnabled;
-                        DestinationState = 10;
+                        DestinationState = UserControl.s_phoneStateReady;
                     }
 			        if ((_ForwardState & DeviceForwardStates.NOANSWER ) == DeviceForwardStates.NOANSWER)
 			        {
-				        this.DestinationState = 10;
+				        this.DestinationState = UserControl.s_phoneStateReady;
 			        }
 			        if ((_ForwardState & DeviceForwardStates.DEFLECT ) == DeviceForwardStates.DEFLECT)
 			        {
-				        this.DestinationState = 10;
+				        this.DestinationState = UserControl.s_phoneStateReady;
 			        }
 			        if ((_ForwardState & DeviceForwardStates.POSTED ) == DeviceForwardStates.POSTED)
 			        {
@@ -193,7 +193,7 @@ namespace vellaTra
 					        ((_ForwardState & DeviceForwardStates.EXTERNAL) != DeviceForwardStates.EXTERNAL) && 
 					        ((_ForwardState & DeviceForwardStates.DND) != DeviceForwardStates.DND))
 				        {
-					        DestinationState = 10;
+					        DestinationState = UserControl.s_phoneStateReady;
 				        }
 			        }
 			
@@ -203,7 +203,7 @@ namespace vellaTra
 			        this.PickupCapability = false;			
 				    break;
 		        case DeviceStates.OFF_HOOK:
-			        this.PhoneState = 0;
+			        this.PhoneState = UserControl.s_phoneStateRinging;
 			        this.ForwardState = DeviceForwardStates.None;
 			        this.NomadicActivated = _PostedEnabled;
 			        // The destination follows the call only when nothing is forwarded, or only
@@ -212,7 +212,7 @@ namespace vellaTra
 			        if(_ForwardState == DeviceForwardStates.None || (_ForwardState & DeviceForwardStates.NOANSWER) == DeviceForwardStates.NOANSWER ||
 				        (_ForwardState & DeviceForwardStates.POSTED) == DeviceForwardStates.POSTED)
 			        {
-				        this.DestinationState = 0;
+				        this.DestinationState = UserControl.s_phoneStateRinging;
 			        }			        
 			        
 			        SetOrigin(_CallOriginState);
@@ -225,13 +225,13 @@ namespace vellaTra
 				        this.PickupCapability = false;
 			        break;
 		        case DeviceStates.CONNECTED:
-			        this.PhoneState = 1;
+			        this.PhoneState = UserControl.s_phoneStateInCall;
 			        this.ForwardState = DeviceForwardStates.None;
 			        this.NomadicActivated = _PostedEnabled;
 			        if(_ForwardState == DeviceForwardStates.None || (_ForwardState & DeviceForwardStates.NOANSWER) == DeviceForwardStates.NOANSWER ||
 				        (_ForwardState & DeviceForwardStates.POSTED) == DeviceForwardStates.POSTED)
 			        {
-				        this.DestinationState = 1;
+				        this.DestinationState = UserControl.s_phoneStateInCall;
 			        }
 			
 			        SetOrigin(_CallOriginState);
@@ -248,10 +248,10 @@ namespace vellaTra
 			        if(((_ForwardState & DeviceForwardStates.FWD_NOANSWER ) != DeviceForwardStates.FWD_NOANSWER) ||
 				        ((_ForwardState & DeviceForwardStates.BUSY ) != DeviceForwardStates.BUSY))
 			        {
-				        this.PhoneState=3;
+				        this.PhoneState=UserControl.s_phoneStateUnavailable;
 				        this.ForwardState = DeviceForwardStates.None;
 				        this.NomadicActivated = false;
-				        this.DestinationState = 3;
+				        this.DestinationState = UserControl.s_phoneStateUnavailable;
 				
 				        CallOrigin = -1;
 				        CallDirection = UserControl.eCallDirection.None;
