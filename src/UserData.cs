@@ -91,7 +91,7 @@ namespace vellaTra
 	        // With no forwarding flags this block is skipped and only the switch sets the state.
 	        if (_ForwardState != DeviceForwardStates.None)
 	        {
-		        CallOrigin = -1;
+		        CallOrigin = UserControl.s_stateNone;
 		        CallDirection = UserControl.eCallDirection.None;
 
 		        // Each check overwrites the previous one, so with several FWD_ flags the last
@@ -197,7 +197,7 @@ namespace vellaTra
 				        }
 			        }
 			
-			        CallOrigin = -1;
+			        CallOrigin = UserControl.s_stateNone;
 			        CallDirection = UserControl.eCallDirection.None;
 			        this.CallCapability = true;
 			        this.PickupCapability = false;			
@@ -253,7 +253,7 @@ namespace vellaTra
 				        this.NomadicActivated = false;
 				        this.DestinationState = UserControl.s_phoneStateUnavailable;
 				
-				        CallOrigin = -1;
+				        CallOrigin = UserControl.s_stateNone;
 				        CallDirection = UserControl.eCallDirection.None;
 				        this.CallCapability = false;
 				        this.DeflectCapability = false;
@@ -366,13 +366,13 @@ namespace vellaTra
 	        switch (Origin)
 	        {
 		        case DeviceStates.INTERNAL :
-			        this.CallOrigin = 0;
+			        this.CallOrigin = UserControl.s_stateCallInternal;
 			        break;
 		        case DeviceStates.EXTERNAL :
-			        this.CallOrigin = 1;
+			        this.CallOrigin = UserControl.s_stateCallExternal;
 			        break;
 		        default :
-			        this.CallOrigin = -1;
+			        this.CallOrigin = UserControl.s_stateNone;
 			        break;
 	        }
         }
