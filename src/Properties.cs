@@ -368,7 +368,7 @@ namespace vellaTra
 		/// In Operator mode the names are editable only when this is ST_LOCAL; SetEditionMode reads
 		/// it when it runs, so LocalSite must be set before EditMode.
 		/// </summary>
-		private AocDial.Supervision.SiteLocation m_bLocalSite = AocDial.Supervision.SiteLocation.ST_LOCAL;
+		private AocDial.Supervision.SiteLocation m_LocalSite = AocDial.Supervision.SiteLocation.ST_LOCAL;
 		/// <summary>
 		/// Set by btnOk_Click just before the write starts and read by WritePropThreadProc to
 		/// choose which object to update and send.
@@ -1771,11 +1771,11 @@ namespace vellaTra
 		{
 			get
 			{
-				return m_bLocalSite;
+				return m_LocalSite;
 			}
 			set
 			{
-				m_bLocalSite = value;
+				m_LocalSite = value;
 			}
 		}
 
