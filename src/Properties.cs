@@ -3019,8 +3019,7 @@ namespace vellaTra
 					// LOCK STATE
 					m_UserProfile.ReadPropertyInt("User_pwdStatus", out iPhoneState, out iRead);
 					// An unknown status matches no case and leaves the lock text empty.
-					eAccountState ePhoneState = (eAccountState)iPhoneState;
-					switch (ePhoneState)
+					switch ((eAccountState)iPhoneState)
 					{
 						case eAccountState.Ok:
 							this.SetText(this.textLockState, cLocalizeBlf.Localizer.GetString("2460=Unlocked"));
