@@ -2838,7 +2838,7 @@ namespace vellaTra
 			comboForwardState.Items.Add(s_strForwardImmediate);
 			comboForwardState.Items.Add(s_strForwardCancel);
 			comboForwardState.Items.Add(s_strForwardText);
-			comboForwardState.SelectedIndex = 0;
+			comboForwardState.SelectedIndex = s_iForwardImmediateOnVoiceMail;
 		}
 
 				/// <summary> Setting all the display fields to their editing mode. </summary>
