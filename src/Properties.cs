@@ -2748,7 +2748,7 @@ namespace vellaTra
 			// Nomadic
 			if( ((m_CurrentForwardState & AocDial.Supervision.DeviceForwardStates.DFS_NOMADIC) == AocDial.Supervision.DeviceForwardStates.DFS_NOMADIC))
 			{
-				this.pictureNomadic.Image	= BlfForm.s_imglistState.Images[4];
+				this.pictureNomadic.Image	= BlfForm.s_imglistState.Images[UserControl.s_phoneStateNomadic];
 			}
 			SetComboTextList( comboTextNomadic);
 
