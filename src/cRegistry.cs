@@ -34,8 +34,7 @@ namespace vellaTra
 			{
 				using (RegistryKey keyWorkingKey = m_BaseKey.OpenSubKey(strKeyName))
 				{
-					int iResult = (int) keyWorkingKey.GetValue(strName, DefaultValue);
-					return iResult;
+					return (int) keyWorkingKey.GetValue(strName, DefaultValue);
 				}
 			}
 			catch
@@ -97,8 +96,7 @@ namespace vellaTra
 			{
 				using (RegistryKey keyWorkingKey = m_BaseKey.OpenSubKey(strKeyName))
 				{
-					string strResult = (string) keyWorkingKey.GetValue(strName, strDefaultValue);
-					return strResult;
+					return (string) keyWorkingKey.GetValue(strName, strDefaultValue);
 				}
 			}
 			catch
