@@ -298,7 +298,7 @@ namespace vellaTra
                         if (iCount>0)
                         {
                             string strAddress;
-                            BlfForm.m_GLog.Add(Assembly.AssemblyBLF, Severity.INF, Category.BLF, this.ToString() + " Detected " + iCount + " site(s)");
+                            BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.INFO, Category.BLF, this.ToString() + " Detected " + iCount + " site(s)");
                             // The list is cleared only when sites were found. With no result or an
                             // error, the previous entries stay.
                             ListPBX.Items.Clear();
@@ -318,19 +318,19 @@ namespace vellaTra
                         }
                         else
                         {
-                            BlfForm.m_GLog.Add(Assembly.AssemblyBLF, Severity.INF, Category.BLF, this.ToString() + " No site detected");
+                            BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.INFO, Category.BLF, this.ToString() + " No site detected");
                         }
                     }
                     else
                     {
                         //error while detection of VoIP Server
-                        BlfForm.m_GLog.Add(Assembly.AssemblyBLF, Severity.ERROR, Category.BLF, this.ToString() + " Error during detection");
+                        BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.ERROR, Category.BLF, this.ToString() + " Error during detection");
                     }
                 }
                 else
                 {
                     //unable to initialize objDetect
-                    BlfForm.m_GLog.Add(Assembly.AssemblyBLF, Severity.ERROR, Category.BLF, this.ToString() + " Unable to initialize DETECSRVLib");
+                    BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.ERROR, Category.BLF, this.ToString() + " Unable to initialize DETECSRVLib");
                 }
                 this.Cursor = Cursors.Default;
             }
@@ -338,7 +338,7 @@ namespace vellaTra
             {
                 // The cursor is restored on both the normal and the exception path.
                 this.Cursor = Cursors.Default;
-                BlfForm.m_GLog.Add(Assembly.AssemblyBLF, Severity.ERROR, Category.EXCEPTION, this.ToString() + " " + E.Message);
+                BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.ERROR, Category.Exception, this.ToString() + " " + E.Message);
             }	
         }
 
@@ -462,7 +462,7 @@ namespace vellaTra
 			}));
 			foreach (string strIPLANAdd in strIPLANAdds)
 			{
-				BlfForm.m_GLog.Add(Assembly.AssemblyBLF, Severity.INF, Category.BLF, this.ToString() + " Adding site " + strIPLANAdd);
+				BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.INFO, Category.BLF, this.ToString() + " Adding site " + strIPLANAdd);
 				iErrCode=BlfForm.m_CentralServices.AddNode(strIPLANAdd, m_iPort, m_bHttps);
 				if(iErrCode!=0)
 				{
@@ -473,7 +473,7 @@ namespace vellaTra
 						m.ShowDialog();
 						m.Dispose();
 					}));
-					BlfForm.m_GLog.Add(Assembly.AssemblyBLF, Severity.ERROR, Category.BLF, this.ToString() + " Unable to add site: " + strIPLANAdd);
+					BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.ERROR, Category.BLF, this.ToString() + " Unable to add site: " + strIPLANAdd);
 					// Stops at the first failure. Sites added before it stay added, and later ones
 					// are not tried.
 					break;

@@ -433,7 +433,7 @@ namespace vellaTra
         {
             if (this.InvokeRequired == true)
             {
-                if (BlfForm.m_GLog != null) BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Minor, Category.ProgramError, this.ToString() + " _SetUserControls() bad thread.");
+                if (BlfForm.m_GLog != null) BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.Minor, Category.ProgramError, this.ToString() + " _SetUserControls() bad thread.");
                 //Delegate the function to the main thread.
                 _SetUserControlsDelegate d = new _SetUserControlsDelegate(this._SetUserControls);
                 this.Invoke(d, new object[] { bUpdateHeight, eArrayToCount });
@@ -473,7 +473,7 @@ namespace vellaTra
                     }
                     catch (Exception ex)
                     {
-                        if (BlfForm.m_GLog != null) BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Minor, Category.ProgramError, this.ToString() + "Error in SetUserControls: " + ex.Message);
+                        if (BlfForm.m_GLog != null) BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.Minor, Category.ProgramError, this.ToString() + "Error in SetUserControls: " + ex.Message);
                     }
                     catch
                     {
@@ -559,7 +559,7 @@ namespace vellaTra
                 nb_cards++;
             }
 
-            BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Informational, Category.ApplicationHealth,
+            BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.INFO, Category.ApplicationHealth,
                 this.ToString() + " Panel " + currentPanel.Name + " can contain " + nb_cards.ToString() + " UserControls");
 
             return nb_cards;

@@ -63,7 +63,7 @@ namespace vellaTra
 			}
 			catch (Exception exc)
 			{
-				BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Technical, this.ToString() + " Error while trying to set OXO time to " + DateTime.Now.ToString() + " " + exc.Message);			
+				BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.ERROR, Category.Technical, this.ToString() + " Error while trying to set OXO time to " + DateTime.Now.ToString() + " " + exc.Message);			
 			}
 			return szDate;
 		}
@@ -128,13 +128,13 @@ namespace vellaTra
 								{
 									// A failed SyncInfo read, like a failed date read, makes the
 									// site's state unreadable.
-									BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Diagnostic, this.ToString() + " Error while getting site synchro state (SYNC_INFO). " + DateTime.Now.ToString());
+									BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.ERROR, Category.Diagnostic, this.ToString() + " Error while getting site synchro state (SYNC_INFO). " + DateTime.Now.ToString());
 									iRetValue=-2;
 								}
 							}
 							else
 							{
-								BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Diagnostic, this.ToString() + " Error while getting site synchro state (LAST_SYNC_DATE). " + DateTime.Now.ToString());
+								BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.ERROR, Category.Diagnostic, this.ToString() + " Error while getting site synchro state (LAST_SYNC_DATE). " + DateTime.Now.ToString());
 								// A later site can still set -1 over this value, so -2 is returned
 								// only if no later mismatch follows.
 								iRetValue=-2;
@@ -144,20 +144,20 @@ namespace vellaTra
 					}
 					else
 					{
-						BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Diagnostic, this.ToString() + " Unable to read network site list" + DateTime.Now.ToString());
+						BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.ERROR, Category.Diagnostic, this.ToString() + " Unable to read network site list" + DateTime.Now.ToString());
 						iRetValue=-2;
 					}
 				}
 				else
 				{
-					BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Diagnostic, this.ToString() + " Unable to read network topology" + DateTime.Now.ToString());
+					BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.ERROR, Category.Diagnostic, this.ToString() + " Unable to read network topology" + DateTime.Now.ToString());
 					iRetValue=-2;
 				}
 			}
 			catch (Exception ex)
 			{
 				// Exceptions are logged, and the sites not yet checked leave the state unread.
-				BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Technical, this.ToString() + " Error while getting Phonebook synchro state. " + DateTime.Now.ToString() + " " + ex.Message);
+				BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.ERROR, Category.Technical, this.ToString() + " Error while getting Phonebook synchro state. " + DateTime.Now.ToString() + " " + ex.Message);
 				iRetValue=-2;
 			}
 			return iRetValue;
@@ -186,7 +186,7 @@ namespace vellaTra
 			}
 			catch (Exception exc)
 			{
-				BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Technical, this.ToString() + " Error while synchronizing Phonebook. " + DateTime.Now.ToString() + " "+ exc.Message);				
+				BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.ERROR, Category.Technical, this.ToString() + " Error while synchronizing Phonebook. " + DateTime.Now.ToString() + " "+ exc.Message);				
 			}	
 		}
 		
@@ -212,7 +212,7 @@ namespace vellaTra
 			}
 			catch (Exception exc)
 			{
-				BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Technical, this.ToString() + " Error while synchronizing Phonebook on OXO " + DateTime.Now.ToString() + " "+ exc.Message);				
+				BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.ERROR, Category.Technical, this.ToString() + " Error while synchronizing Phonebook on OXO " + DateTime.Now.ToString() + " "+ exc.Message);				
 			}	
 		}
 
@@ -249,7 +249,7 @@ namespace vellaTra
 			catch (Exception exc)
 			{
 				retValue=-38;
-				BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Technical, this.ToString() + " Error while exporting collective speed dial to " + szFilename + " " + exc.Message);
+				BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.ERROR, Category.Technical, this.ToString() + " Error while exporting collective speed dial to " + szFilename + " " + exc.Message);
 			}
 			return retValue;
 		}
@@ -274,7 +274,7 @@ namespace vellaTra
 			}
 			catch (Exception exc)
 			{
-				BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Technical, this.ToString() + " Error while trying to set OXO time to " + DateTime.Now.ToString() + " "+ exc.Message);			
+				BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.ERROR, Category.Technical, this.ToString() + " Error while trying to set OXO time to " + DateTime.Now.ToString() + " "+ exc.Message);			
 			}
 		}
 
@@ -292,7 +292,7 @@ namespace vellaTra
 			}
 			catch (Exception exc)
 			{
-				BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Technical, this.ToString() + " Error while reading node list " + DateTime.Now.ToString() + " "+ exc.Message);	
+				BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.ERROR, Category.Technical, this.ToString() + " Error while reading node list " + DateTime.Now.ToString() + " "+ exc.Message);	
 				retValue=-1;
 			}			
 			return retValue;
@@ -348,7 +348,7 @@ namespace vellaTra
 			}
 			catch (Exception exc)
 			{ 
-				BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Technical, this.ToString() + " " + exc.Message);
+				BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.ERROR, Category.Technical, this.ToString() + " " + exc.Message);
 			}
 			return null;
 		}

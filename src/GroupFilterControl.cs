@@ -226,18 +226,18 @@ namespace vellaTra {
 					xmlDoc.UpdateNode( RootNode );
 					// try to owerwrite the content on the file
 					xmlDoc.Save(szFile); // Save the document to a file
-					BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER, Severity.LOG_VERBOSE , Category.NONE, this.ToString()+" Saved new configin file: "+szFile);
+					BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER, Severity.DEBUG , Category.NONE, this.ToString()+" Saved new configin file: "+szFile);
 				}
 				catch(	Exception e )
 				{
 					if(BlfForm.m_GLog!=null)
-						BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.LOG_ERROR , Category.ERROR_INTERNAL, this.ToString()+" "+e.Message);
+						BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.ERROR , Category.ProgramError, this.ToString()+" "+e.Message);
 				}
 			}
 			else
 			{
 				if(BlfForm.m_GLog!=null)
-					BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.LOG_VERBOSE , Category.NONE, this.ToString()+" Nothing to save, teams did not change");
+					BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.DEBUG , Category.NONE, this.ToString()+" Nothing to save, teams did not change");
 			}
 		}
 
@@ -310,16 +310,16 @@ namespace vellaTra {
 									// subscribed when EditableTeams is set.
 									AddToList(uCtrl);
 									bFound=true;
-									BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.LOG_VERBOSE , Category.NONE, this.ToString()+" append user "+uCtrl.FirstName+" "+uCtrl.LastName+ " To team "+szTeam);
+									BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.DEBUG , Category.NONE, this.ToString()+" append user "+uCtrl.FirstName+" "+uCtrl.LastName+ " To team "+szTeam);
 								}
 								else
 								{
-									BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.LOG_ERROR , Category.NONE, this.ToString()+" Unable to find user with Edn "+((XmlNode)MyEnum.Current).InnerText);
+									BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.ERROR , Category.NONE, this.ToString()+" Unable to find user with Edn "+((XmlNode)MyEnum.Current).InnerText);
 								}
 							}
 							catch(Exception e)
 							{
-								BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.LOG_ERROR , Category.ERROR_INTERNAL, this.ToString()+" Unable to find Edn ans SiteGuid in: "+((XmlNode)MyEnum.Current).InnerText+" "+e.Message);
+								BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.ERROR , Category.ProgramError, this.ToString()+" Unable to find Edn ans SiteGuid in: "+((XmlNode)MyEnum.Current).InnerText+" "+e.Message);
 							}
 						}
 						// Members add their team through the user overload. A team with no
@@ -331,13 +331,13 @@ namespace vellaTra {
 					}
 					catch(Exception e)
 					{
-						BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.LOG_ERROR, Category.ERROR_INTERNAL, this.ToString()+" Missing or wrong attribute in "+xn.Name+", "+e.Message);
+						BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.ERROR, Category.ProgramError, this.ToString()+" Missing or wrong attribute in "+xn.Name+", "+e.Message);
 					}
 				}
 			}
 			else
 			{
-				BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER, Severity.LOG_ERROR, Category.NONE, this.ToString()+" Unable to find "+this.TeamManagement+"s Node in config file");
+				BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER, Severity.ERROR, Category.NONE, this.ToString()+" Unable to find "+this.TeamManagement+"s Node in config file");
 			}
 		}
 
@@ -371,9 +371,9 @@ namespace vellaTra {
 				if(User.IsAssistant)
 					User.IsAssistant=false;
 				if(szTeam!=string.Empty)
-					BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.LOG_VERBOSE , Category.NONE, this.ToString()+" Moving "+User.FirstName+" "+User.LastName+" to dest team: "+szTeam);
+					BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.DEBUG , Category.NONE, this.ToString()+" Moving "+User.FirstName+" "+User.LastName+" to dest team: "+szTeam);
 				else
-					BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.LOG_VERBOSE , Category.NONE, this.ToString()+" Removing "+User.FirstName+" "+User.LastName+" from team: "+szActualTeam);
+					BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.DEBUG , Category.NONE, this.ToString()+" Removing "+User.FirstName+" "+User.LastName+" from team: "+szActualTeam);
 
 				this.ApplyFilter();
 				// Callers moving several users can pass false and refresh once afterwards.
@@ -386,7 +386,7 @@ namespace vellaTra {
 			}
 			else
 			{
-				BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.LOG_VERBOSE , Category.NONE, this.ToString()+" "+User.FirstName+" "+User.LastName+" already belongs to "+szTeam);
+				BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.DEBUG , Category.NONE, this.ToString()+" "+User.FirstName+" "+User.LastName+" already belongs to "+szTeam);
 			}
 		}
 
@@ -421,7 +421,7 @@ namespace vellaTra {
 			}
 			catch(Exception e)
 			{
-				BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.LOG_ERROR , Category.ERROR_INTERNAL,this.ToString()+" "+e.Message);
+				BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.ERROR , Category.ProgramError,this.ToString()+" "+e.Message);
 			}
 		}
 		#endregion
@@ -512,7 +512,7 @@ namespace vellaTra {
 				{
 					UserControl User;
 					User=e.Data.GetData("vellaTra.UserControl") as UserControl;
-					BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.LOG_VERBOSE , Category.NONE, this.ToString()+" Dropped UserControl on FilterControl: "+User.FirstName+" "+User.LastName);
+					BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.DEBUG , Category.NONE, this.ToString()+" Dropped UserControl on FilterControl: "+User.FirstName+" "+User.LastName);
 					// Drag events report screen coordinates, which GetItemFromPoint expects.
 					string szItem=GetItemFromPoint(new Point(e.X,e.Y));
 					if(szItem!=string.Empty)
@@ -540,23 +540,23 @@ namespace vellaTra {
 					string szTeam=(e.Data.GetData("System.String") as string);
 						if(this.Contains(szTeam))
 						{
-							BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.LOG_VERBOSE , Category.NONE, this.ToString() + " Removing "+szTeam);
+							BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.DEBUG , Category.NONE, this.ToString() + " Removing "+szTeam);
 							this.ChangeTeamName(szTeam,string.Empty);
 						}
 						else
 						{
-							BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.LOG_VERBOSE , Category.NONE, this.ToString() + " The dropped data is not in FilterControl");
+							BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.DEBUG , Category.NONE, this.ToString() + " The dropped data is not in FilterControl");
 						}
 					}
 					else
 					{
-						BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.LOG_VERBOSE , Category.NONE, this.ToString() + " Dropped unhandled object on FilterControl");
+						BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.DEBUG , Category.NONE, this.ToString() + " Dropped unhandled object on FilterControl");
 					}
 				}
 			}
 			else
 			{
-				BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.LOG_VERBOSE , Category.NONE, this.ToString()+" "+this.TeamManagement+" is not editable");
+				BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.DEBUG , Category.NONE, this.ToString()+" "+this.TeamManagement+" is not editable");
 			}
 		}
 		
@@ -664,7 +664,7 @@ namespace vellaTra {
 
 		private void GroupFilterControl_ListItemChanged(object sender, ListItemChangedEventArgs e)
 		{
-			BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER, Severity.LOG_VERBOSE , Category.NONE, this.ToString()+" Changing team name from "+e.OldText+" to "+e.NewText);
+			BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER, Severity.DEBUG , Category.NONE, this.ToString()+" Changing team name from "+e.OldText+" to "+e.NewText);
 			// Renaming an entry in the list moves all its members to the new name.
 			this.ChangeTeamName(e.OldText,e.NewText);
 		}
@@ -672,7 +672,7 @@ namespace vellaTra {
 		private void menuRemove_Click(object sender, System.EventArgs e)
 		{
 			string szToRemove=this.SelectedItem;
-			BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.LOG_VERBOSE , Category.NONE, this.ToString() + " Removing "+szToRemove);
+			BlfForm.m_GLog.Add(Assembly.MANAGED_TOLERANT_SERVER,Severity.DEBUG , Category.NONE, this.ToString() + " Removing "+szToRemove);
 			// Removing a team is a rename to the empty name, which clears membership and assistant
 			// flags.
 			this.ChangeTeamName(szToRemove,string.Empty);

@@ -1520,7 +1520,7 @@ namespace vellaTra
 		{
 			if( comboForwardState.SelectedItem != null)
 			{
-				BlfForm.m_GLog.Add( AocCommon.Assembly.AocFormBlf, AocCommon.Severity.eNotice, AocCommon.Category.Generic, this.ToString() + " Selected new forward state: " + comboForwardState.SelectedItem.ToString());
+				BlfForm.m_GLog.Add( AocCommon.Assembly.VELLATRA, AocCommon.Severity.INFO, AocCommon.Category.Generic, this.ToString() + " Selected new forward state: " + comboForwardState.SelectedItem.ToString());
 			}
 
 			comboTextFwd.Visible = false;
@@ -2043,13 +2043,13 @@ namespace vellaTra
 
 			if (m_EditMode == eEditionMode.Operator)
 			{
-				BlfForm.m_GLog.Add( AocCommon.Assembly.AocFormBlf, 
-					AocCommon.Severity.eNotice, AocCommon.Category.Generic, 
+				BlfForm.m_GLog.Add( AocCommon.Assembly.VELLATRA, 
+					AocCommon.Severity.INFO, AocCommon.Category.Generic, 
 					this.ToString() + " Admin Logged in, writing UserProperties/UserState to CentralServices");
 			}
 			else
 			{
-				BlfForm.m_GLog.Add( AocCommon.Assembly.AocFormBlf, AocCommon.Severity.eNotice, AocCommon.Category.Generic,
+				BlfForm.m_GLog.Add( AocCommon.Assembly.VELLATRA, AocCommon.Severity.INFO, AocCommon.Category.Generic,
 					this.ToString() + " User logged in, writing his own UserProperties/UserState to CentralServices");
 			}
 
@@ -2262,7 +2262,7 @@ namespace vellaTra
 			}
 			catch( Exception e)
 			{
-				BlfForm.m_GLog.Add( AocCommon.Assembly.AocFormBlf, AocCommon.Severity.eError, AocCommon.Category.Exception, 
+				BlfForm.m_GLog.Add( AocCommon.Assembly.VELLATRA, AocCommon.Severity.ERROR, AocCommon.Category.Exception, 
 					this.ToString() + " Unable to update UserProfile: " + e.Message);
 			}
 			return iReturnCode;
@@ -2503,7 +2503,7 @@ namespace vellaTra
 			}
 			catch(Exception e)
 			{
-				BlfForm.m_GLog.Add( AocCommon.Assembly.AocFormBlf, AocCommon.Severity.eError, AocCommon.Category.Exception, 
+				BlfForm.m_GLog.Add( AocCommon.Assembly.VELLATRA, AocCommon.Severity.ERROR, AocCommon.Category.Exception, 
 					this.ToString() + " Unable to update UserState: " + e.Message);
 			}
 			return iReturnCode;
@@ -2603,7 +2603,7 @@ namespace vellaTra
 			}
 			catch
 			{
-				BlfForm.m_GLog.Add( AocCommon.Assembly.AocFormBlf, AocCommon.Severity.eError, AocCommon.Category.Exception, 
+				BlfForm.m_GLog.Add( AocCommon.Assembly.VELLATRA, AocCommon.Severity.ERROR, AocCommon.Category.Exception, 
 					this.ToString() + " Error when checking if UserProfile has changed");
 				Message Msg = new Message(
 					cLocalizeBlf.Localizer.GetString("2510=Unable to read user data"),
@@ -2725,8 +2725,8 @@ namespace vellaTra
 			}
 			catch
 			{
-                BlfForm.m_GLog.Add(AocCommon.Assembly.AocFormBlf, 
-                    AocCommon.Severity.eError, AocCommon.Category.Exception, 
+                BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, 
+                    AocCommon.Severity.ERROR, AocCommon.Category.Exception, 
 					this.ToString() + " Error when checking if UserState has changed");
 				Message Msg = new Message(
 					cLocalizeBlf.Localizer.GetString("2510=Unable to read user data"),
@@ -3139,7 +3139,7 @@ namespace vellaTra
 					// Get UserState from CS
 					int iReturnCode = BlfForm.m_CentralServices.GetUserState(this.Edn, this.m_PcxGuid, out m_UserState);
 					
-					BlfForm.m_GLog.Add( AocCommon.Assembly.AocFormBlf, AocCommon.Severity.eNotice,
+					BlfForm.m_GLog.Add( AocCommon.Assembly.VELLATRA, AocCommon.Severity.INFO,
 						AocCommon.Category.Generic, this.ToString() + " " + AocCS.AlcError.GetMessageFromError(iReturnCode));
 					m_UserState.ReadPropertyString("SetLanguage", out strTemp, out iRead);
 					// Selects the combo entry by its localized name; an unknown code gives the
@@ -3158,7 +3158,7 @@ namespace vellaTra
 					}
 					else
 					{
-						BlfForm.m_GLog.Add( AocCommon.Assembly.AocFormBlf, AocCommon.Severity.eError, AocCommon.Category.Exception, 
+						BlfForm.m_GLog.Add( AocCommon.Assembly.VELLATRA, AocCommon.Severity.ERROR, AocCommon.Category.Exception, 
 							this.ToString() + " unknown Nomadic_Mode : " + iPhoneState.ToString());
 					}
 
@@ -3289,7 +3289,7 @@ namespace vellaTra
 						cLocalizeBlf.Localizer.GetString("2510=Unable to read user data"),
 						cLocalizeBlf.Localizer.GetString("2511=Change user properties"));
 					this.Invoke(new MethodInvoker(Msg.Show));
-					BlfForm.m_GLog.Add( AocCommon.Assembly.AocFormBlf, AocCommon.Severity.eError, AocCommon.Category.Exception, 
+					BlfForm.m_GLog.Add( AocCommon.Assembly.VELLATRA, AocCommon.Severity.ERROR, AocCommon.Category.Exception, 
 						this.ToString() + " Unable to read UserState/UserProfile from Central Services: " + e.Message);
 				}
 				SetCursor(this, Cursors.Default);

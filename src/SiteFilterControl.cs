@@ -172,7 +172,7 @@ namespace vellaTra {
 				else { if (((BlfForm) ParentForm).m_SiteProps.IsDisposed) createForm = true; }
 
 				if (createForm == true) {
-					BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.TRCE, Category.CSCAPIFORM, this.ToString() + " opening SiteProperties form");
+					BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.DEBUG, Category.CSCAPIFORM, this.ToString() + " opening SiteProperties form");
 					((BlfForm) ParentForm).m_SiteProps = new SiteProperties();
 					((BlfForm) ParentForm).m_SiteProps.Guid = pcxsite.GUID;
 					((BlfForm) ParentForm).m_SiteProps.SiteName = pcxsite.Name;
@@ -184,11 +184,11 @@ namespace vellaTra {
 					((BlfForm) ParentForm).m_SiteProps.Show();
 				}
 				else {
-					BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.TRCE, Category.CSCAPIFORM, this.ToString() + " Site Properties form already displayed");
+					BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.DEBUG, Category.CSCAPIFORM, this.ToString() + " Site Properties form already displayed");
 					((BlfForm) ParentForm).m_SiteProps.BringToFront();
 				}
 			}
-			else BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.ERRR, Category.CSCAPIFORM, this.ToString() + " Site does not exist in PbxEnum list: " + SelectedItem);
+			else BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.ERROR, Category.CSCAPIFORM, this.ToString() + " Site does not exist in PbxEnum list: " + SelectedItem);
 		}
 		
 		private void menuAddSite_Click(object sender, System.EventArgs e) {
@@ -210,7 +210,7 @@ namespace vellaTra {
 		private void menuRemoveSite_Click(object sender, System.EventArgs e) {
 			Site	pcxsite = null;
 
-			BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.TRCE, Category.CSCAPIFORM, this.ToString() + " Removing site: " + SelectedItem);
+			BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.DEBUG, Category.CSCAPIFORM, this.ToString() + " Removing site: " + SelectedItem);
 
 			pcxsite = this.GetCurrentSite();
 			if(pcxsite!=null) { 
@@ -222,11 +222,11 @@ namespace vellaTra {
 				PasswordForm.AdminLogged += new EventHandler(PasswordForm_AdminLogged);
 				PasswordForm.LoginAdmin();
 			}
-			else BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.ERRR, Category.CSCAPIFORM, this.ToString() + " Site does not exist in PbxEnum list: " + SelectedItem);
+			else BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.ERROR, Category.CSCAPIFORM, this.ToString() + " Site does not exist in PbxEnum list: " + SelectedItem);
 		}
 
 		private void menuUpdate_Click(object sender, System.EventArgs e) {
-			BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.TRCE, Category.CSCAPIFORM, this.ToString() + " Updating multi-site configuration");
+			BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.DEBUG, Category.CSCAPIFORM, this.ToString() + " Updating multi-site configuration");
 			OperatorPassword	PasswordForm = new OperatorPassword();
 
 			PasswordForm.AdminLogged += new EventHandler(AdminLogged_Update);
@@ -261,11 +261,11 @@ namespace vellaTra {
 			int nReturn;
 			AocCS.CSNetwork	csNetwork;
 
-			BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.TRCE, Category.CSCAPIFORM, this.ToString() + " Reading Network Properties");
+			BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.DEBUG, Category.CSCAPIFORM, this.ToString() + " Reading Network Properties");
 			nReturn = BlfForm.m_CentralServices.GetNetworkGlobalProperties(out csNetwork);
 			// Commit runs only if the read succeeded, so nReturn holds the first failing code.
 			if(nReturn == ErrorReturnCode.SV_SUCCESS) {
-				BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.TRCE, Category.CSCAPIFORM, this.ToString() + " Updating Network Properties");
+				BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.DEBUG, Category.CSCAPIFORM, this.ToString() + " Updating Network Properties");
 				nReturn = BlfForm.m_CentralServices.CommitNetworkGlobalProperties();
 			}
 			// The admin session is logged out whether the read or the commit succeeded or failed.
@@ -273,13 +273,13 @@ namespace vellaTra {
 			if(nReturn != ErrorReturnCode.SV_SUCCESS) {
 				Msg = new Message(cErrorMessage.GetErrorMessageFromCode(nReturn), Localizer.GetString("1050=Update"));
 				Msg.ShowDialog();
-				BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.ERRR, Category.CSCAPIFORM, this.ToString() + " Error while updating network");
+				BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.ERROR, Category.CSCAPIFORM, this.ToString() + " Error while updating network");
 			}
 			else {
 				Msg = new Message(Localizer.GetString("2372=Operation completed successfully."), Localizer.GetString("1050=Update"));
 				Msg.InfoIcon = null;
 				Msg.ShowDialog();
-				BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.TRCE, Category.CSCAPIFORM, this.ToString() + " Network update Successfull ");
+				BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.DEBUG, Category.CSCAPIFORM, this.ToString() + " Network update Successfull ");
 			}
 
 		}
@@ -291,7 +291,7 @@ namespace vellaTra {
 
 			pcxsite = m_RemoveSite;
 			if(pcxsite != null) {
-				BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.TRCE, Category.CSCAPIFORM, this.ToString() + " Remove site " + pcxsite.GUID );
+				BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.DEBUG, Category.CSCAPIFORM, this.ToString() + " Remove site " + pcxsite.GUID );
 				// The site is disconnected before deletion and stays disconnected even if
 				// DeleteNode fails.
 				pcxsite.Disconnect();
@@ -299,7 +299,7 @@ namespace vellaTra {
 				if(nReturn != ErrorReturnCode.SV_SUCCESS) {
 					Msg = new Message(cErrorMessage.GetErrorMessageFromCode(nReturn), Localizer.GetString("2253=Unable to remove site:") + " " + SelectedItem);
 					Msg.ShowDialog();
-					BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.ERRR, Category.CSCAPIFORM, this.ToString() + " Unable to remove site: " + SelectedItem);
+					BlfForm.m_GLog.Add(Assembly.CSCAPIFORM, Severity.ERROR, Category.CSCAPIFORM, this.ToString() + " Unable to remove site: " + SelectedItem);
 				}
 				// Logout follows the delete attempt whatever its result.
 				BlfForm.m_CentralServices.LogoutAdmin();

@@ -699,14 +699,14 @@ namespace vellaTra
               }
                   else
                   {
-                      BlfForm.m_GLog.Add( Assembly.BLF, Severity.ERROR, Category.SUPERVISION, ToString() + " Unable to find site : " + Guid);
+                      BlfForm.m_GLog.Add( Assembly.VELLATRA, Severity.ERROR, Category.SUPERVISION, ToString() + " Unable to find site : " + Guid);
                       Close();
                   }
             }));
           }
           catch (Exception e)
           {
-            BlfForm.m_GLog.Add( Assembly.BLF, Severity.ERROR, Category.MIRROR_BLF_TO_EXCHANGE, ToString() + " Unable to read SiteProperties: " + e.Message);
+            BlfForm.m_GLog.Add( Assembly.VELLATRA, Severity.ERROR, Category.MIRROR_BLF_TO_EXCHANGE, ToString() + " Unable to read SiteProperties: " + e.Message);
                 // The message shown uses the return code from GetNetworkGlobalProperties, not the
                 // exception.
                 Invoke(new MethodInvoker(delegate
@@ -817,7 +817,7 @@ namespace vellaTra
       }
       catch (Exception e)
       {
-        BlfForm.m_GLog.Add( Assembly.BLF, Severity.ERROR, Category.MIRROR_BLF_TO_EXCHANGE, ToString() + " Unable to check SiteProperties: " + e.Message);
+        BlfForm.m_GLog.Add( Assembly.VELLATRA, Severity.ERROR, Category.MIRROR_BLF_TO_EXCHANGE, ToString() + " Unable to check SiteProperties: " + e.Message);
         bSomethingHasChanged = true;
       }
       return bSomethingHasChanged;
@@ -913,7 +913,7 @@ namespace vellaTra
       }
       catch (Exception e)
       {
-        BlfForm.m_GLog.Add( Assembly.BLF, Severity.ERROR, Category.MIRROR_BLF_TO_EXCHANGE, ToString() + " Unable to update SiteProperties: " + e.Message);
+        BlfForm.m_GLog.Add( Assembly.VELLATRA, Severity.ERROR, Category.MIRROR_BLF_TO_EXCHANGE, ToString() + " Unable to update SiteProperties: " + e.Message);
         iRet = -1;
       }
 
@@ -936,7 +936,7 @@ namespace vellaTra
     private void WritePropThreadProc()
     {
       // Log
-      BlfForm.m_GLog.Add( Assembly.BLF, Severity.DEBUG, Category.SUPERVISION, ToString() + " Admin Logged in, writing Network node to CentralServices");
+      BlfForm.m_GLog.Add( Assembly.VELLATRA, Severity.DEBUG, Category.SUPERVISION, ToString() + " Admin Logged in, writing Network node to CentralServices");
 
       // Set form mode (the controls are used on the form's thread; the server calls run here)
       Invoke(new MethodInvoker(delegate

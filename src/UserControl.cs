@@ -97,12 +97,12 @@ namespace vellaTra
         {
             add
             {
-                BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " StateTextChangedEvent Add handler for " + Edn.ToString());
+                BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " StateTextChangedEvent Add handler for " + Edn.ToString());
                 stateTextChangedEvent += value;
             }
             remove
             {
-                BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " StateTextChangedEvent Remove handler for " + Edn.ToString());
+                BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " StateTextChangedEvent Remove handler for " + Edn.ToString());
                 stateTextChangedEvent -= value;
             }
         }
@@ -215,7 +215,7 @@ namespace vellaTra
                     }
                     catch (System.Exception e)
                     {
-                        BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Error, AocCommon.Category.BlfException, this.ToString() + " Error in form layout: " + e.Message);
+                        BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.ERROR, AocCommon.Category.Exception, this.ToString() + " Error in form layout: " + e.Message);
                     }
                 }
             }
@@ -323,12 +323,12 @@ namespace vellaTra
                 }
                 catch (ArgumentNullException e)
                 {
-                    BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " PBX name : " + value + " " + e.Message);
+                    BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " PBX name : " + value + " " + e.Message);
                     m_userData.Device.Site.Name = value;
                 }
                 catch (FormatException e)
                 {
-                    BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " PBX name : " + value + " " + e.Message);
+                    BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " PBX name : " + value + " " + e.Message);
                     m_userData.Device.Site.Name = value;
                 }
             }
@@ -667,7 +667,7 @@ namespace vellaTra
             m_userData = null;
             m_szGroup = string.Empty;
             m_bIsAssistant = false;
-            BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.Validation, this.ToString() + " Validation:  UserControl created: " + this.Name);
+            BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.Validation, this.ToString() + " Validation:  UserControl created: " + this.Name);
         }
 
         /// <summary>Releases resources</summary>
@@ -1088,7 +1088,7 @@ namespace vellaTra
                 }
                 catch (System.Exception e)
                 {
-                    BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Error, AocCommon.Category.BlfException, "Error during localization of s_textlistState: " + e.Message);
+                    BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.ERROR, AocCommon.Category.Exception, "Error during localization of s_textlistState: " + e.Message);
                 }
             }
         }
@@ -1189,7 +1189,7 @@ namespace vellaTra
             }
             catch (System.Exception e)
             {
-                BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Error, AocCommon.Category.BlfException, this.ToString() + " Error during Personal Assistant translation: " + szNumber + " " + e.Message);
+                BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.ERROR, AocCommon.Category.Exception, this.ToString() + " Error during Personal Assistant translation: " + szNumber + " " + e.Message);
             }
             return szTranslate;
         }
@@ -1262,19 +1262,19 @@ namespace vellaTra
         {
             if (strEventName == "StateTextChangedEvent")
             {
-                BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " Unsubscribe(StateTextChangedEvent) for " + this.ToString());
+                BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " Unsubscribe(StateTextChangedEvent) for " + this.ToString());
                 // Unsubscribe drops every handler of the named event at once; unknown names do
                 // nothing.
                 this.stateTextChangedEvent = null;
             }
             else if (strEventName == "StateChangedEvent")
             {
-                BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " Unsubscribe(StateChangedEvent) for " + this.Edn.ToString());
+                BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " Unsubscribe(StateChangedEvent) for " + this.Edn.ToString());
                 this.mStateChangedEvent = null;
             }
             else if (strEventName == "All")
             {
-                BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " Unsubscribe(All) for " + this.Edn.ToString());
+                BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " Unsubscribe(All) for " + this.Edn.ToString());
                 this.stateTextChangedEvent = null;
                 this.mStateChangedEvent = null;
             }
@@ -1289,13 +1289,13 @@ namespace vellaTra
                 if (!this.toolTip1.Active)
                 {
                     this.toolTip1.Active = true;
-                    BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " Activating tooltip");
+                    BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " Activating tooltip");
                 }
                 toolTip1.SetToolTip(DestControl, strToolTipText);                
             }
             catch (System.Exception e)
             {
-                BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Error, AocCommon.Category.BlfException, this.ToString() + " Error setting tooltip" + e.Message);
+                BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.ERROR, AocCommon.Category.Exception, this.ToString() + " Error setting tooltip" + e.Message);
             }
         }
 
@@ -1484,7 +1484,7 @@ namespace vellaTra
             }
             catch(System.Exception e)
             {
-                BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Error, AocCommon.Category.BlfException, this.ToString() + " Error in SetPhoneState with state: " + State + "; " + e.Message);
+                BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.ERROR, AocCommon.Category.Exception, this.ToString() + " Error in SetPhoneState with state: " + State + "; " + e.Message);
             }
         }
 
@@ -1590,7 +1590,7 @@ namespace vellaTra
         {
             string strResult = string.Empty;
 
-            BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " Searching user in phonebook: " + this.LastName);
+            BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " Searching user in phonebook: " + this.LastName);
 
             if (LastName != string.Empty)
             {
@@ -1600,7 +1600,7 @@ namespace vellaTra
                 BlfForm.m_CentralServices.GetPhoneBookByName(LastName, out iCount);
                 if (iCount > 0)
                 {
-                    BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " Number of entries in phonebook: " + iCount);
+                    BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " Number of entries in phonebook: " + iCount);
 
                     for (int i = 0; i < iCount; i++)
                     {
@@ -1609,14 +1609,14 @@ namespace vellaTra
                         if (PhoneBookEntry.FirstName.Trim() == this.FirstName.Trim())
                         {
                             strResult = PhoneBookEntry.DirNumber;
-                            BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " Found number : " + strResult);
+                            BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " Found number : " + strResult);
                             break;
                         }
                     }
                 }
                 else
                 {
-                    BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " User not found in phonebook: " + LastName);
+                    BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " User not found in phonebook: " + LastName);
                 }
             }
             return (strResult);
@@ -1668,7 +1668,7 @@ namespace vellaTra
             // Le nombre ne doit pas etre vide (deja verifie avant - au cas pas) ni etre un nombre DTMF comme DTMF:LOAD_LOCAL_CONTACT
             if (strNumber != null && strNumber.Length != 0 && !strNumber.StartsWith("DTMF"))
             {
-                BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " Calling " + strNumber);
+                BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " Calling " + strNumber);
                 LocalExt.CallItems.MakeCall(ref strNumber);
             }
         }
@@ -1797,7 +1797,7 @@ namespace vellaTra
             }
             catch (System.Exception e)
             {
-                BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Error, AocCommon.Category.BlfException, this.ToString() + " " + e.Message);
+                BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.ERROR, AocCommon.Category.Exception, this.ToString() + " " + e.Message);
             }
         }
 
@@ -1833,7 +1833,7 @@ namespace vellaTra
             }
             catch (System.Exception e)
             {
-                BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Error, AocCommon.Category.BlfException, this.ToString() + " Error in SetPreferredLayout: " + e.Message);
+                BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.ERROR, AocCommon.Category.Exception, this.ToString() + " Error in SetPreferredLayout: " + e.Message);
             }
         }
 
@@ -1952,7 +1952,7 @@ namespace vellaTra
             }
             catch (System.Exception e)
             {
-                BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Error, AocCommon.Category.BlfException, this.ToString() + " " + e.Message);
+                BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.ERROR, AocCommon.Category.Exception, this.ToString() + " " + e.Message);
                 return;
             }
         }
@@ -2111,7 +2111,7 @@ namespace vellaTra
                 catch (System.Exception e)
                 {
                     this.Cursor = Cursors.Default;
-                    BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Error, AocCommon.Category.BlfException, this.ToString() + " Unable to read UserProfile: " + Edn + " " + SiteGuid + " " + e.Message);
+                    BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.ERROR, AocCommon.Category.Exception, this.ToString() + " Unable to read UserProfile: " + Edn + " " + SiteGuid + " " + e.Message);
                 }
             }
         }
@@ -2191,7 +2191,7 @@ namespace vellaTra
             }
             catch (System.Exception e)
             {
-                BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Error, AocCommon.Category.BlfException, this.ToString() + " Unable to read UserProfile: " + Edn + " " + SiteGuid + " " + e.Message);
+                BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.ERROR, AocCommon.Category.Exception, this.ToString() + " Unable to read UserProfile: " + Edn + " " + SiteGuid + " " + e.Message);
             }
         }
 
@@ -2266,19 +2266,19 @@ namespace vellaTra
             }
             catch (System.Exception pe)
             {
-                BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Error, AocCommon.Category.BlfException, this.ToString() + " Error in form layout: " + pe.Message);
+                BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.ERROR, AocCommon.Category.Exception, this.ToString() + " Error in form layout: " + pe.Message);
             }
         }
 
         private void pictureBoxOffice2_Click(object sender, System.EventArgs e)
         {
-            BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " Call clicked on office phone number, user: " + this.m_Name.Text);
+            BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " Call clicked on office phone number, user: " + this.m_Name.Text);
             if (OfficePhone.Length != 0) this.DeflectTransfer(OfficePhone);
         }
 
         private void pictureBoxOther_Click(object sender, System.EventArgs e)
         {
-            BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " Call clicked on other phone number, user: " + this.m_Name.Text);
+            BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " Call clicked on other phone number, user: " + this.m_Name.Text);
             if (OtherPhone.Length != 0) this.DeflectTransfer(OtherPhone);
         }
 
@@ -2287,7 +2287,7 @@ namespace vellaTra
         {
             if (menuCall.Enabled == true)
             {
-                BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " Call clicked on popup menu, user: " + this.m_Name.Text);
+                BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " Call clicked on popup menu, user: " + this.m_Name.Text);
                 MakeCall();
             }
         }
@@ -2409,13 +2409,13 @@ namespace vellaTra
 
         private void pictureBoxHome_Click(object sender, System.EventArgs e)
         {
-            BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " Call clicked on home phone number, user: " + this.m_Name.Text);
+            BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " Call clicked on home phone number, user: " + this.m_Name.Text);
             if (HomePhone.Length != 0) this.DeflectTransfer(HomePhone);
         }
 
         private void pictureBoxMobile_Click(object sender, System.EventArgs e)
         {
-            BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " Call clicked on mobile phone number, user: " + this.m_Name.Text);
+            BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " Call clicked on mobile phone number, user: " + this.m_Name.Text);
             if (MobilePhone.Length != 0) this.DeflectTransfer(MobilePhone);
         }
 
@@ -2434,14 +2434,14 @@ namespace vellaTra
         {
             if (menuDeflect.Enabled == true && this.LocalExt.CallItems.Count > 0)
             {
-                BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " Clicked deflect/transfer to user: " + this.m_Name.Text);
+                BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " Clicked deflect/transfer to user: " + this.m_Name.Text);
                 this.DeflectTransfer(true);
             }
         }
 
         private void contextMenu_Popup(object sender, System.EventArgs e)
         {
-            BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " Opening context menu");
+            BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " Opening context menu");
             // Deflect and voicemail transfer need at least one call on the local extension.
             if (this.LocalExt.CallItems.Count == 0)
             {
@@ -2540,7 +2540,7 @@ namespace vellaTra
                         // logged.
                         if (szCurrentCall != null)
                         {
-                            BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " transfering call to VMB");
+                            BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " transfering call to VMB");
                             this.LocalExt.CallItems[szCurrentCall].BlindTransfer(ref strVMB, ref bAsk);
                             if (mTransferEvent != null)
                                 mTransferEvent(this, this.LocalExt.Address, strVMB);
@@ -2548,17 +2548,17 @@ namespace vellaTra
                     }
                     else
                     {
-                        BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Error, AocCommon.Category.UserAction, this.ToString() + " Unable to transfer: no valid Destination");
+                        BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.ERROR, AocCommon.Category.UserAction, this.ToString() + " Unable to transfer: no valid Destination");
                     }
                 }
                 else
                 {
-                    BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Error, AocCommon.Category.UserAction, this.ToString() + " Unable to transfer: no valid CurrentCallID");
+                    BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.ERROR, AocCommon.Category.UserAction, this.ToString() + " Unable to transfer: no valid CurrentCallID");
                 }
             }
             catch (System.Exception pe)
             {
-                BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Error, AocCommon.Category.BlfException, this.ToString() + " " + pe.Message);
+                BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.ERROR, AocCommon.Category.Exception, this.ToString() + " " + pe.Message);
             }
         }
 
@@ -2567,7 +2567,7 @@ namespace vellaTra
             if (menuPickup.Enabled == true)
             {
                 string EDN = this.Edn;
-                BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " Picking up " + EDN);
+                BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " Picking up " + EDN);
                 this.LocalExt.CallItems.Pickup(ref EDN);
             }
         }
@@ -2576,7 +2576,7 @@ namespace vellaTra
         {
             if (Mail.Length != 0)
             {
-                BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " Clicked send mail to: " + this.m_Name.Text);
+                BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " Clicked send mail to: " + this.m_Name.Text);
                 string szMailto = "mailto:";
                 szMailto += Mail;
                 try
@@ -2585,13 +2585,13 @@ namespace vellaTra
                 }
                 catch (System.Exception pe)
                 {
-                    BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Error, AocCommon.Category.BlfException, this.ToString() + " " + pe.Message);
+                    BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.ERROR, AocCommon.Category.Exception, this.ToString() + " " + pe.Message);
                 }
 
             }
             else
             {                
-                BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Error, AocCommon.Category.UserAction, this.ToString() + " Clicked send mail to: " + this.m_Name.Text + " no valid mail address");
+                BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.ERROR, AocCommon.Category.UserAction, this.ToString() + " Clicked send mail to: " + this.m_Name.Text + " no valid mail address");
             }
         }
 
@@ -2604,7 +2604,7 @@ namespace vellaTra
         {
             bool bFound = false;
             AocDial.Supervision.Site Site = null;
-            BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " opening SiteProperties form");
+            BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " opening SiteProperties form");
 
             bool bCreate = false;
             // One site properties form is shared by the parent form; it is recreated only when
@@ -2653,12 +2653,12 @@ namespace vellaTra
                 }
                 else
                 {
-                    BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Error, AocCommon.Category.UserAction, this.ToString() + " Site does not exist in PbxEnum list: " + PcxSite);
+                    BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.ERROR, AocCommon.Category.UserAction, this.ToString() + " Site does not exist in PbxEnum list: " + PcxSite);
                 }
             }
             else
             {
-                BlfForm.m_GLog.Add(AocCommon.Assembly.BLF, AocCommon.Severity.Trace, AocCommon.Category.UserAction, this.ToString() + " Site Properties form already displayed");
+                BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA, AocCommon.Severity.DEBUG, AocCommon.Category.UserAction, this.ToString() + " Site Properties form already displayed");
                 ((BlfForm)this.ParentForm).m_SiteProps.BringToFront();
             }
         }

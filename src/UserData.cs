@@ -64,7 +64,7 @@ namespace vellaTra
         
         private void Device_ChangeEvent(object sender, ChangeEventArgs e)
         {
-	        BlfForm.m_GLog.Add(AocCommon.Assembly.vellaTra,AocCommon.Severity.Normal,AocCommon.Category.Application,
+	        BlfForm.m_GLog.Add(AocCommon.Assembly.VELLATRA,AocCommon.Severity.INFO,AocCommon.Category.Application,
 		        "ChangeEvent on "+this.Edn +", State: "+e.State.ToString()+", ForwardState: "+e.ForwardState.ToString());
             updateData(e.State, e.ForwardState);
             if(ChangeEvent!=null)

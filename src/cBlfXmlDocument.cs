@@ -21,13 +21,13 @@ namespace vellaTra
 				// it loads.
 				this.XmlResolver = null;
 				base.Load(FileName);
-				vellaTra.BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Information, Category.Diagnostic, this.ToString() + " Loaded " + FileName);
+				vellaTra.BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.INFO, Category.Diagnostic, this.ToString() + " Loaded " + FileName);
 			}
 			catch(Exception exc)
 			{
 				// Load failures are only logged and never rethrown, so callers must check
 				// DocumentElement themselves.
-				vellaTra.BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Technical, this.ToString() + " " + exc.Message);
+				vellaTra.BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.ERROR, Category.Technical, this.ToString() + " " + exc.Message);
 			}
 		}
 
@@ -46,7 +46,7 @@ namespace vellaTra
 			}
 			catch (InvalidOperationException exc)
 			{
-				vellaTra.BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Technical, this.ToString() + " XmlDeclaration seems already to exist: " + exc.Message);
+				vellaTra.BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.ERROR, Category.Technical, this.ToString() + " XmlDeclaration seems already to exist: " + exc.Message);
 			}
 		}
 
@@ -122,7 +122,7 @@ namespace vellaTra
 			}
 			catch (Exception exc)
 			{
-				vellaTra.BlfForm.m_GLog.Add(Assembly.vellaTra, Severity.Error, Category.Technical, this.ToString() + " " + exc.Message);
+				vellaTra.BlfForm.m_GLog.Add(Assembly.VELLATRA, Severity.ERROR, Category.Technical, this.ToString() + " " + exc.Message);
 			}
 		}
 

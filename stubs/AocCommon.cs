@@ -7,42 +7,24 @@ using System.Threading;
 
 namespace AocCommon
 {
-    /// <summary>Source of a log line. Every spelling vellaTra uses; names for the same
-    /// component share one value.</summary>
+    /// <summary>Source of a log line: the component that writes it.</summary>
     public enum Assembly
     {
         VELLATRA = 1,
-        vellaTra = VELLATRA,
-        BLF = VELLATRA,
-        AocFormBlf = VELLATRA,
-        AssemblyBLF = VELLATRA,
         CSCAPIFORM = 2,
         MANAGED_TOLERANT_SERVER = 3,
     }
 
-    /// <summary>Level of a log line: debug, information, warning, error, under every spelling
-    /// vellaTra uses.</summary>
+    /// <summary>Level of a log line: debug, information, warning, error.</summary>
     public enum Severity
     {
         DEBUG = 0,
-        Trace = DEBUG,
-        TRCE = DEBUG,
-        LOG_VERBOSE = DEBUG,
         INFO = 1,
-        INF = INFO,
-        Information = INFO,
-        Informational = INFO,
-        Normal = INFO,
-        eNotice = INFO,
         Minor = 2,
         ERROR = 3,
-        Error = ERROR,
-        ERRR = ERROR,
-        LOG_ERROR = ERROR,
-        eError = ERROR,
     }
 
-    /// <summary>Subject of a log line, under every spelling vellaTra uses.</summary>
+    /// <summary>Subject of a log line.</summary>
     public enum Category
     {
         NONE = 0,
@@ -61,10 +43,7 @@ namespace AocCommon
         MIRROR_BLF_TO_EXCHANGE = 13,
         CSCAPIFORM = 14,
         Exception = 15,
-        EXCEPTION = Exception,
-        BlfException = Exception,
         ProgramError = 16,
-        ERROR_INTERNAL = ProgramError,
     }
 
     /// <summary>The application log: one line per Add, appended to the file named by the
