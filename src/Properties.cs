@@ -368,7 +368,7 @@ namespace vellaTra
 		/// In Operator mode the names are editable only when this is ST_LOCAL; SetEditionMode reads
 		/// it when it runs, so LocalSite must be set before EditMode.
 		/// </summary>
-		private AocDial.Supervision.SiteLocation m_LocalSite = AocDial.Supervision.SiteLocation.ST_LOCAL;
+		private AocDial.Supervision.SiteLocation m_LocalSite = AocDial.Supervision.SiteLocation.LOCAL;
 		/// <summary>
 		/// Set by btnOk_Click just before the write starts and read by WritePropThreadProc to
 		/// choose which object to update and send.
@@ -2852,7 +2852,7 @@ namespace vellaTra
 			{
 				case eEditionMode.Operator:
 					// On a site that is not local, even an operator cannot change the names.
-					if( LocalSite == AocDial.Supervision.SiteLocation.ST_LOCAL)
+					if( LocalSite == AocDial.Supervision.SiteLocation.LOCAL)
 					{
 						this.textFirstName.Enabled				= true;
 						this.textLastName.Enabled				= true;
@@ -2878,7 +2878,7 @@ namespace vellaTra
 					this.radioCurrentFwdMode.Enabled		= true;
 					this.radioNewFwdMode.Enabled			= true;
 
-					if( LocalSite == AocDial.Supervision.SiteLocation.ST_LOCAL)
+					if( LocalSite == AocDial.Supervision.SiteLocation.LOCAL)
 					{
 						this.textFirstName.BackColor		= ColWhite;
 						this.textLastName.BackColor			= ColWhite;
@@ -3448,11 +3448,11 @@ namespace vellaTra
 				Address.Empty();
 				if( bFromNetwork == true)
 				{
-					Address.SetNumber( AocDial.Address.aocAddressCallOrigin.eNetwork , strOut);
+					Address.SetNumber( AocDial.Address.aocAddressCallOrigin.eOrigin_PBXDisplay , strOut);
 				}
 				else
 				{
-					Address.SetNumber( AocDial.Address.aocAddressCallOrigin.eLocal , strOut);
+					Address.SetNumber( AocDial.Address.aocAddressCallOrigin.eOrigin_DTMF , strOut);
 				}
 
 				if( Address.NetworkNumber.Length != 0)
@@ -3479,11 +3479,11 @@ namespace vellaTra
 				Address.Empty();
 				if( bFromNetwork == true)
 				{
-					Address.SetNumber( AocDial.Address.aocAddressCallOrigin.eNetwork , strOut);
+					Address.SetNumber( AocDial.Address.aocAddressCallOrigin.eOrigin_PBXDisplay , strOut);
 				}
 				else
 				{
-					Address.SetNumber( AocDial.Address.aocAddressCallOrigin.eLocal , strOut);
+					Address.SetNumber( AocDial.Address.aocAddressCallOrigin.eOrigin_DTMF , strOut);
 				}
 
 				if( Address.DialableNumber.Length != 0)

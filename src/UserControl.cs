@@ -1648,7 +1648,7 @@ namespace vellaTra
         {
             // Local-site users are called on their EDN; remote ones need a phonebook lookup by
             // last name then first name.
-            if (m_userData.Device.Site.Location == AocDial.Supervision.SiteLocation.Local)
+            if (m_userData.Device.Site.Location == AocDial.Supervision.SiteLocation.LOCAL)
             {
                 MakeCall(Edn);
             }
@@ -1678,11 +1678,11 @@ namespace vellaTra
         {
             switch (Origin)
             {
-                case DeviceStates.CallInternalReceived:
+                case DeviceStates.INTERNAL:
                     SetCallOrigin(s_stateCallInternal);
                     break;
 
-                case DeviceStates.CallExternalReceived:
+                case DeviceStates.EXTERNAL:
                     SetCallOrigin(s_stateCallExternal);
                     break;
 
@@ -1697,11 +1697,11 @@ namespace vellaTra
         {
             switch (Direction)
             {
-                case DeviceStates.CallInWaiting:
+                case DeviceStates.INCOMING:
                     SetCallDirection(eCallDirection.Incoming);
                     break;
 
-                case DeviceStates.CallOriginated:
+                case DeviceStates.OUTGOING:
                     SetCallDirection(eCallDirection.Outgoing);
                     break;
 
@@ -1763,7 +1763,7 @@ namespace vellaTra
             // elsewhere, and the names are passed on only in that case.
             if (strDestination == string.Empty)
             {
-                if (m_userData.Device.Site.Location == AocDial.Supervision.SiteLocation.Local)
+                if (m_userData.Device.Site.Location == AocDial.Supervision.SiteLocation.LOCAL)
                 {
                     strPhone = Edn;
                 }
@@ -2519,7 +2519,7 @@ namespace vellaTra
                     string strVMB = m_userData.Device.Number;
 
                     // Local sites use the EDN, the others use the phonebook number
-                    if (m_userData.Device.Site.Location == AocDial.Supervision.SiteLocation.Local)
+                    if (m_userData.Device.Site.Location == AocDial.Supervision.SiteLocation.LOCAL)
                     {
                         strVMB = Edn;
                     }

@@ -219,7 +219,7 @@ namespace vellaTra
 			        SetDirection(_CallTypeState);
 			        this.CallCapability = true;
 			        // Pickup is offered only for devices on the local site.
-			        if (m_Device.Site.Location == SiteLocation.Local)
+			        if (m_Device.Site.Location == SiteLocation.LOCAL)
 				        this.PickupCapability = true;
 			        else
 				        this.PickupCapability = false;

@@ -63,15 +63,11 @@ namespace AocDial.Supervision
         MASK_USER = 0x1F0,
         // origin of the call
         INTERNAL = 0x1000,
-        CallInternalReceived = INTERNAL,
         EXTERNAL = 0x2000,
-        CallExternalReceived = EXTERNAL,
         MASK_ORIGIN = 0x3000,
         // direction of the call
         INCOMING = 0x10000,
-        CallInWaiting = INCOMING,
         OUTGOING = 0x20000,
-        CallOriginated = OUTGOING,
         MASK_DIRECTION = 0x30000,
     }
 
@@ -112,8 +108,6 @@ namespace AocDial.Supervision
     public enum SiteLocation
     {
         LOCAL = 1,
-        Local = LOCAL,
-        ST_LOCAL = LOCAL,
         REMOTE = 2,
         RemoteOffice = 3,
     }

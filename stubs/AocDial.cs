@@ -421,7 +421,7 @@ namespace AocDial
         Party Resolve(string number)
         {
             Address address = new Address();
-            address.SetNumber(Address.aocAddressCallOrigin.eLocal, number ?? "");
+            address.SetNumber(Address.aocAddressCallOrigin.eOrigin_DTMF, number ?? "");
             string dialled = address.DialableNumber;
             if (dialled.Length == 0)
             {
@@ -436,7 +436,7 @@ namespace AocDial
                 foreach (PbxPhoneBookEntry entry in m_Model.PhoneBook)
                 {
                     Address book = new Address();
-                    book.SetNumber(Address.aocAddressCallOrigin.eNetwork, entry.Number);
+                    book.SetNumber(Address.aocAddressCallOrigin.eOrigin_PBXDisplay, entry.Number);
                     if (book.DialableNumber == dialled)
                     {
                         foreach (PbxSite site in m_Model.Sites)
@@ -503,14 +503,12 @@ namespace AocDial
     /// prefix as "+", the dialable form as "00". Text that is not a number gives "".</summary>
     public class Address
     {
-        /// <summary>Where the number comes from: typed by the user (eLocal, eOrigin_DTMF) or
-        /// shown by the network (eNetwork, eOrigin_PBXDisplay).</summary>
+        /// <summary>Where the number comes from: typed by the user (eOrigin_DTMF) or shown by
+        /// the network (eOrigin_PBXDisplay).</summary>
         public enum aocAddressCallOrigin
         {
-            eLocal = 0,
-            eOrigin_DTMF = eLocal,
-            eNetwork = 1,
-            eOrigin_PBXDisplay = eNetwork,
+            eOrigin_DTMF = 0,
+            eOrigin_PBXDisplay = 1,
         }
 
         string m_Dialable = "";
