@@ -1564,8 +1564,8 @@ namespace vellaTra
 							string szEdn, szSiteGuid;
 							try
 							{
-								szEdn = splitStr[0].ToString();
-								szSiteGuid = splitStr[1].ToString();
+								szEdn = splitStr[0];
+								szSiteGuid = splitStr[1];
 								UserControl uc = this.FindUserFromEdn( szEdn, szSiteGuid );
 								if ( uc != null )
 								{
