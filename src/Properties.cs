@@ -365,7 +365,7 @@ namespace vellaTra
 		private string m_PcxGuid;
 
 		/// <summary>
-		/// In Operator mode the names are editable only when this is ST_LOCAL; SetEditionMode reads
+		/// In Operator mode the names are editable only when this is LOCAL; SetEditionMode reads
 		/// it when it runs, so LocalSite must be set before EditMode.
 		/// </summary>
 		private AocDial.Supervision.SiteLocation m_LocalSite = AocDial.Supervision.SiteLocation.LOCAL;
