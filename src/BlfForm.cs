@@ -2269,15 +2269,17 @@ namespace vellaTra
             // bValidateAttachement forces one pass even when the value is unchanged, so the style
             // chosen before the handle existed is applied here.
             this.Attached = this.Attached;
-            if (bSetPositionRequiered && !ptPosition.IsEmpty)
-            {
-                this.SetPosition(ptPosition.X, ptPosition.Y);
-                bSetPositionRequiered = false;
-            }
+            // The size goes first. Under Mono, a move sends the window's size of the moment along
+            // with it. When both UI threads read the events, that stale size could be taken last.
             if (bSetSizeRequiered && !ptSize.IsEmpty)
             {
                 this.SetSize(ptSize.Width, ptSize.Height);
                 bSetSizeRequiered = false;
+            }
+            if (bSetPositionRequiered && !ptPosition.IsEmpty)
+            {
+                this.SetPosition(ptPosition.X, ptPosition.Y);
+                bSetPositionRequiered = false;
             }
         }
 
